@@ -1,0 +1,14 @@
+using FantasticMesh.Modeling.Meshing.Elements;
+using QuantitySystem.Quantities;
+using System;
+
+namespace FantasticMesh
+{
+    /// <summary>
+    /// Carries the meshed cell element to meshing event handlers.
+    /// </summary>
+    public class MeshCellArgs : EventArgs
+    {
+        public QuadrilateralCellElement CellElement { get; set; }
+    }
+}

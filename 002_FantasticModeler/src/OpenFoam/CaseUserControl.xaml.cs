@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Forms;
+
+using MDIntegration;
+using FantasticFoam;
+namespace FantasticModeler.OpenFoam
+{
+    /// <summary>
+    /// Interaction logic for CaseUserControl.xaml
+    /// </summary>
+    public partial class CaseUserControl : System.Windows.Controls.UserControl
+    {
+        /// <summary>
+        /// InitializeComponent loads the XAML layout and must run before any named element is used.
+        /// </summary>
+        public CaseUserControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

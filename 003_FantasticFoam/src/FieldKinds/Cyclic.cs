@@ -1,0 +1,13 @@
+using FantasticFoam.Attributes;
+
+namespace FantasticFoam.FieldKinds
+{
+    /// <summary>
+    /// Boundary kind with no entries beyond the base output.
+    /// </summary>
+    [FieldNumericalKind("cyclic")]
+    public class Cyclic : FieldNumericalKind
+    {
+
+    }
+}

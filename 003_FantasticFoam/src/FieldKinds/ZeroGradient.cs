@@ -1,0 +1,12 @@
+using FantasticFoam.Attributes;
+
+namespace FantasticFoam.FieldKinds
+{
+    /// <summary>
+    /// Boundary kind with no entries beyond the base output.
+    /// </summary>
+    [FieldNumericalKind("zeroGradient")]
+    public class ZeroGradient : FieldNumericalKind
+    {
+    }
+}
