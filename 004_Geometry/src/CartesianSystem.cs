@@ -1,0 +1,57 @@
+using Geometry.CoordinateSystem.Base;
+
+namespace Geometry.CoordinateSystem
+{
+    /// <summary>
+    /// (x1, x2, x3) = (x, y, z).
+    /// </summary>
+    public class CartesianSystem : ICoordinateSystem
+    {
+        public double x(double x1, double x2, double x3)
+        {
+            return x1;
+        }
+
+        public double y(double x1, double x2, double x3)
+        {
+            return x2;
+        }
+
+        public double z(double x1, double x2, double x3)
+        {
+            return x3;
+        }
+
+        public double x1(double x, double y, double z)
+        {
+            return x;
+        }
+
+        public double x2(double x, double y, double z)
+        {
+            return y;
+        }
+
+        public double x3(double x, double y, double z)
+        {
+            return z;
+        }
+
+        public double h1(double x1, double x2, double x3)
+        {
+            return 1;
+        }
+
+        public double h2(double x1, double x2, double x3)
+        {
+            return 1;
+        }
+
+        public double h3(double x1, double x2, double x3)
+        {
+            return 1;
+        }
+
+        public bool IsOrthogonal { get { return true; } }
+    }
+}
