@@ -1,5 +1,4 @@
 using FantasticMesh.Modeling.Meshing.Elements;
-using QuantitySystem.Quantities;
 using System;
 
 namespace FantasticMesh

@@ -394,7 +394,7 @@ namespace FantasticMesh
                 Z = -1.0
             };
             Vector3d near_p = default(Vector3d);
-            Glu.UnProject(nearPoint, ModelViewCameraMatrix, projection, viewport, ref near_p);
+            ViewportHelper.UnProject(nearPoint, ModelViewCameraMatrix, projection, viewport, out near_p);
 
             Vector3d farPoint = new Vector3d()
             {
@@ -404,7 +404,7 @@ namespace FantasticMesh
             };
 
             Vector3d far_p = default(Vector3d);
-            Glu.UnProject(farPoint, ModelViewCameraMatrix, projection, viewport, ref far_p);
+            ViewportHelper.UnProject(farPoint, ModelViewCameraMatrix, projection, viewport, out far_p);
 
             var underMouseLine = new Geometry.Line(Geometry.GeneralVector.Cartesian(near_p.X, near_p.Y, near_p.Z), Geometry.GeneralVector.Cartesian(far_p.X, far_p.Y, far_p.Z));
             return underMouseLine;
@@ -438,7 +438,7 @@ namespace FantasticMesh
             };
 
             Vector3d object_point = default(Vector3d);
-            Glu.UnProject(screen_point, ModelViewCameraMatrix, projection, viewport, ref object_point);
+            ViewportHelper.UnProject(screen_point, ModelViewCameraMatrix, projection, viewport, out object_point);
 
             Vector3d near_screen_point = new Vector3d()
             {
@@ -456,8 +456,8 @@ namespace FantasticMesh
 
             Vector3d near_object_point = default(Vector3d);
             Vector3d far_object_point = default(Vector3d);
-            Glu.UnProject(near_screen_point, ModelViewCameraMatrix, projection, viewport, ref near_object_point);
-            Glu.UnProject(far_screen_point, ModelViewCameraMatrix, projection, viewport, ref far_object_point);
+            ViewportHelper.UnProject(near_screen_point, ModelViewCameraMatrix, projection, viewport, out near_object_point);
+            ViewportHelper.UnProject(far_screen_point, ModelViewCameraMatrix, projection, viewport, out far_object_point);
 
             nearPoint = GeneralVector.Cartesian(near_object_point.X, near_object_point.Y, near_object_point.Z);
             farPoint = GeneralVector.Cartesian(far_object_point.X, far_object_point.Y, far_object_point.Z);
@@ -2680,7 +2680,7 @@ namespace FantasticMesh
 
                     Task.Run(() =>
                     {
-                        NativeViewportGrid.StlSurfaceExport(ExportFileDialog.FileName);
+                        NativeViewportGrid.StlSurfaceExport(NativeViewportGrid.Name, ExportFileDialog.FileName);
                     }).ContinueWith((tsk) =>
                     {
                         ProgressValue = 100;

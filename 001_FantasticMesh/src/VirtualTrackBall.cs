@@ -1,5 +1,6 @@
 using Geometry;
 using OpenTK;
+using Quaternion = OpenTK.Quaternion;
 using System.Linq;
 
 namespace FantasticMesh

@@ -264,7 +264,7 @@ namespace FantasticFoam
         {
             get
             {
-                System.Text.StringBuilder ss = new System.Text.StringBuilder();
+                global::System.Text.StringBuilder ss = new global::System.Text.StringBuilder();
 
                 // The "[No Name]" placeholder keeps the column layout when the name is empty.
                 if (string.IsNullOrEmpty(_Name)) 

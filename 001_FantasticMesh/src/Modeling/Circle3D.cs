@@ -1,7 +1,6 @@
 using System;
 using OpenTK.Graphics.OpenGL;
 using Geometry;
-using Geometry.Meshing;
 using Geometry.CoordinateSystem.Base;
 
 

@@ -1,7 +1,6 @@
 using OpenTK.Graphics.OpenGL;
 
 using Geometry;
-using Geometry.CoordinateSystems;
 using Geometry.CoordinateSystem.Base;
 
 using QuantitySystem;

@@ -12,7 +12,7 @@ namespace FantasticMesh.Modeling
     /// A group of liínes, curves, programmed shapes, used for visual sensing and easy movement between shapes. This model does no have its own edit control points, expcept its centroidal main control point.
     /// Group can consist of <see cref="SpaceBezierCurve"/>, <see cref="SpaceLineStrips"/>, <see cref="SpaceArc"/>.
     /// </summary>
-    public class GroupedShapes : Model,FantasticMesh.IMovableBody
+    public class GroupedShapes : Model,FantasticMesh.Modeling.IMovableBody
     {
         /// <summary>
         /// Central point of the group in 3D space, the only control point of <see cref="GroupedShapes"/> object.

@@ -2,7 +2,6 @@ using OpenTK.Graphics.OpenGL;
 using System.Collections.Generic;
 
 using Geometry;
-using Geometry.CoordinateSystems;
 using Geometry.CoordinateSystem.Base;
 
 using QuantitySystem;

@@ -1,11 +1,8 @@
 namespace FantasticMesh.Modeling
 {
-    using FantasticMesh.IO;
     using FantasticMesh.Modeling;
-    using FantasticMesh.Modeling.Lazy;
     using FantasticMesh.Modeling.Meshing;
     using Geometry;
-    using Lazy;
     using SymbolicAlgebra;
     using System;
     using System.Collections.Concurrent;
@@ -1078,15 +1075,15 @@ namespace FantasticMesh.Modeling
                     result = arc;
                     break;
                 case "QUADCELL":
-                    var bcguid1 = (SpaceBezierCurve)GetModel(new Guid(pxml.Attribute(nameof(CurvedQuad.BezierCurve_1)).Value));
-                    var bcguid2 = (SpaceBezierCurve)GetModel(new Guid(pxml.Attribute(nameof(CurvedQuad.BezierCurve_2)).Value));
-                    var bcguid3 = (SpaceBezierCurve)GetModel(new Guid(pxml.Attribute(nameof(CurvedQuad.BezierCurve_3)).Value));
-                    var bcguid4 = (SpaceBezierCurve)GetModel(new Guid(pxml.Attribute(nameof(CurvedQuad.BezierCurve_4)).Value));
+                    var bcguid1 = (SpaceBezierCurve)GetModel(new Guid(pxml.Attribute("BezierCurve_1").Value));
+                    var bcguid2 = (SpaceBezierCurve)GetModel(new Guid(pxml.Attribute("BezierCurve_2").Value));
+                    var bcguid3 = (SpaceBezierCurve)GetModel(new Guid(pxml.Attribute("BezierCurve_3").Value));
+                    var bcguid4 = (SpaceBezierCurve)GetModel(new Guid(pxml.Attribute("BezierCurve_4").Value));
 
-                    var pcguid1 = (SpacePoint)GetModel(new Guid(pxml.Attribute(nameof(CurvedQuad.Corner_1)).Value));
-                    var pcguid2 = (SpacePoint)GetModel(new Guid(pxml.Attribute(nameof(CurvedQuad.Corner_2)).Value));
-                    var pcguid3 = (SpacePoint)GetModel(new Guid(pxml.Attribute(nameof(CurvedQuad.Corner_3)).Value));
-                    var pcguid4 = (SpacePoint)GetModel(new Guid(pxml.Attribute(nameof(CurvedQuad.Corner_4)).Value));
+                    var pcguid1 = (SpacePoint)GetModel(new Guid(pxml.Attribute("Corner_1").Value));
+                    var pcguid2 = (SpacePoint)GetModel(new Guid(pxml.Attribute("Corner_2").Value));
+                    var pcguid3 = (SpacePoint)GetModel(new Guid(pxml.Attribute("Corner_3").Value));
+                    var pcguid4 = (SpacePoint)GetModel(new Guid(pxml.Attribute("Corner_4").Value));
 
                     MorphedQuad mqu;
                         mqu = new FantasticMesh.Modeling.Meshing.MorphedQuad(id,

@@ -1,7 +1,5 @@
 using FantasticMesh.Modeling.Meshing.Elements;
 using FantasticMesh.Modeling.Meshing;
-using Geometry.Meshing;
-using Geometry.Transformations;
 using OpenTK.Graphics.OpenGL;
 using System;
 using System.Collections.Generic;

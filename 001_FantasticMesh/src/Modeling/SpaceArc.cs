@@ -10,7 +10,6 @@ using OpenTK;
 using OpenTK.Graphics.OpenGL;
 
 using Geometry;
-using FantasticMesh.Modeling.Shading;
 using FantasticMesh.Modeling.Meshing;
 using SymbolicAlgebra;
 

@@ -439,7 +439,7 @@ namespace FantasticMesh.Modeling
                     // Cast a view model that is a line
                     if (model is SpaceLine line && !line.Equals(this))
                     {
-                        if (this.Line.XyIntersect(line.Line, ref intPoint))
+                        if (this.Line.XyIntersect(line.Line, out intPoint))
                         {
                             if (this.Line.ContainsPoint(intPoint) && line.Line.ContainsPoint(intPoint))
                             {
@@ -467,7 +467,7 @@ namespace FantasticMesh.Modeling
                     {
                         foreach (SpaceLine sl in stripe.Lines)
                         {
-                            if (this.Line.XyIntersect(sl.Line, ref intPoint))
+                            if (this.Line.XyIntersect(sl.Line, out intPoint))
                             {
                                 if (this.Line.ContainsPoint(intPoint) && sl.Line.ContainsPoint(intPoint))
                                 {

@@ -31,7 +31,7 @@ namespace FantasticMesh.Modeling
 
         public SpaceParametricCurve(ParametricCurve curve)
         {
-            SurfaceMaterial = FantasticMesh.Modeling.Materials.Emerald;
+            SurfaceMaterial = FantasticMesh.Materials.Emerald;
             this.NativeCurve = curve;
         }
 
@@ -84,6 +84,13 @@ namespace FantasticMesh.Modeling
         public GeneralVector ExecuteGeneralCurveEquation(double u) => NativeCurve.Execute(u);
 
         public ICurve[] GetEnclosedCurves() => null;
+
+        /// <summary>
+        /// The derivative of the native curve, by a central difference.
+        /// </summary>
+        public GeneralVector Tangent(double u) => (NativeCurve.Execute(u + 1e-6) - NativeCurve.Execute(u - 1e-6)) / 2e-6;
+
+        public GeneralVector Normal(double u) => throw new System.NotSupportedException();
 
         public bool IsStrip => false;
 

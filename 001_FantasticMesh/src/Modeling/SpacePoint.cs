@@ -5,7 +5,6 @@ using System.Drawing;
 
 using Geometry;
 using Geometry.CoordinateSystem.Base;
-using Geometry.CoordinateSystems;
 
 using OpenTK.Graphics.OpenGL;
 using FantasticMesh.Modeling.Meshing.Elements;
@@ -38,7 +37,7 @@ namespace FantasticMesh.Modeling
         public SpacePoint(GeneralVector position)
         {
             Center = position;
-            SurfaceMaterial = FantasticMesh.Modeling.Materials.Ruby;
+            SurfaceMaterial = FantasticMesh.Materials.Ruby;
         }
 
         public SpacePoint(Guid id, GeneralVector position):
@@ -46,7 +45,7 @@ namespace FantasticMesh.Modeling
         {
             this.Center = position;
 
-            SurfaceMaterial = FantasticMesh.Modeling.Materials.Ruby;
+            SurfaceMaterial = FantasticMesh.Materials.Ruby;
         }
 
         #endregion

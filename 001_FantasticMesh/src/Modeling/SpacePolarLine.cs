@@ -1,5 +1,4 @@
 using Geometry;
-using Geometry.Base;
 using Geometry.CoordinateSystem.Base;
 using OpenTK.Graphics.OpenGL;
 using OpenTK;

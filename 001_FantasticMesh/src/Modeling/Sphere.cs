@@ -93,7 +93,7 @@ namespace FantasticMesh.Modeling
             {
                 // Center is replaced by the grid point under the mouse; the true result tells the
                 // caller the move was handled.
-                Center = (e.BaseGrid_Point as GeneralVector);
+                Center = e.BaseGrid_Point;
                 return true;
             }
             return false;

@@ -75,7 +75,7 @@ namespace FantasticMesh.Modeling
 			{
 				Circles = new List<Circle3D>();
 
-				Action<Geometry.Topologies.ICurve> current_Circle_Collector = (curve) =>
+				Action<ICurve> current_Circle_Collector = (curve) =>
 				{
 					List<Circle3D> new_Circles = new List<Circle3D>();
 

@@ -1,5 +1,4 @@
 using Geometry;
-using Geometry.SpaceGeometry;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,6 +1,4 @@
 using Geometry;
-using Geometry.SpaceGeometry;
-using Geometry.Topologies;
 using OpenTK.Graphics.OpenGL;
 using System;
 using System.Collections.Generic;

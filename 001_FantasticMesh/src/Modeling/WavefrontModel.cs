@@ -11,7 +11,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using ParticleLexer.StandardTokens;
-using FantasticMesh.Modeling.SurfaceEffect;
 
 namespace FantasticMesh.Modeling
 {

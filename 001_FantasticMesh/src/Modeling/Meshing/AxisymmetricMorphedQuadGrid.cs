@@ -426,6 +426,10 @@ namespace FantasticMesh.Modeling.Meshing{
                 return new QuadrilateralGrid( GetQuadrilateralCells() );
             }
 
+            public FaceInformation[] FacesInformation() => Grid().FacesInformation();
+
+            public SpacePoint[] GetOuterPoints() => Grid().GetOuterPoints();
+
             public SpacePoint[] GetGridPoints(){
                 List<SpacePoint> points = new List<SpacePoint>(LowerGridCalculatedLines.Sum(x => x.PointsCount) + UpperGridCalculatedLines.Sum(x => x.PointsCount));
                 foreach (var lower in LowerGridCalculatedLines){

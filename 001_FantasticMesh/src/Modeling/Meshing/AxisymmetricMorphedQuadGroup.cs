@@ -1,5 +1,4 @@
 using Geometry;
-using SurfaceDrawing;
 using FantasticMesh.Modeling.Meshing.Elements;
 using System;
 using System.ComponentModel;
@@ -7,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using QuantitySystem.Quantities.BaseQuantities;
 using OpenTK.Graphics.OpenGL;
+using Boolean = System.Boolean;
 
 namespace FantasticMesh.Modeling.Meshing
 {

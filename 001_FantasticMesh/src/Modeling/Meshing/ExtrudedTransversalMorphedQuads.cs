@@ -66,6 +66,19 @@ namespace FantasticMesh.Modeling.Meshing{
                 cell.MakeGrid();
             }
         }
+        /// <summary>
+        /// The copies take their subdivisions from the original cells, so the counts asked for
+        /// here are not used.
+        /// </summary>
+        public void MakeGrid(int m, int n){
+            MakeGrid();
+        }
+        public void MakeGrid(int mn){
+            MakeGrid();
+        }
+        public void ClearGrid(){
+            ExtrudedCells?.Clear();
+        }
         public override void OpenGLRender(){
             foreach (var cell in ExtrudedCells){
                 cell.OpenGLRender();

@@ -41,6 +41,9 @@ namespace FantasticMesh.Modeling.Meshing
         public HexahedralGrid()
         {
         }
+        protected HexahedralGrid(Guid id) : base(id)
+        {
+        }
         public HexahedralGrid(QuadrilateralGrid baseGrid)
         {
             BaseGrid = baseGrid;
@@ -156,6 +159,10 @@ namespace FantasticMesh.Modeling.Meshing
                 return _VisibleFaces;
             }
         }
+
+        public Elements.QuadrilateralCellElement[] GetQuadrilateralCells() => VisibleFaces;
+
+        public SpacePoint[] GetOuterPoints() => GetVisiblePoints();
 
         public SpacePoint[] GetVisiblePoints()
         {

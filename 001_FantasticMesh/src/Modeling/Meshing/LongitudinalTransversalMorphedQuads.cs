@@ -3,7 +3,6 @@ using OpenTK.Graphics.OpenGL;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Geometry.Meshing;
 using FantasticMesh.Modeling.Meshing.Elements;
 namespace FantasticMesh.Modeling.Meshing
 {

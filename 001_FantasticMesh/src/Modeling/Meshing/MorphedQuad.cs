@@ -907,6 +907,14 @@ namespace FantasticMesh.Modeling.Meshing
         }
 
         /// <summary>
+        /// Makes the grid again with its current cell counts.
+        /// </summary>
+        public void MakeGrid()
+        {
+            MakeGrid(M, N);
+        }
+
+        /// <summary>
         ///     Causes high quality meshing based on clamping
         /// </summary>
         /// <param name="m"></param>
@@ -1911,7 +1919,7 @@ namespace FantasticMesh.Modeling.Meshing
         {
             // Side line strips, when present, take over from the bezier sides for the end points,
             // because discovered cells follow the line strips.
-            GeneralVector first = null;
+            GeneralVector first = default;
             if (fpl == PointLocation.F)
             {
                 if (SideLines[firstSide] != null) first = SideLines[firstSide][0].Center;
@@ -1922,7 +1930,7 @@ namespace FantasticMesh.Modeling.Meshing
                 if (SideLines[firstSide] != null) first = SideLines[firstSide].LastPoint.Center;
                 else first = _Sides[firstSide][3].Center;
             }
-            GeneralVector second = null;
+            GeneralVector second = default;
             if (spl == PointLocation.F)
             {
                 if (SideLines[secondSide] != null) second = SideLines[secondSide][0].Center;

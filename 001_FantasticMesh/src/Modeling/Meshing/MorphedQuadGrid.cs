@@ -2,15 +2,11 @@ using Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FantasticMesh.Modeling.Analysis.ModelAnalysis.ModelChecks;
 using OpenTK.Graphics.OpenGL;
 using System.Drawing;
 using SymbolicAlgebra;
 using FantasticMesh.Modeling.Meshing.Elements;
-using FantasticMesh.Modeling.Meshing.Extractors;
-using FantasticMesh.Modeling.Meshing.FaceSets;
 using Edge = System.Tuple<short, short>;
-using FantasticMesh.Modeling.Geometrical;
 using System.Xml.Linq;
 
 namespace FantasticMesh.Modeling.Meshing
@@ -1787,6 +1783,16 @@ namespace FantasticMesh.Modeling.Meshing
         {
             var cells = GetQuadrilateralCells();
             return new QuadrilateralGrid(cells);
+        }
+
+        public FaceInformation[] FacesInformation()
+        {
+            return GetQuadrilateralGrid().FacesInformation();
+        }
+
+        public SpacePoint[] GetOuterPoints()
+        {
+            return GetQuadrilateralGrid().GetOuterPoints();
         }
 
         public IEnumerator<Quadrilateral> GetEnumerator()

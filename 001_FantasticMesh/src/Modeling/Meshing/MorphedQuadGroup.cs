@@ -1,4 +1,3 @@
-using _3dTools;
 
 using FantasticMesh.Modeling.Meshing.Elements;
 
@@ -533,6 +532,11 @@ namespace FantasticMesh.Modeling.Meshing
             }
 
             return grid_cells.ToArray();
+        }
+
+        public FaceInformation[] FacesInformation()
+        {
+            return new QuadrilateralGrid(GetQuadrilateralCells()).FacesInformation();
         }
 
         #region Model Functions
@@ -1257,7 +1261,7 @@ namespace FantasticMesh.Modeling.Meshing
                 }
                 else
                 {
-                    global::FantasticMesh.Modeling.Meshing.Material.Red_Rubber.ApplyMaterial(OpenTK.Graphics.OpenGL.MaterialFace.FrontAndBack);
+                    global::FantasticMesh.Material.Red_Rubber.ApplyMaterial(OpenTK.Graphics.OpenGL.MaterialFace.FrontAndBack);
                     foreach (var p in grid_points)
                     {
                         p.OpenGLRender();

@@ -130,5 +130,25 @@ namespace FantasticMesh.Modeling.Meshing
             }
             return qcel.ToArray();
         }
+
+        public SpacePoint[] GetGridPoints()
+        {
+            return new QuadrilateralGrid(GetQuadrilateralCells()).GetGridPoints();
+        }
+
+        public NodeInformation[] NodesInformation()
+        {
+            return new QuadrilateralGrid(GetQuadrilateralCells()).NodesInformation();
+        }
+
+        public FaceInformation[] FacesInformation()
+        {
+            return new QuadrilateralGrid(GetQuadrilateralCells()).FacesInformation();
+        }
+
+        public SpacePoint[] GetOuterPoints()
+        {
+            return new QuadrilateralGrid(GetQuadrilateralCells()).GetOuterPoints();
+        }
     }
 }

@@ -134,8 +134,8 @@ namespace FantasticMesh.Modeling.Meshing
             SpaceLine a = Medians[0];
             SpaceLine b = Medians[2];
             GeneralVector c1 = a.Line.Intersect(b.Line);
-            GeneralVector x = null;
-            a.Line.XyIntersect(b.Line, ref x);
+            GeneralVector x = default;
+            a.Line.XyIntersect(b.Line, out x);
             // Center becomes the centroid. OnSubModelChanged measures drag deltas against this
             // value.
             Center = c1;

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using FantasticMesh.Modeling.Meshing.Elements;
 
 namespace FantasticMesh.Modeling.Meshing
 {

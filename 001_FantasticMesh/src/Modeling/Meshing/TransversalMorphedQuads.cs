@@ -101,6 +101,26 @@ namespace FantasticMesh.Modeling.Meshing
             }
         }
 
+        /// <summary>
+        /// The subdivisions are fixed when the cells are added, so the counts asked for here are
+        /// not used.
+        /// </summary>
+        public void MakeGrid(int m, int n)
+        {
+            MakeGrid();
+        }
+
+        public void MakeGrid(int mn)
+        {
+            MakeGrid();
+        }
+
+        public void ClearGrid()
+        {
+            QuadCells[0].ClearGrid();
+            OuterGrids.Clear();
+        }
+
         public override void OpenGLRender()
         {
             // The core is drawn through its grid, so its outline is hidden again even if the flag

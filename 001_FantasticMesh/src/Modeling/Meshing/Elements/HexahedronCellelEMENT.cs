@@ -1,4 +1,3 @@
-using FantasticMesh.Shared;
 using Geometry;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.ComponentModel.Design.Serialization;
 using System.Xml.Serialization;
-using FantasticMesh.Log;
 
 namespace FantasticMesh.Modeling.Meshing.Elements
 {

@@ -1,21 +1,11 @@
 using QuantitySystem;
 using QuantitySystem.Quantities.BaseQuantities;
-using QuantitySystem.Quantities;
 using OpenTK;
 using Geometry;
-using Geometry.Shapes;
-using Geometry.Meshing;
-using Geometry.Meshing.LinearMath;
 
-using FantasticMesh.IO;
-using FantasticMesh.IO.Gambit;
-using FantasticMesh.IO.OpenFOAM;
 
 using OpenTK.Graphics;
 
-using FantasticMesh.Geometry.Shapes;
-using FantasticMesh.Geometry;
-using FantasticMesh.Geometry.Meshing.Algorithms;
 
 namespace FantasticMesh.Modeling.Meshing.Elements
 {
