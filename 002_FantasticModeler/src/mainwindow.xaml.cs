@@ -27,6 +27,7 @@ namespace FantasticModeler
     using System.Drawing;
     using static System.Math;
     using Modeling = FantasticMesh.Modeling;
+    using LineStrip = FantasticMesh.Modeling.SpaceLineStrips;
     public partial class MainWindow
     {
         /// <summary>
@@ -132,8 +133,8 @@ namespace FantasticModeler
             if (!this.PointerRadioButton.IsChecked.Value)
                 if (MainModelingViewport != null)
                 {
-                    this.MainModelingViewport.ViewportDrawingMode = ViewportModes.DrawMode;
-                    this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.DrawMode;
+                    this.MainModelingViewport.ViewportDrawingMode = ViewportModes.Drawing;
+                    this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.None;
                 }
         }
 
@@ -146,39 +147,39 @@ namespace FantasticModeler
         private void MainModelingViewport_BeforeMouseSpaceClick(object sender, Mouse3DArgs e)
         {
             if (this.RemoveCellButton.IsChecked.Value)
-                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.RemoveCell;
+                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.RemoveHexahedronCell;
 
             else if (this.EdgeCellInformationToggleButton.IsChecked.Value)
-                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.SingleCellSelection;
+                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.BoundaryCellInformation;
 
             else if (this.EdgeCellSelectionToggleButton.IsChecked.Value)
-                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.CellCircleSelection;
+                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.BoundaryCellSelection;
 
             else if (this.EdgeVerticalCellsStripSelectionToggleButton.IsChecked.Value)
-                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.EdgeVerticalCellsStripSelection;
+                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.VerticalBoundaryCellsSelection;
 
             else if (this.EdgeHorizontalCellsStripSelectionToggleButton.IsChecked.Value)
-                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.EdgeHorizontalCellsStripSelection;
+                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.HorizontalBoundaryCellsSelection;
 
             else if (this.WholeEdgeCellsStripSelectionToggleButton.IsChecked.Value)
-                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.EdgeToEdgeCellsStripSelection;
+                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.WholeBoundaryCellsSelection;
 
             else if (this.CellTangentSurfaceButton.IsChecked.Value)
-                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.CellTangentSurfaceSelection;
+                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.VisibleCellTangentPlaneSelection;
 
             else if (this.CellNormalSurfaceButton.IsChecked.Value)
-                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.CellNormalSurfaceSelection;
+                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.VisibleCellNormalPlaneSelection;
 
             else if (this.CellBinormalSurfaceButton.IsChecked.Value)
-                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.CellBinormalSurfaceSelection;
+                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.VisibleCellBinormalPlaneSelection;
 
             else if (PointerRadioButton.IsChecked.Value)
             {
-                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.Selection;
+                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.Models;
             }
             else
             {
-                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.DrawMode;
+                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.None;
             }
         }
 
@@ -1316,7 +1317,7 @@ namespace FantasticModeler
                     );
                     sm.ConfirmLastOperations();
 
-                    MainModelingViewport.ReplaceModel(surface, sm);
+                    MainModelingViewport.ReplaceModel((Model)surface, sm);
                 }
             }
 
@@ -1366,7 +1367,7 @@ namespace FantasticModeler
                         stretchingValue, isDoubleStretching
                         );
                     sm.ConfirmLastOperations();
-                    MainModelingViewport.ReplaceModel(surface, sm);
+                    MainModelingViewport.ReplaceModel((Model)surface, sm);
                     // Unlike the revolve, the new solid is also selected, so the property grid and
                     // the mesh panel show it at once.
                     MainModelingViewport.SelectedModel = sm;
@@ -1414,7 +1415,7 @@ namespace FantasticModeler
                         this.ProfileExtrudeRadialMeshCheckBox.IsChecked.Value
                     );
                     sm.ConfirmLastOperations();
-                    MainModelingViewport.ReplaceModel(surface, sm);
+                    MainModelingViewport.ReplaceModel((Model)surface, sm);
                 }
             }
 
@@ -1450,7 +1451,7 @@ namespace FantasticModeler
                     sm.AddEquationExtrudeOperation(sv, segments);
 
                     sm.ConfirmLastOperations();
-                    MainModelingViewport.ReplaceModel(surface, sm);
+                    MainModelingViewport.ReplaceModel((Model)surface, sm);
                 }
             }
 
@@ -1823,19 +1824,19 @@ namespace FantasticModeler
             // GridPlane group normally leaves only one checked.
             if (this.xyplane.IsChecked.Value)
             {
-                this.MainModelingViewport.BaseGridPlane = ProjectionGridLocation.XyPlaneSelected;
+                this.MainModelingViewport.BaseGridPlane = ProjectionGridLocation.X_Y;
             }
             if (this.xzplane.IsChecked.Value)
             {
-                this.MainModelingViewport.BaseGridPlane = ProjectionGridLocation.XzPlaneSelected;
+                this.MainModelingViewport.BaseGridPlane = ProjectionGridLocation.X_Z;
             }
             if (this.yzplane.IsChecked.Value)
             {
-                this.MainModelingViewport.BaseGridPlane = ProjectionGridLocation.YzPlaneSelected;
+                this.MainModelingViewport.BaseGridPlane = ProjectionGridLocation.Y_Z;
             }
             if (this.GridLocationSetButton.IsChecked.Value)
             {
-                this.MainModelingViewport.BaseGridPlane = ProjectionGridLocation.AnyPlaneSelected;
+                this.MainModelingViewport.BaseGridPlane = ProjectionGridLocation.Model_Attached;
             }
             this.MainModelingViewport.Invalidate(true);
         }
@@ -2382,8 +2383,8 @@ namespace FantasticModeler
             EndDrawingMode();
             if (MainModelingViewport != null)
             {
-                this.MainModelingViewport.ViewportDrawingMode = ViewportModes.SelectionMode;
-                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.Selection;
+                this.MainModelingViewport.ViewportDrawingMode = ViewportModes.Normal;
+                this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.Models;
             }
         }
 
@@ -2666,15 +2667,15 @@ namespace FantasticModeler
 
                 if (isdraw)
                 {
-                    this.MainModelingViewport.ViewportDrawingMode = ViewportModes.DrawMode;
-                    this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.DrawMode;
+                    this.MainModelingViewport.ViewportDrawingMode = ViewportModes.Drawing;
+                    this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.None;
                 }
 
                 // The quad cell tool leaves the drawing mode as it is but switches selection to
                 // DrawMode.
                 if (this.CellsToggleButton.IsChecked.Value)
                 {
-                    this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.DrawMode;
+                    this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.None;
                 }
             }
         }

@@ -1,10 +1,6 @@
 using FantasticFoam;
 using FantasticFoam.FlowFields;
-using FantasticMeshLibrary;
 using FantasticModeler.OpenFoam;
-using Submarine;
-using Submarine.Collections;
-using Submarine.FlightDynamics;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using FantasticFoam;
 using FantasticFoam.FlowFields;
-using PublicEnumerators;
 namespace FantasticModeler.OpenFoam
 {
     /// <summary>

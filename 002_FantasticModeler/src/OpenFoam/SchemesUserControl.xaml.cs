@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 
-using MDIntegration;
 using FantasticFoam;
 namespace FantasticModeler.OpenFoam
 {

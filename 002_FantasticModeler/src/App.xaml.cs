@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace FantasticModeler
+{
+    public partial class App : Application
+    {
+    }
+}
