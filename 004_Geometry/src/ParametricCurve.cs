@@ -60,23 +60,15 @@ namespace Geometry
                     // This local hides the cached field; the field is set only once the sum is
                     // finished.
                     double length = 0;
-                    double t = 0;
-                    GeneralVector p1 = this.Execute(t);
+                    GeneralVector p1 = this.Execute(0);
 
-                    t = 0.01;
-                    GeneralVector p2 = this.Execute(t);
-
-                    // p2 lags t by one step, and floating-point steps may stop the loop before t
-                    // reaches exactly 1, so the last part of the curve can be skipped.
-                    for(; t <= 1; t += 0.01)
+                    for (int step = 1; step <= 100; step++)
                     {
-                        GeneralVector delta = p2 - p1;
+                        GeneralVector p2 = this.Execute(step / 100.0);
 
-                        length += delta.CartesianLength;
+                        length += (p2 - p1).CartesianLength;
 
                         p1 = p2;
-
-                        p2 = this.Execute(t);
                     }
 
                     this.length = length;
