@@ -2,6 +2,7 @@ using FantasticMesh.Exporter;
 using FantasticFoam.FlowFields;
 using FantasticFoam.System;
 using FantasticMesh.Modeling;
+using FantasticMesh.Modeling.Meshing.Elements;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -332,41 +333,37 @@ FoamFile
                 _Model.CalculateExportInformation();
             List<BoundaryField> brList = new List<BoundaryField>();
             FaceInformation[] faces = _Model.FacesInformation();
-            string currentName = string.Empty;
+            // A boundary face with no patch belongs to the generic patch: the grid numbers it
+            // with the generic patch's number, so both come together in the face order.
+            BoundaryPatch currentPatch = null;
             int StartIndex = 0;
             for (int i = 0; i < faces.Length; i++)
             {
-
-                if (!currentName.Equals(faces[i].PatchName))
+                BoundaryPatch patch = faces[i].PatchRegion ?? GenericPatch.Default;
+                if (faces[i].IsBoundary && patch != currentPatch)
                 {
-                    // An empty currentName means no patch is open yet. The first boundary face
+                    // A null currentPatch means no patch is open yet. The first boundary face
                     // only opens a patch.
-                    if (faces[i].IsBoundary && currentName != string.Empty)
+                    if (currentPatch != null)
                     {
                         BoundaryField br = new BoundaryField();
-                        br.Name = currentName;
-                        // The patch type comes from the last face of the patch being closed, which
-                        // is the face just before the name change.
-                        br.PatchTypeName = faces[i - 1].PatchRegion.OpenFoamPatchTypeName;
+                        br.Name = currentPatch.PatchName;
+                        br.PatchTypeName = currentPatch.OpenFoamPatchTypeName;
                         br.StartFace = StartIndex;
                         br.FacesNumber = i - StartIndex;
 
                         brList.Add(br);
                     }
-                    if (faces[i].IsBoundary)
-                    {
-                        currentName = faces[i].PatchName;
-                        StartIndex = i;
-                    }
+                    currentPatch = patch;
+                    StartIndex = i;
                 }
             }
-            // Adds the trailing patch unless a patch with that name was already added last. An
-            // empty name means no boundary face was seen.
-            if ((brList.Count == 0 || currentName != brList.Last().Name) && currentName != "")
+            // Adds the trailing patch. A null currentPatch means no boundary face was seen.
+            if (currentPatch != null)
             {
                 BoundaryField br = new BoundaryField();
-                br.Name = currentName;
-                br.PatchTypeName = faces.Last().PatchRegion.OpenFoamPatchTypeName;
+                br.Name = currentPatch.PatchName;
+                br.PatchTypeName = currentPatch.OpenFoamPatchTypeName;
                 br.StartFace = StartIndex;
                 br.FacesNumber = faces.Length - StartIndex;
                 brList.Add(br);
@@ -395,8 +392,8 @@ FoamFile
 
             foreach (var item in faces)
             {
-                // Each coordinate is rounded to three decimals, so 1.23456 is written as 1.235.
-                sb.AppendFormat("({0} {1} {2})\n", item.x.ToString("0.000"), item.y.ToString("0.000"), item.z.ToString("0.000"));
+                // Each coordinate is written in full, with a point as the decimal separator.
+                sb.AppendFormat(CultureInfo.InvariantCulture, "({0} {1} {2})\n", item.x, item.y, item.z);
             }
             sb.AppendLine(")");
 

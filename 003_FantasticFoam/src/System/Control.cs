@@ -424,11 +424,9 @@ runTimeModifiable true;
                 sb.AppendLine();
                 sb.AppendLine("stopAt".PadRight(15) + " " + stopAt.ToString() + ";");
                 sb.AppendLine();
-                // endTime and deltaT use the current culture, unlike the other numbers, so on a
-                // comma-decimal locale 0.5 becomes "0,5", which OpenFOAM cannot read.
-                sb.AppendLine("endTime".PadRight(15) + " " + endTime.ToString() + ";");
+                sb.AppendLine("endTime".PadRight(15) + " " + endTime.ToString(global::System.Globalization.CultureInfo.InvariantCulture) + ";");
                 sb.AppendLine();
-                sb.AppendLine("deltaT".PadRight(15) + " " + deltaT.ToString() + ";");
+                sb.AppendLine("deltaT".PadRight(15) + " " + deltaT.ToString(global::System.Globalization.CultureInfo.InvariantCulture) + ";");
                 sb.AppendLine();
                 sb.AppendLine("writeControl".PadRight(15) + " " + writeControl.ToString() + ";");
                 sb.AppendLine();

@@ -567,20 +567,26 @@ namespace FantasticMesh.Modeling.Meshing
                 ProgressValue = 0;
 
                 ProgressMessage = "Processing Internal Faces ...";
+                // Every cell is numbered before any face, so that each cell takes its internal
+                // faces in the order of the cells across them: OpenFOAM wants internal faces
+                // sorted by owner, then by neighbour (upper triangular order).
+                foreach (var cell in HexahedronBlockLayers.SelectMany((x) => x))
+                {
+                    if (!cell.ExportIndex.HasValue)
+                    {
+                        cell.ExportIndex = CellsCounter;
+                        _CellsByIndices.Add(cell.ExportIndex.Value, cell);
+                        CellsCounter++;
+                    }
+                }
                 for (int i = 0; i < HexahedronBlockLayers.Count; i++)
                 {
                     var layer = HexahedronBlockLayers[i];
                     for (int r = 0; r < layer.Count; r++)
                     {
                         var cell = layer[r];
-                        if (!cell.ExportIndex.HasValue)
-                        {
-                            cell.ExportIndex = CellsCounter;
-                            _CellsByIndices.Add(cell.ExportIndex.Value, cell);
-                            CellsCounter++;
-                        }
                         //Only internal faces
-                        foreach (var face in cell.InternalFaces)
+                        foreach (var face in cell.InternalFaces.OrderBy((f) => cell.GetSideCell(cell.GetFaceOrientation(f)).ExportIndex))
                         {
                             if (!face.ExportIndex.HasValue)
                             {
