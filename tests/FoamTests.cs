@@ -15,6 +15,7 @@ using Xunit;
 
 namespace FantasticMesh.Tests
 {
+    [Collection("Boundary patches")]
     public class FoamTests
     {
         /// <summary>

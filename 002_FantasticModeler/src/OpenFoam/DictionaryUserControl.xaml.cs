@@ -61,7 +61,9 @@ namespace FantasticModeler.OpenFoam
                 // template must declare the TextBlock before the TextBox.
                 TextBlock currentTextBlock = VisualTreeHelper.GetChild(currenTextBox.Parent, 0) as TextBlock;
                 currenTextBox.Visibility = Visibility.Collapsed;
-                currentTextBlock.Text = currenTextBox.Text;
+                // The folder takes the new name; the label then reads it back from the folder.
+                ((FoamDictionaryFolder)currenTextBox.DataContext).Name = currenTextBox.Text;
+                currentTextBlock.GetBindingExpression(TextBlock.TextProperty).UpdateTarget();
                 currentTextBlock.Visibility = Visibility.Visible;
             }
         }
