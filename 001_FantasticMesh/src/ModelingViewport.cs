@@ -1541,7 +1541,7 @@ namespace FantasticMesh
             {
                 // Hit-tests on a left press only when something is already selected, so an edit
                 // control can be grabbed. If the selection is then empty, the press starts an
-                // orbit drag.
+                // orbit drag, or a pan drag when Pan is chosen in the viewport menu.
                 if (Models.Count(m => m.IsViewportSelected) > 0)
                     RenderForSelection(e, ViewportEvents.MouseDown);
 
@@ -1549,7 +1549,7 @@ namespace FantasticMesh
                 {
                     PreviousMousePoint.X = CurrentMousePoint.X;
                     PreviousMousePoint.Y = CurrentMousePoint.Y;
-                    VBall.IsRotating = true;
+                    VBall.IsRotating = ViewportOrbit;
                     VBall.StartDragging(PreviousMousePoint);
                 }
             }

@@ -111,11 +111,11 @@ namespace FantasticMesh {
 
         /// <summary>
         /// Window coordinates with z in [0,1] are mapped to NDC in [-1,1] and passed through the
-        /// inverse of proj*model. A zero W returns false with a zero vector.
+        /// inverse of model*proj (OpenTK's row vectors). A zero W returns false with a zero vector.
         /// </summary>
         public static bool UnProject(Vector3d w, Matrix4d modelMatrix, Matrix4d projMatrix, int[] viewport,
 out Vector3d result) {
-            Matrix4d vp = Matrix4d.Mult(projMatrix, modelMatrix);
+            Matrix4d vp = Matrix4d.Mult(modelMatrix, projMatrix);
             Matrix4d inverse = Matrix4d.Invert(vp);
             Vector4d InVector = new Vector4d(w);
             InVector.X = (InVector.X - viewport[0]) / viewport[2];
@@ -137,9 +137,7 @@ out Vector3d result) {
                 result = new Vector3d();
                 return false;
             }
-            double R = Math.Abs(Res.W);
-            // Components are multiplied by |W| instead of divided by W.
-            result = new Vector3d(Res.X * R, Res.Y * R, Res.Z * R);
+            result = new Vector3d(Res.X / Res.W, Res.Y / Res.W, Res.Z / Res.W);
             return true;
         }
     }

@@ -1037,6 +1037,15 @@ namespace FantasticMesh.Modeling
                         msspguid.MakePolygon();
                     result = msspguid;
                     break;
+                case "HYBRIDLINE":
+                    // The file keeps only the points, so they are read back as one line strip.
+                    var hybrid = new HybridLineCurveStrip(id);
+                    foreach (var hp in pxml.Elements("Point"))
+                        hybrid.AddPoint((SpacePoint)GetModel(new Guid(hp.Attribute("Guid").Value)));
+                    if (bool.Parse(pxml.Attribute("IsPolygon").Value))
+                        hybrid.MakePolygon();
+                    result = hybrid;
+                    break;
                 case "CIRCLE":
                     var centerGuid = (SpacePoint)GetModel(new Guid(pxml.Attribute("Center").Value));
                     var segs = int.Parse(pxml.Attribute("Segments").Value);

@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Linq;
+using FantasticMesh.Exporter;
+using FantasticMesh.Modeling;
+using FantasticMesh.Modeling.Meshing;
+using FantasticMesh.Modeling.Meshing.Elements;
+using Xunit;
+
+namespace FantasticMesh.Tests
+{
+    /// <summary>
+    /// A circle meshed with one core and 2 cells a side, extruded 5 in two segments: 40 cells, 75
+    /// points, 56 boundary faces and 92 inner faces; one boundary face is a wall.
+    /// </summary>
+    [Collection("Boundary patches")]
+    public class ExportTests
+    {
+        static readonly string Dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+        static void WithMeshedSolid(Action<ModelingViewport, SolidModel> body)
+        {
+            Directory.CreateDirectory(Dir);
+            Host.Run(v =>
+            {
+                var circle = Host.Circle(v, 0, 0, 10);
+                circle.CoreGrid(1, 2);
+                var solid = Host.Extrude(v, circle, 5, 2);
+                var wall = solid.GetCompleteGrid().VisibleFaces[0];
+                BoundaryPatch.AddCell(WallPatch.Default, wall);
+                try { body(v, solid); }
+                finally { BoundaryPatch.AddCell(null, wall); Directory.Delete(Dir, true); }
+            });
+        }
+
+        static string[] Lines(string name) => File.ReadAllLines(Path.Combine(Dir, name));
+
+        static void AssertVtk(string name)
+        {
+            var lines = Lines(name);
+            int points = Array.IndexOf(lines, "POINTS 75 double "), cells = Array.IndexOf(lines, "CELLS 40 360");
+            Assert.Equal(points + 76, cells);
+            var indices = lines.Skip(cells + 1).Take(40).Select(l => l.Split(' ').Select(int.Parse).ToArray()).ToArray();
+            Assert.All(indices, c => Assert.True(c[0] == 8 && c.Skip(1).Distinct().Count() == 8 && c.Skip(1).All(i => i >= 0 && i < 75)));
+            Assert.Equal(75, indices.SelectMany(c => c.Skip(1)).Distinct().Count());
+            Assert.Equal("CELL_TYPES 40", lines[cells + 41]);
+        }
+
+        static void AssertProStar(string baseName)
+        {
+            Assert.Equal(75, Lines(baseName + "15.dat").Length);
+            var cells = Lines(baseName + "14.dat").Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray()).ToArray();
+            Assert.Equal(Enumerable.Range(1, 40), cells.Select(c => c[0]));
+            Assert.All(cells, c => Assert.True(c.Skip(1).Take(8).Distinct().Count() == 8 && c.Skip(1).Take(8).All(n => n >= 1 && n <= 75)));
+            Assert.EndsWith("2      Wall", Lines(baseName + "23.dat").Single());
+        }
+
+        [Fact]
+        public void ModelMenuExportsHoldTheMeshPointsAndCells()
+        {
+            WithMeshedSolid((v, solid) =>
+            {
+                // The calls the Paraview and Prostar menu handlers make for a solid and a gridded face.
+                new VtkExporter(solid.GetCompleteGrid()).Export(Path.Combine(Dir, "solid.vtk"));
+                AssertVtk("solid.vtk");
+                new ProstarExporter(solid.GetCompleteGrid()).Export(Path.Combine(Dir, "solid.dat"));
+                AssertProStar("solid");
+                ((MorphedQuadGroup)((Model)solid.FirstSurface).AttachedGrid).VtkExport(Path.Combine(Dir, "face.vtk"), true);
+                Assert.Contains("POINTS 25 double ", Lines("face.vtk"));
+            });
+        }
+
+        [Fact]
+        public void WholeViewportExportsHoldTheMeshPointsAndCells()
+        {
+            WithMeshedSolid((v, solid) =>
+            {
+                Action<string, Action> export = (file, call) =>
+                {
+                    v.ProgressMessage = "";
+                    Host.SaveAs(Path.Combine(Dir, file));
+                    call();
+                    Host.Pump(() => v.ProgressMessage == "Exporting Done.");
+                };
+                export("whole.vtk", v.WholeViewport_VtkExport);
+                AssertVtk("whole.vtk");
+                export("whole.dat", v.WholeViewport_ProStarExport);
+                AssertProStar("whole");
+
+                export("whole.msh", v.WholeViewport_FluentExport);
+                var fluent = Lines("whole.msh");
+                Assert.Equal(new[] { "(10 (0 1 4B 0 3))", "(12 (0 1 28 0 4))", "(13 (0 1 94 0 4))" }, fluent.Skip(2).Take(3));
+                Assert.Contains("(13 (2 1 5C 2 4)", fluent);
+                Assert.Contains("(13 (4 5D 94 3 4)", fluent);
+
+                export("whole.stl", v.WholeViewport_StlSurfaceExport);
+                Assert.Equal(112, Lines("whole.stl").Count(l => l.Trim().StartsWith("facet normal")));
+            });
+        }
+    }
+}
