@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using FantasticMesh.Exporter;
+using Geometry;
 using FantasticMesh.Modeling;
 using FantasticMesh.Modeling.Meshing;
 using FantasticMesh.Modeling.Meshing.Elements;
@@ -94,7 +95,17 @@ namespace FantasticMesh.Tests
                 Assert.Contains("(13 (4 5D 94 3 4)", fluent);
 
                 export("whole.stl", v.WholeViewport_StlSurfaceExport);
-                Assert.Equal(112, Lines("whole.stl").Count(l => l.Trim().StartsWith("facet normal")));
+                var stl = Lines("whole.stl").Select(l => l.Trim()).ToArray();
+                Assert.Equal(112, stl.Count(l => l.StartsWith("facet normal")));
+                // Each facet's corners turn the way of its normal.
+                Func<string, double[]> xyz = l => l.Split(' ').Skip(l.StartsWith("facet") ? 2 : 1).Select(double.Parse).ToArray();
+                for (int i = 0; i < stl.Length; i++)
+                {
+                    if (!stl[i].StartsWith("facet normal")) continue;
+                    double[] n = xyz(stl[i]), a = xyz(stl[i + 2]), b = xyz(stl[i + 3]), c = xyz(stl[i + 4]);
+                    var cross = GeneralVector.Cartesian(b[0] - a[0], b[1] - a[1], b[2] - a[2]).CrossProduct(GeneralVector.Cartesian(c[0] - a[0], c[1] - a[1], c[2] - a[2]));
+                    Assert.True(cross.DotProduct(GeneralVector.Cartesian(n[0], n[1], n[2])) > 0, stl[i]);
+                }
             });
         }
     }

@@ -431,8 +431,8 @@ namespace FantasticMesh.Modeling.Meshing
                     sw.WriteLine($"\tfacet normal {normal.X} {normal.Y} {normal.Z}");
                     sw.WriteLine($"\t\touter loop");
                     sw.WriteLine($"\t\t\tvertex {face.Quadrilateral.TopLeft.X} {face.Quadrilateral.TopLeft.Y} {face.Quadrilateral.TopLeft.Z}");
-                    sw.WriteLine($"\t\t\tvertex {face.Quadrilateral.TopRight.X} {face.Quadrilateral.TopRight.Y} {face.Quadrilateral.TopRight.Z}");
                     sw.WriteLine($"\t\t\tvertex {face.Quadrilateral.BottomRight.X} {face.Quadrilateral.BottomRight.Y} {face.Quadrilateral.BottomRight.Z}");
+                    sw.WriteLine($"\t\t\tvertex {face.Quadrilateral.TopRight.X} {face.Quadrilateral.TopRight.Y} {face.Quadrilateral.TopRight.Z}");
                     sw.WriteLine($"\t\tendloop");
                     sw.WriteLine($"\tendfacet");
 
