@@ -3,6 +3,7 @@ using Geometry;
 using OxyPlot;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -56,9 +57,9 @@ namespace FantasticModeler
                         tmp[0] = tmp[0].Trim().TrimStart('(').TrimEnd(')');
                         tmp[tmp.Length - 1] = tmp[tmp.Length - 1].Trim().TrimStart('(').TrimEnd(')');
                         double x, y;
-                        if (double.TryParse(tmp[0], out x))
+                        if (double.TryParse(tmp[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x))
                         {
-                            if (double.TryParse(tmp[tmp.Length - 1], out y))
+                            if (double.TryParse(tmp[tmp.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
                             {
                                 points.Add(new OxyPlot.DataPoint(x, y));
                             }

@@ -2756,7 +2756,7 @@ namespace FantasticModeler
                 var ss = hg.VisibleFaces;
                 foreach (var q in ss)
                 {
-                    q.BoundaryPatch = this.MainModelingViewport.SelectedBoundaryRegion;
+                    BoundaryPatch.AddCell(this.MainModelingViewport.SelectedBoundaryRegion, q);
                 }
 
                 System.Windows.MessageBox.Show("All Boundary Faces have been set to " + MainModelingViewport.SelectedBoundaryRegion.ToString());

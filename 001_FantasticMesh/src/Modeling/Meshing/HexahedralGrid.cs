@@ -746,7 +746,7 @@ namespace FantasticMesh.Modeling.Meshing
                 {
                     var cell = layer[r];
                     cell.ExportIndex = null;
-                    foreach (var face in cell.AvailableFacesEnumerator)
+                    foreach (var face in cell.FacesEnumerator)
                     {
                         face.ExportIndex = null;
                         face.OwnerCell = null;

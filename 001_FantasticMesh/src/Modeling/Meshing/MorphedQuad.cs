@@ -2403,6 +2403,7 @@ namespace FantasticMesh.Modeling.Meshing
         {
             RevolvedMorphedQuadGrid rg = new RevolvedMorphedQuadGrid(this, axis, angle);
             rg.Calculate(divisions);
+            rg.CalculateCells();
             return rg;
         }
 

@@ -17,6 +17,7 @@ namespace FantasticMesh.Modeling.Meshing
             {
                 var RMQG = new RevolvedMorphedQuadGrid(act, axis, angle);
                 RMQG.Calculate(divisions);
+                RMQG.CalculateCells();
                 Groups.Add(RMQG);
             }
         }
@@ -30,6 +31,7 @@ namespace FantasticMesh.Modeling.Meshing
             {
                 var RMQG = new RevolvedMorphedQuadGrid(act, Axis.X_Axis, angle);
                 RMQG.Calculate(divisions);
+                RMQG.CalculateCells();
                 Groups.Add(RMQG);
             }
         }

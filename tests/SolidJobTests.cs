@@ -1,0 +1,366 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using FantasticMesh.Exporter;
+using FantasticMesh.Modeling;
+using FantasticMesh.Modeling.Meshing;
+using FantasticMesh.Modeling.Meshing.Elements;
+using Geometry;
+using QuantitySystem.Units;
+using SymbolicAlgebra;
+using Xunit;
+
+namespace FantasticMesh.Tests
+{
+    /// <summary>
+    /// The Solid, Legacy, Boundary and mesh panel jobs of the main window, on outlines drawn and
+    /// grouped the way the program does it (see Desk).
+    /// </summary>
+    [Collection("Boundary patches")]
+    public class SolidJobTests
+    {
+        static SpacePoint P(double x, double y, double z = 0) => Desk.P(x, y, z);
+
+        static double Value(string name) => double.Parse(Desk.Xaml(name, "Value"), CultureInfo.InvariantCulture);
+
+        static (double min, double max) Range(HexahedralGrid g, Func<GeneralVector, double> f)
+        {
+            var values = g.GetGridPoints().Select(p => f(p.Center)).ToList();
+            return (Math.Round(values.Min(), 9), Math.Round(values.Max(), 9));
+        }
+
+        [Fact]
+        public void ExtrudeWithTheWindowDefaultsThenAgainAndUndo()
+        {
+            Desk.Run(v =>
+            {
+                var k = Desk.Grouped(v);
+                // ExtrudeButton_Click reads these controls; the height spinner shows Value<mm>.
+                double height = (Unit.ParseQuantity("0<mm>") + Unit.ParseQuantity(Value("ExtrudePositiveHeightSpinner") + "<mm>")).Value;
+                var sm = new SolidModel(k);
+                Desk.Await(() => sm.AddExtrudeOperationAsync(height, (int)Value("ExtrudeSegments"), Angle.FromDegrees(Value("ExtrudeTwistingAngle")),
+                    double.Parse(Desk.Xaml("ExtrudeScalingFactor", "Text")), Value("ExtrudeStretchingSpinner"), false));
+                sm.ConfirmLastOperations();
+                v.ReplaceModel(k, sm);
+                v.SelectedModel = sm;
+                var g = Desk.Counted(sm.GetCompleteGrid());
+                Assert.Equal((240L, 385L, 844L, 596L), (g.CellsCount, g.NodesCount, g.FacesCount, g.InternalFacesCount));
+                Assert.Equal((0.0, 10.0), Range(g, p => p.Z));
+                Assert.Equal((0.0, 20.0), Range(g, p => p.X));
+
+                Desk.Await(() => sm.AddExtrudeOperationAsync(5, 2, 0, 0, 0, false));
+                sm.ConfirmLastOperations();
+                Assert.Equal(288, Desk.Counted(sm.GetCompleteGrid()).CellsCount);
+                Assert.Equal((0.0, 15.0), Range(sm.GetCompleteGrid(), p => p.Z));
+                Assert.True(sm.RemoveLastOperation());
+                Assert.False(sm.RemoveLastOperation());
+                Assert.Same(k, sm.SubModels.Single());
+            });
+        }
+
+        [Fact]
+        public void MeshIsCountedAfreshAfterAFurtherOperation()
+        {
+            Desk.Run(v =>
+            {
+                var sm = new SolidModel(Desk.Grouped(v));
+                sm.AddExtrudeOperation(10, 10);
+                sm.ConfirmLastOperations();
+                Desk.Counted(sm.GetCompleteGrid());
+                sm.AddExtrudeOperation(5, 2);
+                sm.ConfirmLastOperations();
+                var g = Desk.Counted(sm.GetCompleteGrid());
+                Assert.Equal((288L, 1008L, 720L), (g.CellsCount, g.FacesCount, g.InternalFacesCount));
+            });
+        }
+
+        [Theory]
+        [InlineData("360<deg>", 700L, 480L)]
+        [InlineData("90<deg>", 735L, 480L)]
+        public void RevolveAboutAnAxisPickedFromTheList(string angleText, long nodes, long cells)
+        {
+            Desk.Run(v =>
+            {
+                var k = Desk.Grouped(v);
+                var axis = Axis.LineAxis(v.AvailableAxes.Single(a => a?.Name == "X Axis").Line);
+                double angle = (Unit.ParseQuantity("0<rad>") + Unit.ParseQuantity(angleText)).Value;
+                var sm = new SolidModel(k);
+                Desk.Await(() => sm.AddRevolveOperationAsync(axis, angle, (int)Value("RevolveSegmentsSpinner"), Angle.FromDegrees(Value("RevolveTwistingAngle")),
+                    double.Parse(Desk.Xaml("RevolveScalingFactor", "Text")), Value("RevolveStretchingSpinner"), false));
+                sm.ConfirmLastOperations();
+                v.ReplaceModel(k, sm);
+                var g = Desk.Counted(sm.GetCompleteGrid());
+                Assert.Equal((nodes, cells), (g.NodesCount, g.CellsCount));
+                Assert.Equal((1.0, 11.0), Range(g, p => Math.Sqrt(p.Y * p.Y + p.Z * p.Z)));
+                Assert.Equal((0.0, 20.0), Range(g, p => p.X));
+            });
+        }
+
+        [Fact]
+        public void ProfileAndEquationExtrudeShapeTheTop()
+        {
+            Desk.Run(v =>
+            {
+                v.BaseGridPlane = ProjectionGridLocation.X_Z;
+                var profile = Desk.Begin(v, new SpaceBezierCurve(P(0, 0, 5), P(7, 0, 5), P(13, 0, 5), P(20, 0, 5)));
+                Desk.End(v, profile);
+                v.BaseGridPlane = ProjectionGridLocation.X_Y;
+                var k = Desk.Grouped(v);
+                var sm = new SolidModel(k);
+                sm.AddProfileExtrudeOperation(v.AvailableProfiles.Single(), 10, false);
+                sm.ConfirmLastOperations();
+                var g = Desk.Counted(sm.GetCompleteGrid());
+                Assert.Equal(240, g.CellsCount);
+                Assert.Equal((0.0, 5.0), Range(g, p => p.Z));
+
+                var sq = new SolidModel(Desk.Grouped(v, 20));
+                sq.AddEquationExtrudeOperation(SymbolicVariable.Parse("2*r"), 10);
+                sq.ConfirmLastOperations();
+                // The top rises to z = 2 r, r measured from the outline's centroid (10, 25).
+                var top = sq.GetCompleteGrid().GetGridPoints().GroupBy(p => (Math.Round(p.Center.X, 6), Math.Round(p.Center.Y, 6))).Select(c => c.OrderBy(p => p.Center.Z).Last()).ToList();
+                Assert.Equal(35, top.Count);
+                Assert.All(top, p => Assert.Equal(2 * (GeneralVector.Cartesian(p.Center.X, p.Center.Y, 0) - GeneralVector.Cartesian(10, 25, 0)).Length, p.Center.Z, 6));
+            });
+        }
+
+        [Fact]
+        public void LegacyRevolveExtrudeAnd3DGrid()
+        {
+            Desk.Run(v =>
+            {
+                var k = Desk.Grouped(v);
+                var rvm = new RevolvedModel(k, Axis.LineAxis(v.AvailableAxes[1].Line), Math.PI, Angle.FromDegrees(0), 4);
+                Desk.Await(() => rvm.ApplyRevolveAsync());
+                v.AddModel(rvm, true);
+                Desk.Near(0, -1, 0, ((SpaceLineStrips)rvm.TargetSurface)[0].Center, 9);
+                Desk.Near(0, 1, 0, rvm.GetSurfaceQuad(0, 0).TopLeft, 9);
+                var mesh = new RevolvedMesh(rvm);
+                v.AddModel(mesh, true);
+                mesh.OpenGLRender();
+                var em = new ExtrudedModel(k, 10, Angle.FromDegrees(0), 10);
+                v.AddModel(em, true);
+                Assert.Equal(10, em.ExtrusionLength);
+                Desk.MouseMoved(v);
+                Desk.Near(10, 6, 10, ((Model)em.TargetSurface).Center, 9);
+                em.OpenGLRender();
+            });
+        }
+
+        [Fact]
+        public void AxisymmetricRevolveAndItsError()
+        {
+            Desk.Run(v =>
+            {
+                var k = Desk.Grouped(v, 0);
+                Assert.True(((MorphedQuadGroup)k.AttachedGrid).CheckAxisymmetricValidity());
+                var rvm = new RevolvedModel(k, Axis.X_Axis, Angle.Half_Pi, (Angle)0.0, 4) { AxisymmetricLowerPercentage = Value("AxisymmetricLowerPartPercentage") / 100 };
+                Desk.Await(() => rvm.ApplyAxisymmetricRevolveAsync());
+                v.AddModel(rvm, true);
+                var g = Desk.Counted((HexahedralGrid)rvm.AttachedGrid);
+                Assert.IsType<AxisymmetricMorphedQuadGroup>(g);
+                Assert.Equal((161L, 90L), (g.NodesCount, g.CellsCount));
+
+                var off = Desk.TwoCells(v, 30);
+                Assert.Throws<ModelingException>(() => new AxisymmetricMorphedQuadGrid(off.left, 0.6));
+            });
+        }
+
+        [Fact]
+        public void QuadCellGridsAndTheirExtrusionAndRevolve()
+        {
+            Desk.Run(v =>
+            {
+                // QuadCellGridButton_Click with a circle then a square selected.
+                var circle = Desk.Circle(v, 0, 0, 5);
+                var square = Desk.Strip(v, true, P(-10, 10), P(10, 10), P(10, -10), P(-10, -10));
+                var trans = new TransversalMorphedQuads(10);
+                var cell = circle.GetQuadCell();
+                trans.AddCell(cell.GetSmallerRectangularQuadCell(0.6));
+                trans.AddCell(cell, 4);
+                trans.AddCell(square.GetQuadCell());
+                trans.MakeGrid();
+                v.AddModel(trans, true);
+                trans.OpenGLRender();
+                Assert.Equal(660, trans.GetQuadrilateralCells().Length);
+                var em = new ExtrudedTransversalMorphedQuads(trans, Value("ExtrudedGridHeight"), (int)Value("ExtrudedGridPartitions"));
+                em.MakeGrid();
+                v.AddModel(em, true);
+                em.OpenGLRender();
+
+                // The single selection asks the revolved model for a uniform mesh.
+                var rvm = new RevolvedModel(Desk.Strip(v, false, P(0, 2), P(5, 3), P(10, 2)), Axis.X_Axis, Math.PI, 0, 4);
+                rvm.ApplyRevolve();
+                var polar = (RevolvedTransversalMorphedQuads)rvm.UniformMesh(4);
+                Assert.True(Desk.Counted(polar).CellsCount > 0);
+                v.AddModel(new RevolvedTransversalMorphedQuads((I1DTopology)rvm.SourceSurface, 4), true);
+            });
+        }
+
+        [Fact]
+        public void RevolveMeshAndPartialRevolveGiveCells()
+        {
+            Desk.Run(v =>
+            {
+                var (_, a, _) = Desk.TwoCells(v, 20);
+                var rv = a.RevolveAround_X(Value("OrdinaryMeshRevolveAngleSpinner") * Math.PI / 180, (int)Value("OrdinaryMeshRevolveSegmentSpinner"));
+                v.AddModel(rv, true);
+                rv.OpenGLRender();
+                Assert.Equal(120, Desk.Counted(rv).CellsCount);
+                Assert.Equal((20.0, 30.0), Range(rv, p => Math.Sqrt(p.Y * p.Y + p.Z * p.Z)));
+
+                var group = new MorphedQuadGroup();
+                var (_, left, right) = Desk.TwoCells(v, 40);
+                group.AddCell(left);
+                group.AddCell(right);
+                var rg = new RevolvedGroup2DGrid(group, Math.PI / 2, 3);
+                v.AddModel(rg, true);
+                rg.OpenGLRender();
+
+                var ax = new AxisymmetricMorphedQuadGrid(Desk.TwoCells(v, 0).left, 0.6);
+                ax.Calculate();
+                v.AddModel(ax, true);
+                Assert.Equal(0, Range(ax, p => Math.Sqrt(p.Y * p.Y + p.Z * p.Z)).min);
+                Assert.Equal(45, Desk.Counted(ax).CellsCount);
+            });
+        }
+
+        [Fact]
+        public void ClonesMoveAndTurnCopies()
+        {
+            Desk.Run(v =>
+            {
+                var k = Desk.Strip(v, true, P(0, 1), P(20, 1), P(20, 11), P(0, 11));
+                IMovableBody body = k;
+                double twist = Angle.FromDegrees(90) / 4, step = 10.0 / 4;
+                for (int i = 1; i <= 4; i++)
+                {
+                    var copy = body.Copy();
+                    copy.MoveAlongNormal(step * i);
+                    copy.Twist(twist * i);
+                    v.AddModel((Model)copy, true);
+                }
+                var last = (SpaceLineStrips)v.Models.Last();
+                Desk.Near(10, 6, 10, last.Center, 9);
+                Desk.Near(15, -4, 10, last[0].Center, 9);
+                var turned = body.Copy();
+                turned.RotateAround(Axis.LineAxis(v.AvailableAxes[1].Line), Math.PI / 2);
+                Desk.Near(0, 0, 1, ((SpaceLineStrips)turned)[0].Center, 9);
+                Desk.Near(0, 1, 0, k[0].Center, 9);
+            });
+        }
+
+        [Fact]
+        public void LegacyCylindersStringAndTwoDGrids()
+        {
+            Desk.Run(v =>
+            {
+                var mm = Unit.ParseQuantity("0<mm>");
+                foreach (var (i, o) in new[] { ("30<mm>", "4<cm>"), ("10<mm>", "20<mm>") })
+                    v.AddModel(new HollowCylinder((mm + Unit.ParseQuantity(i)).Value, (mm + Unit.ParseQuantity(o)).Value, (mm + Unit.ParseQuantity("50<mm>")).Value), true);
+                var cylinders = v.Models.OfType<HollowCylinder>().ToList();
+                var fm = new FirstMesh(cylinders[0], cylinders[1], 5) { HeightSegments = 10, AngleSegments = 10 };
+                fm.Angle = (QuantitySystem.Quantities.DimensionlessQuantities.Angle<double>)Unit.ParseQuantity("90<deg>");
+                v.AddModel(fm, true);
+                fm.OpenGLRender();
+                Assert.Equal((20.0, 30.0), (fm.InitialRadius, fm.FinalRadius));
+                Assert.Equal("Hollow Cylinder (r1=10<mm!>, r2=20<mm!>, h=50<mm>)", fm.FirstHW.Name);
+
+                var curve = new SpaceBezierCurve(P(0, 0), P(5, 5), P(10, 5), P(15, 0));
+                v.AddModel(curve, true);
+                var s = new StringManifold(curve, (mm + Unit.ParseQuantity("1<mm>")).Value);
+                v.AddModel(s, true);
+                s.OpenGLRender();
+                var other = new SpaceBezierCurve(P(0, 10), P(5, 12), P(10, 12), P(15, 12));
+                var two = new TwoDGrid(curve, other);
+                var one = new TwoDGrid(curve);
+                v.AddModel(two, true);
+                v.AddModel(one, true);
+                two.OpenGLRender();
+                one.OpenGLRender();
+                Desk.Near(15, 0, 0, ((SpaceLine)one.FirstCurve).LastPoint);
+            });
+        }
+
+        [Fact]
+        public void BoundaryRegionsNativeSolidAndMeshPanelExports()
+        {
+            Desk.Run(v =>
+            {
+                var k = Desk.Grouped(v);
+                var sm = new SolidModel(k);
+                sm.AddExtrudeOperation(10, 4);
+                sm.ConfirmLastOperations();
+                v.ReplaceModel(k, sm);
+                v.SelectedModel = sm;
+
+                // The twelve region toggles each list their kind's regions, the default first.
+                Assert.Equal(12, BoundaryPatch.DefaultBoundaryPatches.Distinct().Count());
+                Assert.All(BoundaryPatch.DefaultBoundaryPatches, d => Assert.Same(d, d.SubPatches.First()));
+                // Add Region under Wall, then Assign To All, Delete Boundary Regions, and a region by hand.
+                v.SelectedBoundaryRegion = WallPatch.Default;
+                var side = v.SelectedBoundaryRegion.AddRegion();
+                side.PatchName = "side";
+                v.SelectedBoundaryRegion = side;
+                Assert.Contains(side, WallPatch.Default.SubPatches);
+                var grid = sm.GetCompleteGrid();
+                BoundaryPatch.RemoveAllCells();
+                foreach (var q in grid.VisibleFaces) BoundaryPatch.AddCell(v.SelectedBoundaryRegion, q);
+                Assert.Equal(128, side.Count);
+                BoundaryPatch.RemoveAllCells();
+                Assert.All(grid.VisibleFaces, f => Assert.Same(GenericPatch.Default, f.BoundaryPatch));
+                foreach (var q in grid.VisibleFaces.Where(f => f.Points.All(p => Math.Abs(p.Center.Z) < 1e-9)))
+                    BoundaryPatch.AddCell(InletPatch.Default, q);
+
+                var native = v.AssemblViewportSolidsIntoNativeSolid();
+                v.AddModel(native, true);
+                Assert.Equal(96, Desk.Counted(native).CellsCount);
+
+                var dir = Path.Combine(Path.GetTempPath(), "MainWindowJobs");
+                Directory.CreateDirectory(dir);
+                var g = Desk.Counted(grid);
+                new VtkExporter(g).Export(Path.Combine(dir, "m.vtk"));
+                new ProstarExporter(g).Export(Path.Combine(dir, "m"));
+                new FluentExporter(g).Export(Path.Combine(dir, "m.msh"));
+                var vtk = File.ReadAllText(Path.Combine(dir, "m.vtk"));
+                Assert.Contains("POINTS 175 ", vtk);
+                Assert.Contains("CELLS 96 864", vtk);
+                Assert.Equal(96, File.ReadAllLines(Path.Combine(dir, "m14.dat")).Length);
+                Assert.Equal(175, File.ReadAllLines(Path.Combine(dir, "m15.dat")).Length);
+                Assert.Equal(24, File.ReadAllLines(Path.Combine(dir, "m23.dat")).Count(l => l.TrimEnd().EndsWith("Inlet")));
+                Assert.StartsWith("(0 \"Fantastic Mesh to Fluent Mesh File\")", File.ReadAllText(Path.Combine(dir, "m.msh")));
+                BoundaryPatch.RemoveAllCells();
+            });
+        }
+
+        [Fact]
+        public void TreeUndoAndRemove()
+        {
+            Desk.Run(v =>
+            {
+                var k = Desk.Grouped(v);
+                var sm = new SolidModel(k);
+                sm.AddExtrudeOperation(10, 4);
+                sm.ConfirmLastOperations();
+                v.ReplaceModel(k, sm);
+                // ModelUndoButton_Clicked on the solid's row: its only operation goes, the outline comes back.
+                Assert.True(sm.CanUndo);
+                if (!sm.RemoveLastOperation())
+                {
+                    v.ReplaceModel(sm, sm.SubModels[0]);
+                    v.RemoveModel(sm);
+                    Model.RemoveHeapModel(sm);
+                }
+                Assert.Equal(new[] { typeof(SpaceLineStrips), typeof(SpaceLine) }, v.Models.Select(m => m.GetType()));
+                Assert.Same(k, v.Models[0]);
+                // ModelRemoveButton_Clicked on the line's row; a line cannot undo, so Undo removes it too.
+                var line = (SpaceLine)v.Models[1];
+                Assert.False(line.CanUndo);
+                v.RemoveModel(line);
+                Model.RemoveHeapModel(line);
+                Assert.Same(k, v.Models.Single());
+                Assert.Equal(4, v.AvailableAxes.Count);
+            });
+        }
+    }
+}
