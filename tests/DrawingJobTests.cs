@@ -31,24 +31,11 @@ namespace FantasticMesh.Tests
 
         public static void Run(Action<ModelingViewport> body)
         {
-            ExceptionDispatchInfo error = null;
-            var thread = new Thread(() =>
+            Host.Run(v =>
             {
-                using (var form = new Form { ClientSize = new Size(400, 300) })
-                {
-                    var v = new ModelingViewport { Dock = DockStyle.Fill };
-                    form.Controls.Add(v);
-                    form.Show();
-                    Application.DoEvents();
-                    v.Controls.OfType<GLControl>().Single().MakeCurrent();
-                    try { body(v); }
-                    catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
-                }
+                v.Controls.OfType<GLControl>().Single().MakeCurrent();
+                body(v);
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
-            error?.Throw();
         }
 
         public static SpacePoint P(double x, double y, double z = 0) => new SpacePoint(GeneralVector.Cartesian(x, y, z));
@@ -560,7 +547,7 @@ namespace FantasticMesh.Tests
                 v.DisplayPlaneImage = true;
                 v.ResetCamera();
                 v.Controls.OfType<GLControl>().Single().Refresh();
-                using (var shot = v.GrabScreenshot()) Assert.Equal(new Size(400, 300), shot.Size);
+                using (var shot = v.GrabScreenshot()) Assert.Equal(new Size(800, 600), shot.Size);
             });
         }
 
