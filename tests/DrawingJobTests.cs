@@ -146,6 +146,19 @@ namespace FantasticMesh.Tests
         }
 
         /// <summary>
+        /// The Extrude button on a gridded outline: 10 high in 4 segments, the solid in its place.
+        /// </summary>
+        public static SolidModel Extruded(ModelingViewport v, out SpaceLineStrips outline)
+        {
+            outline = Grouped(v);
+            var sm = new SolidModel(outline);
+            sm.AddExtrudeOperation(10, 4);
+            sm.ConfirmLastOperations();
+            v.ReplaceModel(outline, sm);
+            return sm;
+        }
+
+        /// <summary>
         /// An awaited handler call; the thread keeps pumping until it is done. Mono's form context
         /// sends continuations to the first thread that made one, so the call is made without it.
         /// </summary>
@@ -505,11 +518,7 @@ namespace FantasticMesh.Tests
         {
             Desk.Run(v =>
             {
-                var k = Desk.Grouped(v);
-                var sm = new SolidModel(k);
-                sm.AddExtrudeOperation(10, 4);
-                sm.ConfirmLastOperations();
-                v.ReplaceModel(k, sm);
+                var sm = Desk.Extruded(v, out _);
                 var points = sm.GetCompleteGrid().GetGridPoints();
                 SpacePoint At(double x, double z) => points.Single(p => (p.Center - GeneralVector.Cartesian(x, 1, z)).Length < 1e-9);
                 var up = SpaceLineStrips.GetLineStripBetween2EdgePoints(At(0, 0), At(0, 10));

@@ -287,11 +287,7 @@ namespace FantasticMesh.Tests
         {
             Desk.Run(v =>
             {
-                var k = Desk.Grouped(v);
-                var sm = new SolidModel(k);
-                sm.AddExtrudeOperation(10, 4);
-                sm.ConfirmLastOperations();
-                v.ReplaceModel(k, sm);
+                var sm = Desk.Extruded(v, out _);
                 v.SelectedModel = sm;
 
                 // The twelve region toggles each list their kind's regions, the default first.
@@ -338,11 +334,7 @@ namespace FantasticMesh.Tests
         {
             Desk.Run(v =>
             {
-                var k = Desk.Grouped(v);
-                var sm = new SolidModel(k);
-                sm.AddExtrudeOperation(10, 4);
-                sm.ConfirmLastOperations();
-                v.ReplaceModel(k, sm);
+                var sm = Desk.Extruded(v, out SpaceLineStrips k);
                 // ModelUndoButton_Clicked on the solid's row: its only operation goes, the outline comes back.
                 Assert.True(sm.CanUndo);
                 if (!sm.RemoveLastOperation())

@@ -131,24 +131,29 @@ namespace FantasticMesh.Modeling.Meshing
             return qcel.ToArray();
         }
 
+        private QuadrilateralGrid Grid()
+        {
+            return new QuadrilateralGrid(GetQuadrilateralCells());
+        }
+
         public SpacePoint[] GetGridPoints()
         {
-            return new QuadrilateralGrid(GetQuadrilateralCells()).GetGridPoints();
+            return Grid().GetGridPoints();
         }
 
         public NodeInformation[] NodesInformation()
         {
-            return new QuadrilateralGrid(GetQuadrilateralCells()).NodesInformation();
+            return Grid().NodesInformation();
         }
 
         public FaceInformation[] FacesInformation()
         {
-            return new QuadrilateralGrid(GetQuadrilateralCells()).FacesInformation();
+            return Grid().FacesInformation();
         }
 
         public SpacePoint[] GetOuterPoints()
         {
-            return new QuadrilateralGrid(GetQuadrilateralCells()).GetOuterPoints();
+            return Grid().GetOuterPoints();
         }
     }
 }
