@@ -85,8 +85,8 @@ namespace FantasticMesh.Tests
                 };
                 export("whole.vtk", v.WholeViewport_VtkExport);
                 AssertVtk("whole.vtk");
-                export("whole.dat", v.WholeViewport_ProStarExport);
-                AssertProStar("whole");
+                export("grid.dat", v.WholeViewport_ProStarExport);
+                AssertProStar("grid");
 
                 export("whole.msh", v.WholeViewport_FluentExport);
                 var fluent = Lines("whole.msh");

@@ -96,6 +96,26 @@ namespace FantasticMesh.Tests
         }
 
         /// <summary>
+        /// The Fields tab: the selected property's name, its internal value typed in the text box,
+        /// and the preview, which follows the value.
+        /// </summary>
+        [Fact]
+        public void TypingTheInternalValueChangesTheFieldText()
+        {
+            FoamMesh fm = CaseEditingP(out FieldProperty p, out FieldProperty u, out _);
+            fm.CurrentFieldProperty = u;
+            Assert.Equal("U", fm.CurrentFieldPropertyName);
+            var changed = new List<string>();
+            fm.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            fm.InternalField.FieldValue = "1 0 0";
+            Assert.Equal(new[] { "CurrentFieldExportText" }, changed);
+            Assert.Contains("internalField   uniform (1 0 0);", fm.CurrentFieldExportText);
+            fm.CurrentFieldProperty = p;
+            Assert.Equal("0", fm.InternalField.FieldValue);
+        }
+
+        /// <summary>
         /// New Sub Folder, Rename and Delete in the dictionary tree, on a nested folder of the
         /// solution dictionary: each changes the written text and tells the root, whose preview
         /// the editor shows.

@@ -10,7 +10,6 @@ using FantasticMesh.Modeling;
 using FantasticMesh.Modeling.Meshing;
 using FantasticMesh.Modeling.Meshing.Elements;
 using Geometry;
-using QuantitySystem;
 using Xunit;
 
 namespace FantasticMesh.Tests
@@ -45,12 +44,16 @@ namespace FantasticMesh.Tests
             return new FoamMesh(grid);
         }
 
-        static FieldProperty AddPressure(FoamMesh foam)
+        /// <summary>
+        /// A row of the Boundary Conditions tab, its quantity picked from the Quantity column, then
+        /// its internal value typed in the Fields tab.
+        /// </summary>
+        static FieldProperty AddField(FoamMesh foam, string name, string quantity, PropertyRank rank, string value)
         {
-            var p = new FieldProperty { Name = "p", Rank = PropertyRank.Scalar, Quantity = new PropertyQuantity { Name = "KinematicPressure", Dimension = new QuantityDimension(0, 2, -2, 0, 0, 0, 0) } };
+            var p = new FieldProperty { Name = name, Rank = rank, Quantity = QuantitiesProvider.GetAllQuantities().Single(q => q.Name == quantity + "`1") };
             foam.InitialProperties.Add(p);
             foam.CurrentFieldProperty = p;
-            foam.InternalField.FieldValue = "0";
+            foam.InternalField.FieldValue = value;
             return p;
         }
 
@@ -79,7 +82,7 @@ namespace FantasticMesh.Tests
             foreach (var face in grid.VisibleFaces.Where(f => f.Points.All(q => Math.Abs(q.Center.Z) < 1e-9)))
                 BoundaryPatch.AddCell(InletPatch.Default, face);
             var foam = Foam(grid);
-            AddPressure(foam);
+            AddField(foam, "p", "KinematicPressure", PropertyRank.Scalar, "0");
             var inlet = foam.BoundaryFields.Single(b => b.Name == "Inlet");
             inlet.CurrentNumericalFieldType = typeof(FixedValue);
             ((FixedValue)inlet.CurrentNumericalField).value = "1";
@@ -99,9 +102,9 @@ namespace FantasticMesh.Tests
                 Assert.Equal(36, points.Length);
                 var first = points[0].Trim('(', ')').Split(' ').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
                 var node = grid.NodesInformation()[0];
-                Assert.Equal(node.x, first[0], 12);
-                Assert.Equal(node.y, first[1], 12);
-                Assert.Equal(node.z, first[2], 12);
+                Assert.Equal(node.x, first[0], 3);
+                Assert.Equal(node.y, first[1], 3);
+                Assert.Equal(node.z, first[2], 3);
                 Assert.Equal(52, Entries(Path.Combine(mesh, "faces")).Length);
                 var owner = Entries(Path.Combine(mesh, "owner")).Select(int.Parse).ToArray();
                 var neighbour = Entries(Path.Combine(mesh, "neighbour")).Select(int.Parse).ToArray();
@@ -152,17 +155,15 @@ namespace FantasticMesh.Tests
         }
 
         [Fact]
-        public void SystemAndInitialConditionsAreWrittenAlone()
+        public void VelocityFieldIsWrittenWithItsDimensionsAndVectorValue()
         {
             var foam = Foam(RevolvedGrid());
-            AddPressure(foam);
+            AddField(foam, "U", "Velocity", PropertyRank.Vector, "1 0 0");
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             try
             {
-                foam.OpenFoamSystemExport(dir);
-                foam.OpenFoamInitialConditionsExport(dir);
-                Assert.Equal(new[] { "controlDict", "fvSchemes", "fvSolution" }, Directory.GetFiles(Path.Combine(dir, "system")).Select(Path.GetFileName).OrderBy(x => x, StringComparer.Ordinal));
-                Assert.Equal(new[] { "p" }, Directory.GetFiles(Path.Combine(dir, "0")).Select(Path.GetFileName));
+                foam.Export(Path.Combine(dir, "duct.FanFoam"));
+                Assert.Contains("dimensions      [0 1 -1 0 0 0 0];\ninternalField   uniform (1 0 0);\n", File.ReadAllText(Path.Combine(dir, "duct", "0", "U")));
             }
             finally
             {

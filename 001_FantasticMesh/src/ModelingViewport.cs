@@ -2601,10 +2601,9 @@ namespace FantasticMesh
                     Task.Run(() =>
                     {
                         var exporter = new Exporter.ProstarExporter(NativeViewportGrid);
-                        // Trim strips any run of the characters '.', 'd', 'a', 't' from both ends,
-                        // so "mesh.dat" becomes "mesh". The exporter gets a name without the
-                        // extension.
-                        exporter.Export(ExportFileDialog.FileName.Trim(new char[] { '.', 'd', 'a', 't' }));
+                        // The exporter removes the ".dat" extension itself, so "mesh.dat" writes
+                        // mesh14.dat, mesh15.dat and mesh23.dat.
+                        exporter.Export(ExportFileDialog.FileName);
                     }).ContinueWith((tsk) =>
                     {
                         ProgressValue = 100;

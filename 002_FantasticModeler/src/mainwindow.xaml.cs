@@ -1195,14 +1195,14 @@ namespace FantasticModeler
 
         private void HollowCylinderButton_Click(object sender, RoutedEventArgs e)
         {
-            // Each text holds a quantity such as "10<mm>". Adding it to 0<mm> gives the value the
-            // cylinder receives.
+            // Each text holds a quantity such as "10<mm>". Adding it to 0<mm> gives the value in mm;
+            // the cylinder takes radii, half of each diameter.
             QuantitySystem.Quantities.BaseQuantities.AnyQuantity<double> q1 = QuantitySystem.Units.Unit.ParseQuantity("0<mm>");
             QuantitySystem.Quantities.BaseQuantities.AnyQuantity<double> innerD = q1 + QuantitySystem.Units.Unit.ParseQuantity(this.InnerDiameterTextBox.Text);
             QuantitySystem.Quantities.BaseQuantities.AnyQuantity<double> outerD = q1 + QuantitySystem.Units.Unit.ParseQuantity(this.OuterDiameterTextBox.Text);
             QuantitySystem.Quantities.BaseQuantities.AnyQuantity<double> height = q1 + QuantitySystem.Units.Unit.ParseQuantity(this.HeightTextBox.Text);
 
-            HollowCylinder cylinder = new HollowCylinder(innerD.Value, outerD.Value, height.Value);
+            HollowCylinder cylinder = new HollowCylinder(innerD.Value / 2, outerD.Value / 2, height.Value);
             this.MainModelingViewport.AddModel(cylinder, true);
             this.MainModelingViewport.Invalidate(true);
         }

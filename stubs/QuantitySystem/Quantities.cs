@@ -19,7 +19,7 @@ namespace QuantitySystem.Quantities.BaseQuantities
 
         public T Value { get; internal set; }
 
-        public Unit Unit { get; internal set; }
+        internal Unit Unit { get; set; }
 
         public QuantityDimension Dimension => Unit.Dimension;
 
@@ -77,6 +77,13 @@ namespace QuantitySystem.Quantities.BaseQuantities
         }
     }
 
+    public class Temperature<T> : AnyQuantity<T>
+    {
+        internal Temperature()
+        {
+        }
+    }
+
     /// <summary>
     /// A length measured from an axis, such as a radius; its units end in "!" ("mm!").
     /// </summary>
@@ -95,6 +102,49 @@ namespace QuantitySystem.Quantities.DimensionlessQuantities
     public class Angle<T> : AnyQuantity<T>
     {
         internal Angle()
+        {
+        }
+    }
+}
+
+namespace QuantitySystem.Quantities
+{
+    using QuantitySystem.Quantities.BaseQuantities;
+
+    public class Velocity<T> : AnyQuantity<T>
+    {
+        internal Velocity()
+        {
+        }
+    }
+
+    public class Pressure<T> : AnyQuantity<T>
+    {
+        internal Pressure()
+        {
+        }
+    }
+
+    /// <summary>
+    /// A pressure divided by the density, as incompressible solvers take p.
+    /// </summary>
+    public class KinematicPressure<T> : AnyQuantity<T>
+    {
+        internal KinematicPressure()
+        {
+        }
+    }
+
+    public class KinematicViscosity<T> : AnyQuantity<T>
+    {
+        internal KinematicViscosity()
+        {
+        }
+    }
+
+    public class Density<T> : AnyQuantity<T>
+    {
+        internal Density()
         {
         }
     }

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using QuantitySystem.Quantities;
 using QuantitySystem.Quantities.BaseQuantities;
 using QuantitySystem.Quantities.DimensionlessQuantities;
 
@@ -34,7 +35,7 @@ namespace QuantitySystem
         // Order: M, L, T, I, Θ, N, J, then plane angle.
         private readonly int[] _Exponents;
 
-        public QuantityDimension(int mass, int length, int time, int electricCurrent, int temperature, int amountOfSubstance, int luminousIntensity)
+        private QuantityDimension(int mass, int length, int time, int electricCurrent, int temperature, int amountOfSubstance, int luminousIntensity)
             : this(mass, length, time, electricCurrent, temperature, amountOfSubstance, luminousIntensity, 0)
         {
         }
@@ -65,10 +66,16 @@ namespace QuantitySystem
             { typeof(Length<>), OfLength },
             { typeof(PolarLength<>), OfLength },
             { typeof(Angle<>), OfPlaneAngle },
+            { typeof(Velocity<>), new QuantityDimension(0, 1, -1, 0, 0, 0, 0) },
+            { typeof(Pressure<>), new QuantityDimension(1, -1, -2, 0, 0, 0, 0) },
+            { typeof(KinematicPressure<>), new QuantityDimension(0, 2, -2, 0, 0, 0, 0) },
+            { typeof(KinematicViscosity<>), new QuantityDimension(0, 2, -1, 0, 0, 0, 0) },
+            { typeof(Density<>), new QuantityDimension(1, -3, 0, 0, 0, 0, 0) },
+            { typeof(Temperature<>), new QuantityDimension(0, 0, 0, 0, 1, 0, 0) },
         };
 
         /// <summary>
-        /// The generic quantity types (Length`1, PolarLength`1, Angle`1), as open generic types.
+        /// The generic quantity types (Length`1, Velocity`1, Angle`1…), as open generic types.
         /// </summary>
         public static IEnumerable<Type> AllQuantitiesTypes => QuantityTypes.Keys;
 
