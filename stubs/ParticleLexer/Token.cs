@@ -20,7 +20,7 @@ namespace ParticleLexer
 
         public Token this[int index] => _Children[index];
 
-        public bool IsSpace => TokenValue.Length > 0 && TokenValue.Trim().Length == 0;
+        private bool IsSpace => TokenValue.Length > 0 && TokenValue.Trim().Length == 0;
 
         public static Token ParseText(string text)
         {

@@ -1,6 +1,5 @@
 // Stand-in for the outside quantity scripting library, written from this project's callers:
 // a console that evaluates typed quantity text, an evaluator scope, and the scalar it returns.
-using System.Collections.Generic;
 using QuantitySystem.Quantities.BaseQuantities;
 using QuantitySystem.Units;
 
@@ -45,11 +44,11 @@ namespace Qs.Runtime
     /// </summary>
     public class QsScope
     {
-        private readonly Dictionary<string, object> _Storages = new Dictionary<string, object>();
-
+        /// <summary>
+        /// Nothing here reads a scope's storages, so they are not kept.
+        /// </summary>
         public void RegisterScopeStorage(string name, object storage)
         {
-            _Storages[name] = storage;
         }
     }
 

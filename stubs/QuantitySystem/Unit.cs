@@ -45,16 +45,16 @@ namespace QuantitySystem.Units
             IsPolar = isPolar;
         }
 
-        public string Symbol { get; }
+        internal string Symbol { get; }
 
         /// <summary>
         /// A value in this unit times Factor is the value in the coherent SI unit.
         /// </summary>
-        public double Factor { get; }
+        internal double Factor { get; }
 
         public QuantityDimension Dimension { get; }
 
-        public bool IsPolar { get; }
+        private bool IsPolar { get; }
 
         /// <summary>
         /// Reads a unit symbol such as "mm", "mm!", "deg" or "ms". Unknown symbols throw.

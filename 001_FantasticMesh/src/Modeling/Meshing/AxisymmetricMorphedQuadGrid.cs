@@ -428,7 +428,10 @@ namespace FantasticMesh.Modeling.Meshing{
 
             public FaceInformation[] FacesInformation() => Grid().FacesInformation();
 
-            public SpacePoint[] GetOuterPoints() => Grid().GetOuterPoints();
+            public SpacePoint[] GetOuterPoints()
+            {
+                throw new NotSupportedException();
+            }
 
             public SpacePoint[] GetGridPoints(){
                 List<SpacePoint> points = new List<SpacePoint>(LowerGridCalculatedLines.Sum(x => x.PointsCount) + UpperGridCalculatedLines.Sum(x => x.PointsCount));

@@ -162,7 +162,10 @@ namespace FantasticMesh.Modeling.Meshing
 
         public Elements.QuadrilateralCellElement[] GetQuadrilateralCells() => VisibleFaces;
 
-        public SpacePoint[] GetOuterPoints() => GetVisiblePoints();
+        public SpacePoint[] GetOuterPoints()
+        {
+            throw new NotSupportedException();
+        }
 
         public SpacePoint[] GetVisiblePoints()
         {
@@ -421,7 +424,7 @@ namespace FantasticMesh.Modeling.Meshing
                 for (int i = 0; i < Faces.Length; i++)
                 {
                     var face = Faces[i];
-                    // Each quadrilateral is written as two triangles, TL-TR-BR and BR-TL-BL, which
+                    // Each quadrilateral is written as two triangles, TL-BR-TR and BR-TL-BL, which
                     // both use the normal of the whole quad. A face that is not planar is
                     // therefore written with one shared normal.
                     var normal = face.Quadrilateral.Normal;

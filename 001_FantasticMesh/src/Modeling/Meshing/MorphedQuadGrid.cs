@@ -1792,7 +1792,7 @@ namespace FantasticMesh.Modeling.Meshing
 
         public SpacePoint[] GetOuterPoints()
         {
-            return GetQuadrilateralGrid().GetOuterPoints();
+            throw new NotSupportedException();
         }
 
         public IEnumerator<Quadrilateral> GetEnumerator()

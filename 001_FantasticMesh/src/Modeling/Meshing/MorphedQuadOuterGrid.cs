@@ -153,7 +153,7 @@ namespace FantasticMesh.Modeling.Meshing
 
         public SpacePoint[] GetOuterPoints()
         {
-            return Grid().GetOuterPoints();
+            throw new System.NotSupportedException();
         }
     }
 }

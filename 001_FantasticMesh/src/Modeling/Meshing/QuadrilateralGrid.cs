@@ -112,25 +112,9 @@ namespace FantasticMesh.Modeling.Meshing
             return this.Cells;
         }
 
-        /// <summary>
-        /// The points on the grid's border: the ends of every cell side that no other cell shares.
-        /// </summary>
         public SpacePoint[] GetOuterPoints()
         {
-            var sides = new Dictionary<Tuple<Guid, Guid>, int>();
-            foreach (var cell in Cells)
-            {
-                var corners = cell.Points.ToArray();
-                for (int i = 0; i < 4; i++)
-                {
-                    var a = corners[i].Id;
-                    var b = corners[(i + 1) % 4].Id;
-                    var side = a.CompareTo(b) < 0 ? Tuple.Create(a, b) : Tuple.Create(b, a);
-                    sides[side] = sides.TryGetValue(side, out int count) ? count + 1 : 1;
-                }
-            }
-            var outer = new HashSet<Guid>(sides.Where(s => s.Value == 1).SelectMany(s => new[] { s.Key.Item1, s.Key.Item2 }));
-            return GetGridPoints().Where(p => outer.Contains(p.Id)).ToArray();
+            throw new NotSupportedException();
         }
     }
 }
