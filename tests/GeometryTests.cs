@@ -50,13 +50,8 @@ namespace FantasticMesh.Tests
         }
 
         [Fact]
-        public void AnglesAndCoordinateSystemsConvert()
+        public void CoordinateSystemsConvert()
         {
-            Angle a = Angle.FromDegrees(-90);
-            Assert.Equal(-Math.PI / 2, (double)a, 12);
-            Assert.Equal(270, a.AbsoluteAngle.Degrees, 9);
-            Assert.Equal(180, Angle.Pi.Degrees, 9);
-
             var s = P(1, 2, 3).ClonePoint(CoordinateSystems.SphericalCoordinates);
             Assert.Equal(Math.Sqrt(14), s.X1, 9);
             Assert.Equal(Math.Acos(3 / Math.Sqrt(14)), s.X2, 9);

@@ -40,26 +40,24 @@ namespace FantasticMesh.Tests
             Host.Run(v =>
             {
                 v.AddModel(Host.P(5, 5, 5));
-                Host.Draw(v, new SpaceLine(Host.P(-50, 0), Host.P(-20, 30)));
-                Host.Draw(v, new SpaceBezierCurve(Host.P(0, 0), Host.P(10, 20), Host.P(20, 20), Host.P(30, 0)));
-                Host.Polygon(v, Host.P(40, 0), Host.P(60, 0), Host.P(60, 20), Host.P(40, 20));
-                var hybrid = new HybridLineCurveStrip();
-                Host.Draw(v, hybrid, () =>
-                {
-                    hybrid.AddPoint(Host.P(0, -40));
-                    hybrid.AddPoint(Host.P(20, -40));
-                    hybrid.AddPoint(Host.P(20, -20));
-                    hybrid.MakePolygon();
-                });
-                var arc = Host.Draw(v, new SpaceArc(Host.P(70, 30), Host.P(90, 30)));
+                Host.End(v, Host.Begin(v, new SpaceLine(Host.P(-50, 0), Host.P(-20, 30))));
+                Host.End(v, Host.Begin(v, new SpaceBezierCurve(Host.P(0, 0), Host.P(10, 20), Host.P(20, 20), Host.P(30, 0))));
+                Host.Strip(v, true, Host.P(40, 0), Host.P(60, 0), Host.P(60, 20), Host.P(40, 20));
+                var hybrid = Host.Begin(v, new HybridLineCurveStrip());
+                hybrid.AddPoint(Host.P(0, -40));
+                hybrid.AddPoint(Host.P(20, -40));
+                hybrid.AddPoint(Host.P(20, -20));
+                hybrid.MakePolygon();
+                Host.End(v, hybrid);
+                var arc = Host.End(v, Host.Begin(v, new SpaceArc(Host.P(70, 30), Host.P(90, 30))));
                 arc.SetMiddlePoint(Host.P(80, 40));
-                var cell = Host.Draw(v, MorphedQuad.MakeRectangularCell(GeneralVector.Cartesian(-80, 60, 0), GeneralVector.Cartesian(-60, 40, 0)));
+                var cell = Host.End(v, Host.Begin(v, MorphedQuad.MakeRectangularCell(GeneralVector.Cartesian(-80, 60, 0), GeneralVector.Cartesian(-60, 40, 0))));
                 cell.MakeGrid(4);
                 var group = new GroupedShapes();
                 group.AddModel(new SpaceLine(Host.P(0, 60), Host.P(10, 70)));
                 group.AddModel(new SpaceBezierCurve(Host.P(10, 70), Host.P(15, 80), Host.P(20, 80), Host.P(30, 70)));
                 v.AddModel(group);
-                var square = Host.Polygon(v, Host.P(-20, 40), Host.P(-10, 40), Host.P(-10, 50), Host.P(-20, 50));
+                var square = Host.Strip(v, true, Host.P(-20, 40), Host.P(-10, 40), Host.P(-10, 50), Host.P(-20, 50));
                 square.MakeGrid(3);
                 Host.Extrude(v, square, 10, 2);
                 var circle = Host.Circle(v, -40, -40, 10);

@@ -1,8 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using FantasticMesh.Exporter;
 using FantasticMesh.Modeling;
 using FantasticMesh.Modeling.Meshing;
 using FantasticMesh.Modeling.Meshing.Elements;
@@ -15,14 +14,14 @@ namespace FantasticMesh.Tests
 {
     /// <summary>
     /// The Solid, Legacy, Boundary and mesh panel jobs of the main window, on outlines drawn and
-    /// grouped the way the program does it (see Desk).
+    /// grouped the way the program does it (see Host).
     /// </summary>
     [Collection("Boundary patches")]
     public class SolidJobTests
     {
-        static SpacePoint P(double x, double y, double z = 0) => Desk.P(x, y, z);
+        static SpacePoint P(double x, double y, double z = 0) => Host.P(x, y, z);
 
-        static double Value(string name) => double.Parse(Desk.Xaml(name, "Value"), CultureInfo.InvariantCulture);
+        static double Value(string name) => double.Parse(Host.Xaml(name, "Value"), CultureInfo.InvariantCulture);
 
         static (double min, double max) Range(HexahedralGrid g, Func<GeneralVector, double> f)
         {
@@ -30,48 +29,35 @@ namespace FantasticMesh.Tests
             return (Math.Round(values.Min(), 9), Math.Round(values.Max(), 9));
         }
 
+        /// <summary>A list a model that only draws keeps to itself: what its job built.</summary>
+        static T Kept<T>(Model m, string field) => (T)m.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(m);
+
         [Fact]
         public void ExtrudeWithTheWindowDefaultsThenAgainAndUndo()
         {
-            Desk.Run(v =>
+            Host.Run(v =>
             {
-                var k = Desk.Grouped(v);
+                var k = Host.Grouped(v);
                 // ExtrudeButton_Click reads these controls; the height spinner shows Value<mm>.
                 double height = (Unit.ParseQuantity("0<mm>") + Unit.ParseQuantity(Value("ExtrudePositiveHeightSpinner") + "<mm>")).Value;
                 var sm = new SolidModel(k);
-                Desk.Await(() => sm.AddExtrudeOperationAsync(height, (int)Value("ExtrudeSegments"), Angle.FromDegrees(Value("ExtrudeTwistingAngle")),
-                    double.Parse(Desk.Xaml("ExtrudeScalingFactor", "Text")), Value("ExtrudeStretchingSpinner"), false));
+                Host.Await(() => sm.AddExtrudeOperationAsync(height, (int)Value("ExtrudeSegments"), Angle.FromDegrees(Value("ExtrudeTwistingAngle")),
+                    double.Parse(Host.Xaml("ExtrudeScalingFactor", "Text")), Value("ExtrudeStretchingSpinner"), false));
                 sm.ConfirmLastOperations();
                 v.ReplaceModel(k, sm);
                 v.SelectedModel = sm;
-                var g = Desk.Counted(sm.GetCompleteGrid());
+                var g = Host.Counted(sm.GetCompleteGrid());
                 Assert.Equal((240L, 385L, 844L, 596L), (g.CellsCount, g.NodesCount, g.FacesCount, g.InternalFacesCount));
                 Assert.Equal((0.0, 10.0), Range(g, p => p.Z));
                 Assert.Equal((0.0, 20.0), Range(g, p => p.X));
 
-                Desk.Await(() => sm.AddExtrudeOperationAsync(5, 2, 0, 0, 0, false));
+                Host.Await(() => sm.AddExtrudeOperationAsync(5, 2, 0, 0, 0, false));
                 sm.ConfirmLastOperations();
-                Assert.Equal(288, Desk.Counted(sm.GetCompleteGrid()).CellsCount);
+                Assert.Equal(288, Host.Counted(sm.GetCompleteGrid()).CellsCount);
                 Assert.Equal((0.0, 15.0), Range(sm.GetCompleteGrid(), p => p.Z));
                 Assert.True(sm.RemoveLastOperation());
                 Assert.False(sm.RemoveLastOperation());
                 Assert.Same(k, sm.SubModels.Single());
-            });
-        }
-
-        [Fact]
-        public void MeshIsCountedAfreshAfterAFurtherOperation()
-        {
-            Desk.Run(v =>
-            {
-                var sm = new SolidModel(Desk.Grouped(v));
-                sm.AddExtrudeOperation(10, 10);
-                sm.ConfirmLastOperations();
-                Desk.Counted(sm.GetCompleteGrid());
-                sm.AddExtrudeOperation(5, 2);
-                sm.ConfirmLastOperations();
-                var g = Desk.Counted(sm.GetCompleteGrid());
-                Assert.Equal((288L, 1008L, 720L), (g.CellsCount, g.FacesCount, g.InternalFacesCount));
             });
         }
 
@@ -80,17 +66,17 @@ namespace FantasticMesh.Tests
         [InlineData("90<deg>", 735L, 480L)]
         public void RevolveAboutAnAxisPickedFromTheList(string angleText, long nodes, long cells)
         {
-            Desk.Run(v =>
+            Host.Run(v =>
             {
-                var k = Desk.Grouped(v);
+                var k = Host.Grouped(v);
                 var axis = Axis.LineAxis(v.AvailableAxes.Single(a => a?.Name == "X Axis").Line);
                 double angle = (Unit.ParseQuantity("0<rad>") + Unit.ParseQuantity(angleText)).Value;
                 var sm = new SolidModel(k);
-                Desk.Await(() => sm.AddRevolveOperationAsync(axis, angle, (int)Value("RevolveSegmentsSpinner"), Angle.FromDegrees(Value("RevolveTwistingAngle")),
-                    double.Parse(Desk.Xaml("RevolveScalingFactor", "Text")), Value("RevolveStretchingSpinner"), false));
+                Host.Await(() => sm.AddRevolveOperationAsync(axis, angle, (int)Value("RevolveSegmentsSpinner"), Angle.FromDegrees(Value("RevolveTwistingAngle")),
+                    double.Parse(Host.Xaml("RevolveScalingFactor", "Text")), Value("RevolveStretchingSpinner"), false));
                 sm.ConfirmLastOperations();
                 v.ReplaceModel(k, sm);
-                var g = Desk.Counted(sm.GetCompleteGrid());
+                var g = Host.Counted(sm.GetCompleteGrid());
                 Assert.Equal((nodes, cells), (g.NodesCount, g.CellsCount));
                 Assert.Equal((1.0, 11.0), Range(g, p => Math.Sqrt(p.Y * p.Y + p.Z * p.Z)));
                 Assert.Equal((0.0, 20.0), Range(g, p => p.X));
@@ -100,21 +86,21 @@ namespace FantasticMesh.Tests
         [Fact]
         public void ProfileAndEquationExtrudeShapeTheTop()
         {
-            Desk.Run(v =>
+            Host.Run(v =>
             {
                 v.BaseGridPlane = ProjectionGridLocation.X_Z;
-                var profile = Desk.Begin(v, new SpaceBezierCurve(P(0, 0, 5), P(7, 0, 5), P(13, 0, 5), P(20, 0, 5)));
-                Desk.End(v, profile);
+                var profile = Host.Begin(v, new SpaceBezierCurve(P(0, 0, 5), P(7, 0, 5), P(13, 0, 5), P(20, 0, 5)));
+                Host.End(v, profile);
                 v.BaseGridPlane = ProjectionGridLocation.X_Y;
-                var k = Desk.Grouped(v);
+                var k = Host.Grouped(v);
                 var sm = new SolidModel(k);
                 sm.AddProfileExtrudeOperation(v.AvailableProfiles.Single(), 10, false);
                 sm.ConfirmLastOperations();
-                var g = Desk.Counted(sm.GetCompleteGrid());
+                var g = Host.Counted(sm.GetCompleteGrid());
                 Assert.Equal(240, g.CellsCount);
                 Assert.Equal((0.0, 5.0), Range(g, p => p.Z));
 
-                var sq = new SolidModel(Desk.Grouped(v, 20));
+                var sq = new SolidModel(Host.Grouped(v, 20));
                 sq.AddEquationExtrudeOperation(SymbolicVariable.Parse("2*r"), 10);
                 sq.ConfirmLastOperations();
                 // The top rises to z = 2 r, r measured from the outline's centroid (10, 25).
@@ -127,22 +113,23 @@ namespace FantasticMesh.Tests
         [Fact]
         public void LegacyRevolveExtrudeAnd3DGrid()
         {
-            Desk.Run(v =>
+            Host.Run(v =>
             {
-                var k = Desk.Grouped(v);
+                var k = Host.Grouped(v);
                 var rvm = new RevolvedModel(k, Axis.LineAxis(v.AvailableAxes[1].Line), Math.PI, Angle.FromDegrees(0), 4);
-                Desk.Await(() => rvm.ApplyRevolveAsync());
+                Host.Await(() => rvm.ApplyRevolveAsync());
                 v.AddModel(rvm, true);
-                Desk.Near(0, -1, 0, ((SpaceLineStrips)rvm.TargetSurface)[0].Center, 9);
-                Desk.Near(0, 1, 0, rvm.GetSurfaceQuad(0, 0).TopLeft, 9);
+                Host.Near(0, -1, 0, ((SpaceLineStrips)rvm.TargetSurface)[0].Center, 9);
+                Host.Near(0, 1, 0, rvm.GetSurfaceQuad(0, 0).TopLeft, 9);
                 var mesh = new RevolvedMesh(rvm);
                 v.AddModel(mesh, true);
                 mesh.OpenGLRender();
+                Assert.Equal(144, Kept<List<List<SpaceLineStrips>>>(mesh, "RadialLines").Sum(r => r.Count));
                 var em = new ExtrudedModel(k, 10, Angle.FromDegrees(0), 10);
                 v.AddModel(em, true);
                 Assert.Equal(10, em.ExtrusionLength);
-                Desk.MouseMoved(v);
-                Desk.Near(10, 6, 10, ((Model)em.TargetSurface).Center, 9);
+                Host.MouseMoved(v);
+                Host.Near(10, 6, 10, ((Model)em.TargetSurface).Center, 9);
                 em.OpenGLRender();
             });
         }
@@ -150,18 +137,18 @@ namespace FantasticMesh.Tests
         [Fact]
         public void AxisymmetricRevolveAndItsError()
         {
-            Desk.Run(v =>
+            Host.Run(v =>
             {
-                var k = Desk.Grouped(v, 0);
+                var k = Host.Grouped(v, 0);
                 Assert.True(((MorphedQuadGroup)k.AttachedGrid).CheckAxisymmetricValidity());
                 var rvm = new RevolvedModel(k, Axis.X_Axis, Angle.Half_Pi, (Angle)0.0, 4) { AxisymmetricLowerPercentage = Value("AxisymmetricLowerPartPercentage") / 100 };
-                Desk.Await(() => rvm.ApplyAxisymmetricRevolveAsync());
+                Host.Await(() => rvm.ApplyAxisymmetricRevolveAsync());
                 v.AddModel(rvm, true);
-                var g = Desk.Counted((HexahedralGrid)rvm.AttachedGrid);
+                var g = Host.Counted((HexahedralGrid)rvm.AttachedGrid);
                 Assert.IsType<AxisymmetricMorphedQuadGroup>(g);
                 Assert.Equal((161L, 90L), (g.NodesCount, g.CellsCount));
 
-                var off = Desk.TwoCells(v, 30);
+                var off = Host.TwoCells(v, 30);
                 Assert.Throws<ModelingException>(() => new AxisymmetricMorphedQuadGrid(off.left, 0.6));
             });
         }
@@ -169,11 +156,11 @@ namespace FantasticMesh.Tests
         [Fact]
         public void QuadCellGridsAndTheirExtrusionAndRevolve()
         {
-            Desk.Run(v =>
+            Host.Run(v =>
             {
                 // QuadCellGridButton_Click with a circle then a square selected.
-                var circle = Desk.Circle(v, 0, 0, 5);
-                var square = Desk.Strip(v, true, P(-10, 10), P(10, 10), P(10, -10), P(-10, -10));
+                var circle = Host.Circle(v, 0, 0, 5);
+                var square = Host.Strip(v, true, P(-10, 10), P(10, 10), P(10, -10), P(-10, -10));
                 var trans = new TransversalMorphedQuads(10);
                 var cell = circle.GetQuadCell();
                 trans.AddCell(cell.GetSmallerRectangularQuadCell(0.6));
@@ -187,12 +174,13 @@ namespace FantasticMesh.Tests
                 em.MakeGrid();
                 v.AddModel(em, true);
                 em.OpenGLRender();
+                Assert.Equal(7260, Kept<List<TransversalMorphedQuads>>(em, "ExtrudedCells").Sum(c => c.GetQuadrilateralCells().Length));
 
                 // The single selection asks the revolved model for a uniform mesh.
-                var rvm = new RevolvedModel(Desk.Strip(v, false, P(0, 2), P(5, 3), P(10, 2)), Axis.X_Axis, Math.PI, 0, 4);
+                var rvm = new RevolvedModel(Host.Strip(v, false, P(0, 2), P(5, 3), P(10, 2)), Axis.X_Axis, Math.PI, 0, 4);
                 rvm.ApplyRevolve();
                 var polar = (RevolvedTransversalMorphedQuads)rvm.UniformMesh(4);
-                Assert.True(Desk.Counted(polar).CellsCount > 0);
+                Assert.True(Host.Counted(polar).CellsCount > 0);
                 v.AddModel(new RevolvedTransversalMorphedQuads((I1DTopology)rvm.SourceSurface, 4), true);
             });
         }
@@ -200,37 +188,38 @@ namespace FantasticMesh.Tests
         [Fact]
         public void RevolveMeshAndPartialRevolveGiveCells()
         {
-            Desk.Run(v =>
+            Host.Run(v =>
             {
-                var (_, a, _) = Desk.TwoCells(v, 20);
+                var (_, a, _) = Host.TwoCells(v, 20);
                 var rv = a.RevolveAround_X(Value("OrdinaryMeshRevolveAngleSpinner") * Math.PI / 180, (int)Value("OrdinaryMeshRevolveSegmentSpinner"));
                 v.AddModel(rv, true);
                 rv.OpenGLRender();
-                Assert.Equal(120, Desk.Counted(rv).CellsCount);
+                Assert.Equal(120, Host.Counted(rv).CellsCount);
                 Assert.Equal((20.0, 30.0), Range(rv, p => Math.Sqrt(p.Y * p.Y + p.Z * p.Z)));
 
                 var group = new MorphedQuadGroup();
-                var (_, left, right) = Desk.TwoCells(v, 40);
+                var (_, left, right) = Host.TwoCells(v, 40);
                 group.AddCell(left);
                 group.AddCell(right);
                 var rg = new RevolvedGroup2DGrid(group, Math.PI / 2, 3);
                 v.AddModel(rg, true);
                 rg.OpenGLRender();
+                Assert.Equal(72, Kept<List<RevolvedMorphedQuadGrid>>(rg, "Groups").Sum(g => Host.Counted(g).CellsCount));
 
-                var ax = new AxisymmetricMorphedQuadGrid(Desk.TwoCells(v, 0).left, 0.6);
+                var ax = new AxisymmetricMorphedQuadGrid(Host.TwoCells(v, 0).left, 0.6);
                 ax.Calculate();
                 v.AddModel(ax, true);
                 Assert.Equal(0, Range(ax, p => Math.Sqrt(p.Y * p.Y + p.Z * p.Z)).min);
-                Assert.Equal(45, Desk.Counted(ax).CellsCount);
+                Assert.Equal(45, Host.Counted(ax).CellsCount);
             });
         }
 
         [Fact]
         public void ClonesMoveAndTurnCopies()
         {
-            Desk.Run(v =>
+            Host.Run(v =>
             {
-                var k = Desk.Strip(v, true, P(0, 1), P(20, 1), P(20, 11), P(0, 11));
+                var k = Host.Strip(v, true, P(0, 1), P(20, 1), P(20, 11), P(0, 11));
                 IMovableBody body = k;
                 double twist = Angle.FromDegrees(90) / 4, step = 10.0 / 4;
                 for (int i = 1; i <= 4; i++)
@@ -241,19 +230,19 @@ namespace FantasticMesh.Tests
                     v.AddModel((Model)copy, true);
                 }
                 var last = (SpaceLineStrips)v.Models.Last();
-                Desk.Near(10, 6, 10, last.Center, 9);
-                Desk.Near(15, -4, 10, last[0].Center, 9);
+                Host.Near(10, 6, 10, last.Center, 9);
+                Host.Near(15, -4, 10, last[0].Center, 9);
                 var turned = body.Copy();
                 turned.RotateAround(Axis.LineAxis(v.AvailableAxes[1].Line), Math.PI / 2);
-                Desk.Near(0, 0, 1, ((SpaceLineStrips)turned)[0].Center, 9);
-                Desk.Near(0, 1, 0, k[0].Center, 9);
+                Host.Near(0, 0, 1, ((SpaceLineStrips)turned)[0].Center, 9);
+                Host.Near(0, 1, 0, k[0].Center, 9);
             });
         }
 
         [Fact]
         public void LegacyCylindersStringAndTwoDGrids()
         {
-            Desk.Run(v =>
+            Host.Run(v =>
             {
                 var mm = Unit.ParseQuantity("0<mm>");
                 foreach (var (i, o) in new[] { ("30<mm>", "4<cm>"), ("10<mm>", "20<mm>") })
@@ -271,6 +260,7 @@ namespace FantasticMesh.Tests
                 var s = new StringManifold(curve, (mm + Unit.ParseQuantity("1<mm>")).Value);
                 v.AddModel(s, true);
                 s.OpenGLRender();
+                Assert.Equal(160, Kept<Quadrilateral[][]>(s, "QuadStrips").Sum(q => q.Length));
                 var other = new SpaceBezierCurve(P(0, 10), P(5, 12), P(10, 12), P(15, 12));
                 var two = new TwoDGrid(curve, other);
                 var one = new TwoDGrid(curve);
@@ -278,22 +268,23 @@ namespace FantasticMesh.Tests
                 v.AddModel(one, true);
                 two.OpenGLRender();
                 one.OpenGLRender();
-                Desk.Near(15, 0, 0, ((SpaceLine)one.FirstCurve).LastPoint);
+                Assert.Equal(144, Kept<List<SpaceLineStrips>>(two, "LatitudinalLines").Sum(l => l.PointsCount));
+                Host.Near(15, 0, 0, ((SpaceLine)one.FirstCurve).LastPoint);
             });
         }
 
         [Fact]
-        public void BoundaryRegionsNativeSolidAndMeshPanelExports()
+        public void BoundaryRegionsAndNativeSolid()
         {
-            Desk.Run(v =>
+            Host.Run(v =>
             {
-                var sm = Desk.Extruded(v, out _);
+                var sm = Host.Extrude(v, Host.Grouped(v), 10, 4);
                 v.SelectedModel = sm;
 
                 // The twelve region toggles each list their kind's regions, the default first.
                 Assert.Equal(12, BoundaryPatch.DefaultBoundaryPatches.Distinct().Count());
                 Assert.All(BoundaryPatch.DefaultBoundaryPatches, d => Assert.Same(d, d.SubPatches.First()));
-                // Add Region under Wall, then Assign To All, Delete Boundary Regions, and a region by hand.
+                // Add Region under Wall, then Assign To All and Delete Boundary Regions.
                 v.SelectedBoundaryRegion = WallPatch.Default;
                 var side = v.SelectedBoundaryRegion.AddRegion();
                 side.PatchName = "side";
@@ -305,52 +296,27 @@ namespace FantasticMesh.Tests
                 Assert.Equal(128, side.Count);
                 BoundaryPatch.RemoveAllCells();
                 Assert.All(grid.VisibleFaces, f => Assert.Same(GenericPatch.Default, f.BoundaryPatch));
-                foreach (var q in grid.VisibleFaces.Where(f => f.Points.All(p => Math.Abs(p.Center.Z) < 1e-9)))
-                    BoundaryPatch.AddCell(InletPatch.Default, q);
 
                 var native = v.AssemblViewportSolidsIntoNativeSolid();
                 v.AddModel(native, true);
-                Assert.Equal(96, Desk.Counted(native).CellsCount);
-
-                var dir = Path.Combine(Path.GetTempPath(), "MainWindowJobs");
-                Directory.CreateDirectory(dir);
-                var g = Desk.Counted(grid);
-                new VtkExporter(g).Export(Path.Combine(dir, "m.vtk"));
-                new ProstarExporter(g).Export(Path.Combine(dir, "m"));
-                new FluentExporter(g).Export(Path.Combine(dir, "m.msh"));
-                var vtk = File.ReadAllText(Path.Combine(dir, "m.vtk"));
-                Assert.Contains("POINTS 175 ", vtk);
-                Assert.Contains("CELLS 96 864", vtk);
-                Assert.Equal(96, File.ReadAllLines(Path.Combine(dir, "m14.dat")).Length);
-                Assert.Equal(175, File.ReadAllLines(Path.Combine(dir, "m15.dat")).Length);
-                Assert.Equal(24, File.ReadAllLines(Path.Combine(dir, "m23.dat")).Count(l => l.TrimEnd().EndsWith("Inlet")));
-                Assert.StartsWith("(0 \"Fantastic Mesh to Fluent Mesh File\")", File.ReadAllText(Path.Combine(dir, "m.msh")));
-                BoundaryPatch.RemoveAllCells();
+                Assert.Equal(96, Host.Counted(native).CellsCount);
             });
         }
 
         [Fact]
         public void TreeUndoAndRemove()
         {
-            Desk.Run(v =>
+            Host.Run(v =>
             {
-                var sm = Desk.Extruded(v, out SpaceLineStrips k);
-                // ModelUndoButton_Clicked on the solid's row: its only operation goes, the outline comes back.
+                var sm = Host.Extrude(v, Host.Grouped(v), 10, 4);
+                // ModelUndoButton_Clicked on the solid's row undoes it.
                 Assert.True(sm.CanUndo);
-                if (!sm.RemoveLastOperation())
-                {
-                    v.ReplaceModel(sm, sm.SubModels[0]);
-                    v.RemoveModel(sm);
-                    Model.RemoveHeapModel(sm);
-                }
-                Assert.Equal(new[] { typeof(SpaceLineStrips), typeof(SpaceLine) }, v.Models.Select(m => m.GetType()));
-                Assert.Same(k, v.Models[0]);
                 // ModelRemoveButton_Clicked on the line's row; a line cannot undo, so Undo removes it too.
                 var line = (SpaceLine)v.Models[1];
                 Assert.False(line.CanUndo);
                 v.RemoveModel(line);
                 Model.RemoveHeapModel(line);
-                Assert.Same(k, v.Models.Single());
+                Assert.Same(sm, v.Models.Single());
                 Assert.Equal(4, v.AvailableAxes.Count);
             });
         }

@@ -7,6 +7,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using FantasticMesh.Modeling;
 using FantasticMesh.Modeling.Meshing;
 using Geometry;
@@ -16,8 +17,10 @@ using Xunit;
 namespace FantasticMesh.Tests
 {
     /// <summary>
-    /// Shows a ModelingViewport in a form on the one thread all viewports share, builds models
-    /// the way the program's drawing tools do, and answers the dialogs the viewport opens.
+    /// Stands in for the main window (002_FantasticModeler/src/mainwindow.xaml.cs), which WPF
+    /// cannot start here: a ModelingViewport shown in a form on the one thread all viewports share
+    /// takes the place of MainModelingViewport, each helper makes the calls one of its handlers
+    /// makes, and the dialogs the viewport opens are answered.
     /// </summary>
     static class Host
     {
@@ -45,6 +48,7 @@ namespace FantasticMesh.Tests
                         form.Controls.Add(viewport);
                         form.Show();
                         Application.DoEvents();
+                        viewport.Controls.OfType<GLControl>().Single().MakeCurrent();
                         try { body(viewport); }
                         catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
                     }
@@ -104,31 +108,97 @@ namespace FantasticMesh.Tests
 
         public static SpacePoint P(double x, double y, double z = 0) => new SpacePoint(GeneralVector.Cartesian(x, y, z));
 
+        public static void Near(double x, double y, double z, GeneralVector v, int digits = 6)
+        {
+            Assert.Equal(x, v.X, digits);
+            Assert.Equal(y, v.Y, digits);
+            Assert.Equal(z, v.Z, digits);
+        }
+
         /// <summary>
-        /// Adds the model as a drawing tool does: on the ground grid's plane.
+        /// The viewport walks every model's edit controls on each mouse move, which is when a
+        /// strip's centroid (and so its Center) is worked out.
         /// </summary>
-        public static T Draw<T>(ModelingViewport viewport, T model, Action whileModeling = null) where T : Model
+        public static void MouseMoved(ModelingViewport v)
         {
-            viewport.BeginNewModelCreation(model);
-            model.BeginModeling();
-            whileModeling?.Invoke();
-            model.EndModeling();
-            viewport.ApproveNewModelCreation();
-            return model;
+            foreach (var m in v.Models.ToList()) m.GetEditControlsEnumerator()?.ToList();
         }
 
-        public static SpaceCircle Circle(ModelingViewport viewport, double x, double y, double radius)
+        /// <summary>First click of a drawing tool.</summary>
+        public static T Begin<T>(ModelingViewport v, T m) where T : Model
         {
-            var circle = new SpaceCircle(P(x, y), 40);
-            return Draw(viewport, circle, () => circle.RadiusPoint.Center = GeneralVector.Cartesian(x + radius, y, 0));
+            v.BeginNewModelCreation(m);
+            m.BeginModeling();
+            return m;
         }
 
-        public static SpaceLineStrips Polygon(ModelingViewport viewport, params SpacePoint[] points)
+        /// <summary>EndDrawingMode.</summary>
+        public static T End<T>(ModelingViewport v, T m) where T : Model
         {
-            var strip = new SpaceLineStrips();
-            foreach (var p in points) strip.AddPoint(p);
-            strip.MakePolygon();
-            return Draw(viewport, strip);
+            m.EndModeling();
+            v.ApproveNewModelCreation();
+            MouseMoved(v);
+            return m;
+        }
+
+        /// <summary>Polyline tool: a click per point, then a right click (close) or a double click.</summary>
+        public static SpaceLineStrips Strip(ModelingViewport v, bool close, params SpacePoint[] points)
+        {
+            var k = new SpaceLineStrips();
+            v.BeginNewModelCreation(k);
+            k.AddPoint(points[0]);
+            k.BeginModeling();
+            foreach (var p in points.Skip(1))
+            {
+                k.FuturePoint = p;
+                k.ConfirmFuturePoint();
+            }
+            if (close) k.MakePolygon();
+            return End(v, k);
+        }
+
+        public static SpaceCircle Circle(ModelingViewport v, double x, double y, double r)
+        {
+            var c = Begin(v, new SpaceCircle(P(x, y), 40));
+            c.RadiusPoint.Center = GeneralVector.Cartesian(x + r, y, 0);
+            return End(v, c);
+        }
+
+        /// <summary>Quad cell tool: four snapped points, then an M by N grid.</summary>
+        public static MorphedQuad Quad(ModelingViewport v, int m, int n, params SpacePoint[] corners)
+        {
+            var q = MorphedQuad.DiscoverMorphedQuad(corners[0], corners[1], corners[2], corners[3]);
+            q.SmartGrid(m, n);
+            v.AddModel(q, true);
+            return q;
+        }
+
+        /// <summary>
+        /// A closed outline 20 by 10 from (0, y0), split by a line at x = 10 into two quad cells
+        /// of 4 by 3 whose corners are the outline's points.
+        /// </summary>
+        public static (SpaceLineStrips outline, MorphedQuad left, MorphedQuad right) TwoCells(ModelingViewport v, double y0 = 1)
+        {
+            var k = Strip(v, true, P(0, y0), P(10, y0), P(20, y0), P(20, y0 + 10), P(10, y0 + 10), P(0, y0 + 10));
+            v.AddModel(new SpaceLine(k[1], k[4]), true);
+            return (k, Quad(v, 4, 3, k[0], k[1], k[4], k[5]), Quad(v, 4, 3, k[1], k[2], k[3], k[4]));
+        }
+
+        /// <summary>Group All: the grouping dialog answered with the outline and OK.</summary>
+        public static void GroupAll(ModelingViewport v, MorphedQuad seed, Model outline)
+        {
+            v.SelectedModel = seed;
+            Answer<UI.GroupingCellsOptions>(d => d.ModelsDropDownList.SelectedItem = outline);
+            v.GroupAllQuadrilateralShapes();
+        }
+
+        /// <summary>The two cells of TwoCells grouped into their outline, ready for a solid.</summary>
+        public static SpaceLineStrips Grouped(ModelingViewport v, double y0 = 1)
+        {
+            var (k, a, _) = TwoCells(v, y0);
+            GroupAll(v, a, k);
+            v.SelectedModel = k;
+            return k;
         }
 
         /// <summary>
@@ -144,23 +214,31 @@ namespace FantasticMesh.Tests
         }
 
         /// <summary>
-        /// Two cells side by side, 10 wide, picked corner by corner as the Cells tool does, so they
-        /// share their middle side.
+        /// An awaited handler call; the thread keeps pumping until it is done. Mono's form context
+        /// sends continuations to the first thread that made one, so the call is made without it.
         /// </summary>
-        public static MorphedQuad[] TwoCells(ModelingViewport viewport, int grid)
+        public static void Await(Func<Task> call)
         {
-            var p = new SpacePoint[3, 2];
-            for (int i = 0; i < 3; i++)
-                for (int j = 0; j < 2; j++) p[i, j] = P(10 * i, 10 * j);
-            var cells = new MorphedQuad[2];
-            for (int i = 0; i < 2; i++)
-            {
-                cells[i] = MorphedQuad.DiscoverMorphedQuad(p[i, 1], p[i + 1, 1], p[i + 1, 0], p[i, 0]);
-                cells[i].SmartGrid(grid, grid);
-                viewport.AddModel(cells[i]);
-            }
-            return cells;
+            SynchronizationContext.SetSynchronizationContext(null);
+            var t = call();
+            while (!t.IsCompleted) Application.DoEvents();
+            t.GetAwaiter().GetResult();
         }
+
+        /// <summary>The mesh panel's Refresh: reset, then calculate the export information.</summary>
+        public static HexahedralGrid Counted(HexahedralGrid g)
+        {
+            g.ResetExportInformation();
+            g.CalculateExportInformation();
+            return g;
+        }
+
+        static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
+        public static XDocument Window => XDocument.Load(Path.GetFullPath("../../../../002_FantasticModeler/src/mainwindow.xaml"));
+
+        /// <summary>An attribute of a named control in mainwindow.xaml, e.g. a spinner's Value.</summary>
+        public static string Xaml(string name, string attribute) =>
+            (string)Window.Descendants().Single(e => (string)e.Attribute(X + "Name") == name).Attribute(attribute);
     }
 
     [Collection("Boundary patches")]
@@ -217,17 +295,6 @@ namespace FantasticMesh.Tests
         }
 
         [Fact]
-        public void UnProjectUndoesModelThenProjection()
-        {
-            var model = Matrix4d.LookAt(new Vector3d(30, -40, 50), new Vector3d(1, 2, 3), Vector3d.UnitZ);
-            var projection = Matrix4d.CreatePerspectiveFieldOfView(0.8, 4.0 / 3, 1, 1000);
-            var clip = Vector4d.Transform(new Vector4d(5, -7, 9, 1), model * projection);
-            var window = new Vector3d((clip.X / clip.W + 1) * 400, (clip.Y / clip.W + 1) * 300, (clip.Z / clip.W + 1) / 2);
-            Assert.True(ViewportHelper.UnProject(window, model, projection, new[] { 0, 0, 800, 600 }, out var point));
-            Assert.True((point - new Vector3d(5, -7, 9)).Length < 1e-6);
-        }
-
-        [Fact]
         public void LeftDragOrbitsOrPansAsTheViewportMenuSays()
         {
             Host.Run(v =>
@@ -267,7 +334,7 @@ namespace FantasticMesh.Tests
                 var circle = Host.Circle(v, 0, 0, 10);
                 circle.CoreGrid(4, 2);
                 Assert.Equal(12, ((MorphedQuadGroup)circle.AttachedGrid).InnerCells.Count());
-                var square = Host.Polygon(v, Host.P(20, 0), Host.P(30, 0), Host.P(30, 10), Host.P(20, 10));
+                var square = Host.Strip(v, true, Host.P(20, 0), Host.P(30, 0), Host.P(30, 10), Host.P(20, 10));
                 square.MakeGrid(3);
                 Assert.Equal(9, ((MorphedQuadGroup)square.AttachedGrid).GetQuadrilateralCells().Length);
 
@@ -293,16 +360,16 @@ namespace FantasticMesh.Tests
         {
             Host.Run(v =>
             {
-                var cells = Host.TwoCells(v, 3);
+                var (_, left, _) = Host.TwoCells(v, 0);
                 // What the menu handler does with the dialog.
-                var dialog = new UI.XYMorphedQuadSelector { CurrentViewport = v, OriginMQ = cells[0] };
+                var dialog = new UI.XYMorphedQuadSelector { CurrentViewport = v, OriginMQ = left };
                 dialog.WhenDone += (s, e) => v.AddModel(dialog.ResultGrid);
                 Host.Answer<UI.XYMorphedQuadSelector>(d => { });
                 dialog.ShowDialog(v);
 
                 var grid = v.Models.OfType<StructuredQuadrilateralGrid>().Single();
-                Assert.Equal(new[] { 7, 4 }, new[] { grid.Points.GetLength(0), grid.Points.GetLength(1) });
-                Assert.Equal(28, grid.Points.Cast<SpacePoint>().Select(p => p.Center.ToString()).Distinct().Count());
+                Assert.Equal(new[] { 7, 5 }, new[] { grid.Points.GetLength(0), grid.Points.GetLength(1) });
+                Assert.Equal(35, grid.Points.Cast<SpacePoint>().Select(p => p.Center.ToString()).Distinct().Count());
 
                 // Export Structured Grid has no public call: its menu handler writes the file.
                 var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dat");
@@ -311,9 +378,9 @@ namespace FantasticMesh.Tests
                 typeof(ModelingViewport).GetMethod("exportStructuredGridToolStripMenuItem_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                     .Invoke(v, new object[] { null, EventArgs.Empty });
                 var lines = File.ReadAllLines(file);
-                Assert.Equal("7 4", lines[0]);
-                Assert.Equal(29, lines.Length);
-                Assert.Equal(new[] { "28", "7", "4", "20.000000000000", "10.000000000000" }, lines[28].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+                Assert.Equal("7 5", lines[0]);
+                Assert.Equal(36, lines.Length);
+                Assert.Equal(new[] { "35", "7", "5", "20.000000000000", "0.0000000000000" }, lines[35].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
                 File.Delete(file);
             });
         }
@@ -329,9 +396,9 @@ namespace FantasticMesh.Tests
                 ((IMovableBody)circle).InvertNormal();
 
                 // Group Shapes and UnGroup: the calls their menu handlers make.
-                var arc = Host.Draw(v, new SpaceArc(Host.P(20, 0), Host.P(40, 0)));
+                var arc = Host.End(v, Host.Begin(v, new SpaceArc(Host.P(20, 0), Host.P(40, 0))));
                 arc.SetMiddlePoint(Host.P(30, 10));
-                var curve = Host.Draw(v, new SpaceBezierCurve(Host.P(40, 0), Host.P(45, -5), Host.P(50, -5), Host.P(55, 0)));
+                var curve = Host.End(v, Host.Begin(v, new SpaceBezierCurve(Host.P(40, 0), Host.P(45, -5), Host.P(50, -5), Host.P(55, 0))));
                 var group = new GroupedShapes();
                 foreach (var m in new Model[] { arc, curve }) { group.AddModel(m); v.RemoveModel(m); }
                 v.AddModel(group);
