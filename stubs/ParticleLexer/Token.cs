@@ -73,8 +73,6 @@ namespace ParticleLexer
             result._Children.AddRange(_Children.FindAll(child => !child.IsSpace));
             return result;
         }
-
-        public override string ToString() => TokenValue;
     }
 }
 

@@ -24,14 +24,12 @@ namespace Qs.Types
     /// </summary>
     public class QsScalar
     {
-        public QsScalar(AnyQuantity<double> numericalQuantity)
+        internal QsScalar(AnyQuantity<double> numericalQuantity)
         {
             NumericalQuantity = numericalQuantity;
         }
 
         public AnyQuantity<double> NumericalQuantity { get; }
-
-        public override string ToString() => NumericalQuantity.ToShortString();
     }
 }
 

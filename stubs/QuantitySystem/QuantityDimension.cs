@@ -14,14 +14,12 @@ namespace QuantitySystem
     /// </summary>
     public struct DimensionExponent
     {
-        public DimensionExponent(int exponent)
+        internal DimensionExponent(int exponent)
         {
             Exponent = exponent;
         }
 
         public int Exponent { get; }
-
-        public override string ToString() => Exponent.ToString(CultureInfo.InvariantCulture);
     }
 
     /// <summary>
@@ -110,13 +108,6 @@ namespace QuantitySystem
             foreach (int e in _Exponents)
                 hash = hash * 31 + e;
             return hash;
-        }
-
-        public override string ToString()
-        {
-            string text = string.Format(CultureInfo.InvariantCulture, "M{0}L{1}T{2}I{3}O{4}N{5}J{6}",
-                _Exponents[0], _Exponents[1], _Exponents[2], _Exponents[3], _Exponents[4], _Exponents[5], _Exponents[6]);
-            return _Exponents[7] == 0 ? text : text + " (angle)";
         }
     }
 }

@@ -37,7 +37,7 @@ namespace QuantitySystem.Units
 
         private static readonly Regex QuantityText = new Regex(@"^\s*(?<number>[^<>\s]+)\s*(<(?<unit>[^<>]*)>)?\s*$");
 
-        protected internal Unit(string symbol, double factor, QuantityDimension dimension, bool isPolar)
+        internal Unit(string symbol, double factor, QuantityDimension dimension, bool isPolar)
         {
             Symbol = symbol;
             Factor = factor;
@@ -52,7 +52,7 @@ namespace QuantitySystem.Units
         /// </summary>
         internal double Factor { get; }
 
-        public QuantityDimension Dimension { get; }
+        internal QuantityDimension Dimension { get; }
 
         private bool IsPolar { get; }
 
@@ -147,8 +147,6 @@ namespace QuantitySystem.Units
                 return false;
             }
         }
-
-        public override string ToString() => Symbol;
     }
 
     /// <summary>
@@ -156,7 +154,7 @@ namespace QuantitySystem.Units
     /// </summary>
     public abstract class MetricUnit : Unit
     {
-        protected MetricUnit(string symbol, QuantityDimension dimension)
+        internal MetricUnit(string symbol, QuantityDimension dimension)
             : base(symbol, 1.0, dimension, false)
         {
         }
