@@ -2,7 +2,6 @@
 // the dimension of a quantity as powers of the seven SI base dimensions.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using QuantitySystem.Quantities;
 using QuantitySystem.Quantities.BaseQuantities;
 using QuantitySystem.Quantities.DimensionlessQuantities;
