@@ -37,9 +37,7 @@ namespace FantasticMesh.Tests
             {
                 BoundaryPatch.AddCell(f.Points.All(q => q.Center.Z == 0) ? (BoundaryPatch)InletPatch.Default : WallPatch.Default, f);
             }
-            g.ResetExportInformation();
-            g.CalculateExportInformation();
-            return new FoamMesh(g);
+            return new FoamMesh(Host.Counted(g));
         }
 
         /// <summary>

@@ -37,12 +37,7 @@ namespace FantasticMesh.Tests
         /// <summary>
         /// The mesh panel's order: reset, calculate, then the FoamMesh.
         /// </summary>
-        static FoamMesh Foam(HexahedralGrid grid)
-        {
-            grid.ResetExportInformation();
-            grid.CalculateExportInformation();
-            return new FoamMesh(grid);
-        }
+        static FoamMesh Foam(HexahedralGrid grid) => new FoamMesh(Host.Counted(grid));
 
         /// <summary>
         /// A row of the Boundary Conditions tab, its quantity picked from the Quantity column, then

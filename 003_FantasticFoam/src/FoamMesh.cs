@@ -393,7 +393,7 @@ FoamFile
             foreach (var item in faces)
             {
                 // Each coordinate is rounded to three decimals, so 1.23456 is written as 1.235.
-                sb.AppendFormat("({0} {1} {2})\n", item.x.ToString("0.000", CultureInfo.InvariantCulture), item.y.ToString("0.000", CultureInfo.InvariantCulture), item.z.ToString("0.000", CultureInfo.InvariantCulture));
+                sb.AppendFormat(CultureInfo.InvariantCulture, "({0:0.000} {1:0.000} {2:0.000})\n", item.x, item.y, item.z);
             }
             sb.AppendLine(")");
 
