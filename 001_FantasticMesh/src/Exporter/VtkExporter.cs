@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using FantasticMesh.Modeling;
 
@@ -37,7 +38,7 @@ namespace FantasticMesh.Exporter
                 sw.WriteLine("POINTS " + string.Format("{0} double ", nodes.Length));
                 foreach (var n in nodes)
                 {
-                    sw.WriteLine(string.Format("{0} {1} {2}", n.x.NearZero(), n.y.NearZero(), n.z.NearZero()));
+                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", n.x.NearZero(), n.y.NearZero(), n.z.NearZero()));
                 }
 
                 // Each cell line holds a count of 8 followed by 8 indices, so the list size is 9
