@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -49,14 +50,14 @@ namespace FantasticMesh
         }
 
         /// <summary>
-        /// Splits the current-culture text of value at '.'. A non-negative value gets a leading
+        /// Splits the invariant-culture text of value at '.'. A non-negative value gets a leading
         /// space, and the digits after the dot are padded or cut to fill totalLength. For example,
         /// G(8, n, 1.5) gives " 1.50000". An exponent suffix is kept whole, and only the mantissa
         /// digits are shortened.
         /// </summary>
         public static string G(int totalLength, int significant, double value)
         {
-            var numberPieces = value.ToString().Split('.');
+            var numberPieces = value.ToString(CultureInfo.InvariantCulture).Split('.');
             string before = numberPieces[0];
             if (!before.StartsWith("-")) before = " " + before;
             int lengthAfter = totalLength - before.Length-1; ;
