@@ -188,9 +188,9 @@ namespace FantasticMesh.Modeling
                 {
                     SpaceBezierCurve sbc = (SpaceBezierCurve)(model);
 
-                    // Each shape moves along its own up vector or normal, not along the group
+                    // Each shape moves along its own normal, not along the group
                     // normal, so shapes facing different ways move in different directions.
-                    GeneralVector move_v = (sbc.UpVector).Extend(length);
+                    GeneralVector move_v = (sbc.NormalAxis.Vector).Extend(length);
                     sbc.UpVector += move_v;
 
                     foreach (SpacePoint p in sbc.ControlPoints)
@@ -204,9 +204,9 @@ namespace FantasticMesh.Modeling
                         }
                     }
                     sbc.Center += move_v;
-                    // Unlike the other shape kinds, the curve's centroid is set to the group
-                    // centre rather than to its own centre.
-                    sbc._Centroid.Center = this.Center;
+                    // As with the other shape kinds, the curve's centroid is set to its own
+                    // centre.
+                    sbc._Centroid.Center = sbc.Center;
                     // The curve cache is cleared after its points move so it is rebuilt from the
                     // new positions.
                     sbc.ClearCache();
@@ -289,9 +289,8 @@ namespace FantasticMesh.Modeling
                         }
                     }
 
-                    // As in MoveAlongNormal, the curve centroid takes the group centre, which this
-                    // method does not recalculate.
-                    sbc._Centroid.Center = this.Center;
+                    // As in MoveAlongNormal, the curve centroid takes the curve's own centre.
+                    sbc._Centroid.Center = sbc.Center;
                     sbc.ClearCache();
                 }
 
@@ -438,9 +437,10 @@ namespace FantasticMesh.Modeling
         {
             if (start_end)
             {
-                // The last sensed sub model is used; if none has been sensed the result is null
-                // and the next call throws.
+                // The last sensed sub model is used; if none has been sensed the list holds only
+                // this group and nothing is snapped.
                 Model sensedModel = this.SensedSubModels.LastOrDefault<Model>();
+                if (sensedModel == this) return;
                 sensedModel.SnapPointOn(m3p, false, true, false, false, false);
                 // The group shows the same snapped point as the sensed sub model.
                 SnappedPoint = sensedModel.SnappedPoint;
