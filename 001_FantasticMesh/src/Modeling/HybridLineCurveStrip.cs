@@ -500,8 +500,19 @@ namespace FantasticMesh.Modeling
 
         public void ReverseOrder()
         {
-            // Only the point list is reversed; the submodels and cached segments keep their order.
+            // The point list, the submodel order and each submodel's direction are reversed; the
+            // cached segments are rebuilt on next use.
             this._Points.Reverse();
+            for (int i = 0; i < _InnerLinesAndCurves.Count; i++)
+            {
+                _InnerLinesAndCurves.Move(_InnerLinesAndCurves.Count - 1, i);
+                if (_InnerLinesAndCurves[i] is SpaceLineStrips)
+                    ((SpaceLineStrips)_InnerLinesAndCurves[i]).ReveresePointsOrder();
+                else
+                    ((SpaceBezierCurve)_InnerLinesAndCurves[i]).ReversePointsOrder();
+            }
+            _Segments = null;
+            _lsf = null;
         }
         #endregion
 
@@ -535,8 +546,8 @@ namespace FantasticMesh.Modeling
 
         public Func<double, GeneralVector> GetCurveEquation()
         {
-            // Only the first segment's equation is returned, not one covering the whole outline.
-            return Segments[0].GetCurveEquation();
+            // The returned equation covers the whole outline, segment by segment.
+            return u => ExecuteGeneralCurveEquation(u);
         }
 
         public double Length
@@ -695,6 +706,7 @@ namespace FantasticMesh.Modeling
         public IMovableBody Copy()
         {
             var that = new HybridLineCurveStrip();
+            var seen = new HashSet<SpacePoint>();
 
             foreach (var model in this._InnerLinesAndCurves)
             {
@@ -707,18 +719,20 @@ namespace FantasticMesh.Modeling
                 if(copiedmodel is SpaceBezierCurve )
                 {
                     var curve = (SpaceBezierCurve)copiedmodel;
-                    // A copied curve always adds all four of its control points, so a point shared
-                    // with the next part shows up twice in the point list.
-                    that._Points.Add(new HybridPoint() { Point = curve[0], IsCurveControlPoint = true });
-                    that._Points.Add(new HybridPoint() { Point = curve[1], IsCurveControlPoint = true });
-                    that._Points.Add(new HybridPoint() { Point = curve[2], IsCurveControlPoint = true });
-                    that._Points.Add(new HybridPoint() { Point = curve[3], IsCurveControlPoint = true });
+                    var originalCurve = (SpaceBezierCurve)model;
+                    // A control point already listed for an earlier part is not added again.
+                    for (int j = 0; j < 4; j++)
+                        if (seen.Add(originalCurve[j]))
+                            that._Points.Add(new HybridPoint() { Point = curve[j], IsCurveControlPoint = true });
                 }
                 if(copiedmodel is SpaceLineStrips)
                 {
                     var strip = (SpaceLineStrips)copiedmodel;
+                    var originalPoints = ((SpaceLineStrips)model).Points.ToList();
+                    int k = 0;
                     foreach (var point in strip.Points)
-                        that._Points.Add(new HybridPoint() { Point = point, IsCurveControlPoint = false });
+                        if (seen.Add(originalPoints[k++]))
+                            that._Points.Add(new HybridPoint() { Point = point, IsCurveControlPoint = false });
                 }
             }
 
