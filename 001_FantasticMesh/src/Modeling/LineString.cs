@@ -79,12 +79,32 @@ namespace FantasticMesh.Modeling
             }
         }
 
+        private void ApplyLineTransform()
+        {
+            // Moves the model origin to the first point and turns the z axis onto the line axis
+            GeneralVector first = Line.FirstPoint.ClonePoint(CoordinateSystems.CartesianCoordinates);
+            GeneralVector last = Line.LastPoint.ClonePoint(CoordinateSystems.CartesianCoordinates);
+            double ax = last.X1 - first.X1;
+            double ay = last.X2 - first.X2;
+            double az = last.X3 - first.X3;
+            double len = Math.Sqrt(ax * ax + ay * ay + az * az);
+            GL.Translate(first.X1, first.X2, first.X3);
+            if (len == 0)
+                return;
+            double angle = Math.Acos(Math.Max(-1.0, Math.Min(1.0, az / len))) * 180.0 / Math.PI;
+            if (ax == 0 && ay == 0)
+                GL.Rotate(angle, 1.0, 0.0, 0.0);
+            else
+                GL.Rotate(angle, -ay, ax, 0.0);
+        }
+
         public override void OpenGLRender()
         {
             // Attributes and the matrix are pushed so the material change does not carry over to
             // other models.
             GL.PushAttrib(AttribMask.AllAttribBits);
             GL.PushMatrix();
+            ApplyLineTransform();
             Material.Turquoise.ApplyMaterial(MaterialFace.Front);
             PrepareModel();
             DrawString();
