@@ -360,17 +360,17 @@ namespace FantasticMesh.Modeling.Meshing{
                 if(j > lower_rows_count) throw new ModelingException("required point exceeds the 60% region");
                 SpaceLineStrips newline = new SpaceLineStrips();
                 newline.AddPoint(ground_line_b[j]);
-                for (int i = 1; i < lower_rows_count - 1; ++i){
+                for (int i = 0; i < lower_rows_count - 1; ++i){
                     newline.AddPoint(LowerGridCalculatedLines[i][j]);
                 }
                 newline.AddPoint(MidLine_a[j]);
                 return newline;
             }
             /// <summary>
-            /// Counts points of the calculated lines only; deduced lines reuse those same points,
-            /// so counting them would count nodes twice.
+            /// Counts the distinct nodes returned by GetGridPoints, so nodes shared between lines
+            /// are counted once.
             /// </summary>
-            public int PointsCount => LowerGridCalculatedLines.Sum(x => x.PointsCount) + UpperGridCalculatedLines.Sum(x => x.PointsCount); 
+            public int PointsCount => GetGridPoints().Length; 
 
             public override void OpenGLRender(){
                 MidLine_a.OpenGLRender();
@@ -435,11 +435,14 @@ namespace FantasticMesh.Modeling.Meshing{
 
             public SpacePoint[] GetGridPoints(){
                 List<SpacePoint> points = new List<SpacePoint>(LowerGridCalculatedLines.Sum(x => x.PointsCount) + UpperGridCalculatedLines.Sum(x => x.PointsCount));
-                foreach (var lower in LowerGridCalculatedLines){
-                    points.AddRange(lower.Points);
-                }
-                foreach (var upper in UpperGridCalculatedLines){
-                    points.AddRange(upper.Points);
+                var lines = new List<SpaceLineStrips>{ ground_line_b };
+                lines.AddRange(LowerGridCalculatedLines);
+                lines.Add(MidLine_a);
+                lines.AddRange(UpperGridCalculatedLines);
+                foreach (var line in lines){
+                    foreach (var point in line.Points){
+                        if (!points.Any(x => ReferenceEquals(x, point))) points.Add(point);
+                    }
                 }
                 return points.ToArray();
             }
