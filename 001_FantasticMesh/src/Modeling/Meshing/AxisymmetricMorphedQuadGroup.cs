@@ -47,8 +47,11 @@ namespace FantasticMesh.Modeling.Meshing
         }
         public void Calculate(Double lowerPercentage)
         {
+            AxisymmetricCells.Clear();
+            OrdinaryCells.Clear();
             foreach (MorphedQuad cell in CellsGroup)
             {
+                RevolvedCells[cell] = RevolveKind.NotRevolved;
                 if(cell.GetAxysimmetricSide(out Int32 side))
                 {
                     // Both dictionaries start with null values that are filled in below; a cell
