@@ -833,13 +833,14 @@ namespace FantasticMesh.Modeling.Meshing.Elements
                 {
                     lock (MyLockObject)
                     {
-                        _VisibleFaces = new List<QuadrilateralCellElement>(6);
-                        if (TopCell == null) _VisibleFaces.Add(TopFace);
-                        if (BottomCell == null) _VisibleFaces.Add(BottomFace);
-                        if (NorthCell == null) _VisibleFaces.Add(NorthFace);
-                        if (SouthCell == null) _VisibleFaces.Add(SouthFace);
-                        if (EastCell == null) _VisibleFaces.Add(EastFace);
-                        if (WestCell == null) _VisibleFaces.Add(WestFace);
+                        var visible_faces = new List<QuadrilateralCellElement>(6);
+                        if (TopCell == null) visible_faces.Add(TopFace);
+                        if (BottomCell == null) visible_faces.Add(BottomFace);
+                        if (NorthCell == null) visible_faces.Add(NorthFace);
+                        if (SouthCell == null) visible_faces.Add(SouthFace);
+                        if (EastCell == null) visible_faces.Add(EastFace);
+                        if (WestCell == null) visible_faces.Add(WestFace);
+                        _VisibleFaces = visible_faces;
                     }
 
                 }
