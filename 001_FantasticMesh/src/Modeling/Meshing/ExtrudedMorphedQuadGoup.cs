@@ -107,7 +107,7 @@ namespace FantasticMesh.Modeling.Meshing
 			var f_a = stretchValue;
 			var f_b = 1 / stretchValue;
 
-			if (f_a == 1d || f_a == 0d) return UniformStretch(step, segments);
+			if (f_a == 1d || f_a == 0d || n_a == 0) return UniformStretch(step, segments);
 
 			// Example with 4 segments and ratio 2: factor_zero_a is 1/3 and factor_zero_b is 2/3.
 			// The cumulative results are 1/6, 1/2, 5/6 and 1, so the layers are 1/6, 1/3, 1/3 and
@@ -151,6 +151,7 @@ namespace FantasticMesh.Modeling.Meshing
 			_segments = segments;
 			_twistingAngle = twistingAngle;
 			_scalingFactor = scalingFactor;
+			ExtrudedPoints = new ViceVersaDictionary<SpacePoint>();
 			ProgressMessage = "Calculating the extrusion ...";
 			// One progress tick per layer for the extrusion and another per layer for the scaling
 			// pass.
@@ -356,6 +357,7 @@ namespace FantasticMesh.Modeling.Meshing
 			_twistingAngle = 0;
 			_scalingFactor = 0;
 			_Equation = equation;
+			ExtrudedPoints = new ViceVersaDictionary<SpacePoint>();
 			ProgressMessage = "Calculating the extrusion ...";
 			ProgressMax = segments;
 			ProgressValue = 0;
@@ -460,6 +462,7 @@ namespace FantasticMesh.Modeling.Meshing
 			_twistingAngle = 0;
 			_scalingFactor = 0;
 			_profile = profile;
+			ExtrudedPoints = new ViceVersaDictionary<SpacePoint>();
 			ProgressMessage = "Calculating the extrusion ...";
 			ProgressMax = segments;
 			ProgressValue = 0;
