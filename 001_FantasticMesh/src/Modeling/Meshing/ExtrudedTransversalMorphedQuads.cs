@@ -42,16 +42,17 @@ namespace FantasticMesh.Modeling.Meshing{
             // the height never reaches the loop bound.
             double partition = _ExtrusionHeight / _ExtrusionPartitions;
             if(_ExtrusionHeight > 0){    
-                // The step accumulates in floating point, so rounding can add an extra copy just
-                // below the height. That copy would sit next to the one placed exactly at the
-                // height below.
-                for(double i = 0; i < _ExtrusionHeight; i += partition){
+                // Each offset is computed from an integer index, so rounding cannot add an extra
+                // copy just below the height next to the one placed exactly at the height below.
+                for(int k = 0; k < _ExtrusionPartitions; k++){
+                    double i = k * partition;
                     var extrudedCell = originalTransversalQuadCells.Clone();
                     extrudedCell.IncreaseX3(i);
                     ExtrudedCells.Add(extrudedCell);
                 }
             }else{
-                for(double i = 0; i > _ExtrusionHeight; i += partition){
+                for(int k = 0; k < _ExtrusionPartitions; k++){
+                    double i = k * partition;
                     var extrudedCell = originalTransversalQuadCells.Clone();
                     extrudedCell.IncreaseX3(i);
                     ExtrudedCells.Add(extrudedCell);
