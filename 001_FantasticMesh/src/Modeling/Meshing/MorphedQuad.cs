@@ -1238,13 +1238,15 @@ namespace FantasticMesh.Modeling.Meshing
         /// </summary>
         protected override void OnClearCache()
         {
-            // Only the first and third cached side curves are cleared here.
+            // All four cached side curves are cleared here.
             _Sides[0].ClearCache();
             _Sides[1].ClearCache();
             _Sides[2].ClearCache();
             _Sides[3].ClearCache();
             _FirstSideCurveEquation = null;
             _ThirdSideCurveEquation = null;
+            _SecondSideCurveEquation = null;
+            _FourthSideCurveEquation = null;
         }
 
         /// <summary>
@@ -1766,6 +1768,9 @@ namespace FantasticMesh.Modeling.Meshing
                 {
                     _FirstSideCurveEquation = _Sides[0].GetReversedCurve();
                 }
+            }
+            if (_ThirdSideCurveEquation == null)
+            {
                 if (C2L1L | C2L1F | C2F3L | C2F3F) _ThirdSideCurveEquation = _Sides[2].GetCurve();
                 else _ThirdSideCurveEquation = _Sides[2].GetReversedCurve();
             }
@@ -1824,12 +1829,15 @@ namespace FantasticMesh.Modeling.Meshing
                 return o;
             }
 
-            // Sides 0 and 2 are cached together so both face the same way before blending;
+            // Sides 0 and 2 are cached so both face the same way before blending;
             // OnClearCache resets them when the sides change.
             if (_FirstSideCurveEquation == null)
             {
                 if (C0L1F | C0L1L | C3F0F | C3L0F) _FirstSideCurveEquation = _Sides[0].GetCurve();
                 else _FirstSideCurveEquation = _Sides[0].GetReversedCurve();
+            }
+            if (_ThirdSideCurveEquation == null)
+            {
                 if (C2L1L | C2L1F | C2F3L | C2F3F) _ThirdSideCurveEquation = _Sides[2].GetCurve();
                 else _ThirdSideCurveEquation = _Sides[2].GetReversedCurve();
             }
@@ -2456,7 +2464,7 @@ namespace FantasticMesh.Modeling.Meshing
             // Numbers are written with the invariant culture so the decimal separator never
             // depends on the machine's locale.
             string ss =
-                $"<QuadCell Name=\"" + Name + $"\" Guid=\"{Id.ToString()}\" BezierCurve_1=\"{_Sides[0].Id.ToString()}\" BezierCurve_2=\"{_Sides[1].Id.ToString()}\" BezierCurve_3=\"{_Sides[2].Id.ToString()}\" BezierCurve_4=\"{_Sides[3].Id.ToString()}\" " +
+                $"<QuadCell Name=\"" + System.Security.SecurityElement.Escape(Name) + $"\" Guid=\"{Id.ToString()}\" BezierCurve_1=\"{_Sides[0].Id.ToString()}\" BezierCurve_2=\"{_Sides[1].Id.ToString()}\" BezierCurve_3=\"{_Sides[2].Id.ToString()}\" BezierCurve_4=\"{_Sides[3].Id.ToString()}\" " +
                 $"Corner_1=\"{_Corners[0].Id.ToString()}\" Corner_2=\"{_Corners[1].Id.ToString()}\" Corner_3=\"{_Corners[2].Id.ToString()}\" Corner_4=\"{_Corners[3].Id.ToString()}\" MFactor=\"{MFactor.ToString(System.Globalization.CultureInfo.InvariantCulture)}\" NFactor=\"{NFactor.ToString(System.Globalization.CultureInfo.InvariantCulture)}\" DoubleStretchM=\"{M_DoubleStretching.ToString(System.Globalization.CultureInfo.InvariantCulture)}\"" +
                 $" DoubleStretchN=\"{N_DoubleStretching.ToString(System.Globalization.CultureInfo.InvariantCulture)}\" ";
 
@@ -2586,10 +2594,10 @@ namespace FantasticMesh.Modeling.Meshing
                 {
                     // A quadratic bezier through the two end points, with the stretching point as
                     // its middle control point; the numbers are written into the expression with
-                    // the current culture's format.
-                    SymbolicVariable cc1 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_N_LeftPoint.X} + 2 * (1-t) * t * {Stretching_N_Point.Center.X} + t^2 * {Stretch_N_RightPoint.X}");
-                    SymbolicVariable cc2 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_N_LeftPoint.Y} + 2 * (1-t) * t * {Stretching_N_Point.Center.Y} + t^2 * {Stretch_N_RightPoint.Y}");
-                    SymbolicVariable cc3 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_N_LeftPoint.Z} + 2 * (1-t) * t * {Stretching_N_Point.Center.Z} + t^2 * {Stretch_N_RightPoint.Z}");
+                    // the invariant culture's format.
+                    SymbolicVariable cc1 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_N_LeftPoint.X.ToString(System.Globalization.CultureInfo.InvariantCulture)} + 2 * (1-t) * t * {Stretching_N_Point.Center.X.ToString(System.Globalization.CultureInfo.InvariantCulture)} + t^2 * {Stretch_N_RightPoint.X.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
+                    SymbolicVariable cc2 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_N_LeftPoint.Y.ToString(System.Globalization.CultureInfo.InvariantCulture)} + 2 * (1-t) * t * {Stretching_N_Point.Center.Y.ToString(System.Globalization.CultureInfo.InvariantCulture)} + t^2 * {Stretch_N_RightPoint.Y.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
+                    SymbolicVariable cc3 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_N_LeftPoint.Z.ToString(System.Globalization.CultureInfo.InvariantCulture)} + 2 * (1-t) * t * {Stretching_N_Point.Center.Z.ToString(System.Globalization.CultureInfo.InvariantCulture)} + t^2 * {Stretch_N_RightPoint.Z.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
                     _Stretching_N_Curve = new ParametricCurve(cc1, cc2, cc3);
                 }
                 return _Stretching_N_Curve;
@@ -2669,9 +2677,9 @@ namespace FantasticMesh.Modeling.Meshing
             {
                 if (_Stretching_M_Curve == null)
                 {
-                    SymbolicVariable cc1 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_M_TopPoint.X} + 2 * (1-t) * t * {Stretching_M_Point.Center.X} + t^2 * {Stretch_M_BottomPoint.X}");
-                    SymbolicVariable cc2 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_M_TopPoint.Y} + 2 * (1-t) * t * {Stretching_M_Point.Center.Y} + t^2 * {Stretch_M_BottomPoint.Y}");
-                    SymbolicVariable cc3 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_M_TopPoint.Z} + 2 * (1-t) * t * {Stretching_M_Point.Center.Z} + t^2 * {Stretch_M_BottomPoint.Z}");
+                    SymbolicVariable cc1 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_M_TopPoint.X.ToString(System.Globalization.CultureInfo.InvariantCulture)} + 2 * (1-t) * t * {Stretching_M_Point.Center.X.ToString(System.Globalization.CultureInfo.InvariantCulture)} + t^2 * {Stretch_M_BottomPoint.X.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
+                    SymbolicVariable cc2 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_M_TopPoint.Y.ToString(System.Globalization.CultureInfo.InvariantCulture)} + 2 * (1-t) * t * {Stretching_M_Point.Center.Y.ToString(System.Globalization.CultureInfo.InvariantCulture)} + t^2 * {Stretch_M_BottomPoint.Y.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
+                    SymbolicVariable cc3 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_M_TopPoint.Z.ToString(System.Globalization.CultureInfo.InvariantCulture)} + 2 * (1-t) * t * {Stretching_M_Point.Center.Z.ToString(System.Globalization.CultureInfo.InvariantCulture)} + t^2 * {Stretch_M_BottomPoint.Z.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
 
                     _Stretching_M_Curve = new ParametricCurve(cc1, cc2, cc3);
                 }
