@@ -488,7 +488,7 @@ namespace FantasticMesh.Modeling.Meshing
 
             double Q = GridQuadCell.MFactor;
 
-            if (Q == 1 || Q == 0) return UniformStretchM(step);
+            if (Q == 1 || Q == 0 || centralStep == 0) return UniformStretchM(step);
 
             double q1 = Q;
             double q2 = 1 / Q;
@@ -525,7 +525,7 @@ namespace FantasticMesh.Modeling.Meshing
 
             double Q = GridQuadCell.NFactor;
 
-            if (Q == 1 || Q == 0) return UniformStretchN(step);
+            if (Q == 1 || Q == 0 || centralStep == 0) return UniformStretchN(step);
 
             double q1 = Q;
             double q2 = 1 / Q;
@@ -1185,6 +1185,7 @@ namespace FantasticMesh.Modeling.Meshing
             // The neighbours read this grid's edge points through GetEdgePoints, so the curves and
             // row lines have to be rebuilt before any neighbour is updated.
             CalculateMeshCurves();
+            _Cells = null;
 
             MakeP_Lines();
             MorphedQuad C0 = GridQuadCell.GetSideCell(0);
@@ -1263,7 +1264,10 @@ namespace FantasticMesh.Modeling.Meshing
             }
             
             if (!exclude_1 && !exclude_3)
+            {
                 Running_M_Calcs = false;
+                Break_Running_M_Calcs = false;
+            }
         }
         public void N_Mesh_Changed(bool exclude_0, bool exclude_2)
         {
@@ -1283,6 +1287,7 @@ namespace FantasticMesh.Modeling.Meshing
             // The N change also rebuilds through CalculateMeshCurves, whatever side lines are
             // present.
             CalculateMeshCurves();
+            _Cells = null;
             MakeP_Lines();
             MorphedQuad C1 = GridQuadCell.GetSideCell(1);
             MorphedQuad C3 = GridQuadCell.GetSideCell(3);
@@ -1357,7 +1362,10 @@ namespace FantasticMesh.Modeling.Meshing
             }
             // Only the top-level call clears the running mark. Propagated calls leave it in place.
             if (!exclude_0 && !exclude_2)
+            {
                 Running_N_Calcs = false;
+                Break_Running_N_Calcs = false;
+            }
         }
 
         /// <summary>
@@ -1758,7 +1766,7 @@ namespace FantasticMesh.Modeling.Meshing
                     {
                         for (int j = 1; j <= _Cells_N_Count; j++)
                         {
-                            _Cells.Add(GetQuad(j, i));
+                            _Cells.Add(GetQuad(i, j));
                         }
                     }
                 }
