@@ -7,6 +7,7 @@ using OpenTK;
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -401,14 +402,18 @@ namespace FantasticMesh.Modeling.Meshing
         }
 
         /// <summary>
-        /// Grids each cell with the M and N of its source cell (Item1), as recorded by Copy.
+        /// Grids each cell with the M and N of its source cell (Item1), as recorded by Copy, or
+        /// with its own M and N when it has no source cell.
         /// </summary>
         public void MakeGrid()
         {
+            List<Tuple<int, int>> sizes = this._InnerCells.Select(x => x.Item1 ?? x.Item2).Select(c => new Tuple<int, int>(c.M, c.N)).ToList();
             ClearGrid();
+            int counter = 0;
             foreach (var item in this._InnerCells)
             {
-                item.Item2.SmartGrid(item.Item1.M, item.Item1.N);
+                item.Item2.SmartGrid(sizes[counter].Item1, sizes[counter].Item2);
+                counter++;
             }
         }
 
@@ -572,9 +577,9 @@ namespace FantasticMesh.Modeling.Meshing
                     // With rightHanded false the second and third coordinates are swapped, so a
                     // point (1, 2, 3) is written as "1 3 2".
                     if (rightHanded)
-                        sw.WriteLine(string.Format("{0} {1} {2}", gp.Center.X1, gp.Center.X2, gp.Center.X3));
+                        sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", gp.Center.X1, gp.Center.X2, gp.Center.X3));
                     else
-                        sw.WriteLine(string.Format("{0} {1} {2}", gp.Center.X1, gp.Center.X3, gp.Center.X2));
+                        sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", gp.Center.X1, gp.Center.X3, gp.Center.X2));
                 }
                 // The second number is the total count of integers in the CELLS block: each quad
                 // line holds its vertex count 4 plus four indices, so 10 cells give "CELLS 10 50".
