@@ -831,7 +831,7 @@ namespace FantasticMesh.Modeling.Meshing
         [System.ComponentModel.Browsable(false)]
         public bool C0L1F { get { return Sides[0][3].Center.Equals(Sides[1][0].Center); } }
         [System.ComponentModel.Browsable(false)]
-        public bool C0F1L { get { return Sides[0][3].Center.Equals(Sides[1][0].Center); } }
+        public bool C0F1L { get { return Sides[0][0].Center.Equals(Sides[1][3].Center); } }
         [System.ComponentModel.Browsable(false)]
         public bool C0F1F { get { return Sides[0][0].Center.Equals(Sides[1][0].Center); } }
 
@@ -840,7 +840,7 @@ namespace FantasticMesh.Modeling.Meshing
         [System.ComponentModel.Browsable(false)]
         public bool C1L2F { get { return Sides[1][3].Center.Equals(Sides[2][0].Center); } }
         [System.ComponentModel.Browsable(false)]
-        public bool C1F2L { get { return Sides[1][3].Center.Equals(Sides[2][0].Center); } }
+        public bool C1F2L { get { return Sides[1][0].Center.Equals(Sides[2][3].Center); } }
         [System.ComponentModel.Browsable(false)]
         public bool C1F2F { get { return Sides[1][0].Center.Equals(Sides[2][0].Center); } }
 
@@ -849,7 +849,7 @@ namespace FantasticMesh.Modeling.Meshing
         [System.ComponentModel.Browsable(false)]
         public bool C2L0F { get { return Sides[2][3].Center.Equals(Sides[0][0].Center); } }
         [System.ComponentModel.Browsable(false)]
-        public bool C2F0L { get { return Sides[2][3].Center.Equals(Sides[0][0].Center); } }
+        public bool C2F0L { get { return Sides[2][0].Center.Equals(Sides[0][3].Center); } }
         [System.ComponentModel.Browsable(false)]
         public bool C2F0F { get { return Sides[2][0].Center.Equals(Sides[0][0].Center); } }
 
