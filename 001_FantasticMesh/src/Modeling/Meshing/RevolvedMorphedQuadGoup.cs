@@ -88,7 +88,7 @@ namespace FantasticMesh.Modeling.Meshing
             int firstHalfSegments = (int)(segments / 2);
             int secondHalfSegments = segments - firstHalfSegments;
             double q = stretchValue;
-            if (q == 1 || q == 0) 
+            if (q == 1 || q == 0 || firstHalfSegments == 0)
                 return UniformStretch(step, segments);
             double firstHalfQ = q;
             double secondHalfQ = 1 / q;
@@ -120,6 +120,7 @@ namespace FantasticMesh.Modeling.Meshing
             _Segments = segments;
             _twistingAngle = twistingAngle;
             _scalingFactor = scalingFactor;
+            ExtrudedPoints = new ViceVersaDictionary<SpacePoint>();
             ProgressMessage = "Calculating the revolve ...";
             // One step per layer for building and one per layer for scaling, plus one when a
             // ceiling grid is joined.
