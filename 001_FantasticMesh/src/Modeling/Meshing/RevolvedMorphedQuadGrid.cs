@@ -44,17 +44,17 @@ namespace FantasticMesh.Modeling.Meshing
             // Face 0 is the unrotated base, so the sweep starts one step in.
             double angle = da;
             int index = 1;
-            // For a negative sweep da is also negative, so the loop condition has to flip to keep
-            // walking toward the target angle.
+            // For a negative sweep da is also negative; both loops count steps, so each stops
+            // one step before the closing face.
             if (this.Angle < 0)
-                while (angle > this.Angle)
+                while (index < divisions)
                 {
                     Faces.Add(RevolvedBaseGrid.Rotate(this.SelectedAxis, angle));
                     angle += da;
                     index++;
                 }
             else
-                while (angle < this.Angle)
+                while (index < divisions)
                 {
                     Faces.Add(RevolvedBaseGrid.Rotate(this.SelectedAxis, angle));
                     angle += da;
