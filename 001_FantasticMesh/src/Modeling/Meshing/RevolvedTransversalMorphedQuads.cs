@@ -77,6 +77,7 @@ namespace FantasticMesh.Modeling.Meshing
             if (n_decrements < 1)
                 n_decrements = 1;
 
+            int startCount = LongGrids.Count;
             //Asumimos que la curva siempre es de x >= 0.
             for (double t = 0.0f; t < 1.0f; t += partitionIncrement)
             {
@@ -94,9 +95,9 @@ namespace FantasticMesh.Modeling.Meshing
 
                 LongGrids.Add(tMorphQC);
             }
-            // Adds a closing section at t = 1 only when fewer than _Partitions - 1 sections were
-            // produced, so the curve end is not always included.
-            if (LongGrids.Count + 1 < _Partitions)
+            // Adds a closing section at t = 1 unless the loop for this curve already produced more
+            // than _Partitions sections, the last of which then lies at the curve end.
+            if (LongGrids.Count - startCount <= _Partitions)
             {
                 GeneralVector curvePoint = curve.ExecuteGeneralCurveEquation(1.0f);
 
