@@ -253,82 +253,82 @@ namespace FantasticMesh.Modeling.Meshing
                       // Looks for a cell next to both the next column cell and the following
                       // origin-column cell, and uses it as that row's right neighbour; the order
                       // of checks decides which match wins.
-                      if(next_node.GetSideCell(0)==right_node_of_previous_node.GetSideCell(0))
+                      if(IsDiagonalCell(next_node.GetSideCell(0), right_node_of_previous_node.GetSideCell(0), previous_node))
                     {
                         right = next_node.GetSideCell(0);
                         origin_shared_index = 0;
                     }
-                    else if (next_node.GetSideCell(0) == right_node_of_previous_node.GetSideCell(1))
+                    else if (IsDiagonalCell(next_node.GetSideCell(0), right_node_of_previous_node.GetSideCell(1), previous_node))
                     {
                         right = next_node.GetSideCell(0);
                         origin_shared_index = 1;
                     }
-                    else if (next_node.GetSideCell(0) == right_node_of_previous_node.GetSideCell(2))
+                    else if (IsDiagonalCell(next_node.GetSideCell(0), right_node_of_previous_node.GetSideCell(2), previous_node))
                     {
                         right = next_node.GetSideCell(0);
                         origin_shared_index = 2;
                     }
-                    else if (next_node.GetSideCell(0) == right_node_of_previous_node.GetSideCell(3))
+                    else if (IsDiagonalCell(next_node.GetSideCell(0), right_node_of_previous_node.GetSideCell(3), previous_node))
                     {
                         right = next_node.GetSideCell(0);
                         origin_shared_index = 3;
                     }
-                    else if (next_node.GetSideCell(1) == right_node_of_previous_node.GetSideCell(0))
+                    else if (IsDiagonalCell(next_node.GetSideCell(1), right_node_of_previous_node.GetSideCell(0), previous_node))
                     {
                         right = next_node.GetSideCell(1);
                         origin_shared_index = 0;
                     }
-                    else if (next_node.GetSideCell(1) == right_node_of_previous_node.GetSideCell(1))
+                    else if (IsDiagonalCell(next_node.GetSideCell(1), right_node_of_previous_node.GetSideCell(1), previous_node))
                     {
                         right = next_node.GetSideCell(1);
                         origin_shared_index = 1;
                     }
-                    else if (next_node.GetSideCell(1) == right_node_of_previous_node.GetSideCell(2))
+                    else if (IsDiagonalCell(next_node.GetSideCell(1), right_node_of_previous_node.GetSideCell(2), previous_node))
                     {
                         right = next_node.GetSideCell(1);
                         origin_shared_index = 2;
                     }
-                    else if (next_node.GetSideCell(1) == right_node_of_previous_node.GetSideCell(3))
+                    else if (IsDiagonalCell(next_node.GetSideCell(1), right_node_of_previous_node.GetSideCell(3), previous_node))
                     {
                         right = next_node.GetSideCell(1);
                         origin_shared_index = 3;
                     }
-                    else if (next_node.GetSideCell(2) == right_node_of_previous_node.GetSideCell(0))
+                    else if (IsDiagonalCell(next_node.GetSideCell(2), right_node_of_previous_node.GetSideCell(0), previous_node))
                     {
                         right = next_node.GetSideCell(2);
                         origin_shared_index = 0;
                     }
-                    else if (next_node.GetSideCell(2) == right_node_of_previous_node.GetSideCell(1))
+                    else if (IsDiagonalCell(next_node.GetSideCell(2), right_node_of_previous_node.GetSideCell(1), previous_node))
                     {
                         right = next_node.GetSideCell(2);
                         origin_shared_index = 1;
                     }
-                    else if (next_node.GetSideCell(2) == right_node_of_previous_node.GetSideCell(2))
+                    else if (IsDiagonalCell(next_node.GetSideCell(2), right_node_of_previous_node.GetSideCell(2), previous_node))
                     {
                         right = next_node.GetSideCell(2);
                         origin_shared_index = 2;
                     }
-                    else if (next_node.GetSideCell(2) == right_node_of_previous_node.GetSideCell(3))
+                    else if (IsDiagonalCell(next_node.GetSideCell(2), right_node_of_previous_node.GetSideCell(3), previous_node))
                     {
                         right = next_node.GetSideCell(2);
                         origin_shared_index = 3;
                     }
-                    else if (next_node.GetSideCell(3) == right_node_of_previous_node.GetSideCell(0))
+                    else if (IsDiagonalCell(next_node.GetSideCell(3), right_node_of_previous_node.GetSideCell(0), previous_node))
                     {
                         right = next_node.GetSideCell(3);
                         origin_shared_index = 0;
                     }
-                    else if (next_node.GetSideCell(3) == right_node_of_previous_node.GetSideCell(1))
+                    else if (IsDiagonalCell(next_node.GetSideCell(3), right_node_of_previous_node.GetSideCell(1), previous_node))
                     {
                         right = next_node.GetSideCell(3);
                         origin_shared_index = 1;
                     }
-                    else if (next_node.GetSideCell(3) == right_node_of_previous_node.GetSideCell(2))
+                    else if (IsDiagonalCell(next_node.GetSideCell(3), right_node_of_previous_node.GetSideCell(2), previous_node))
                     {
                         right = next_node.GetSideCell(3);
                         origin_shared_index = 2;
                     }
-                    else if (next_node.GetSideCell(3) == right_node_of_previous_node.GetSideCell(3))
+                    else if (IsDiagonalCell(next_node.GetSideCell(3), right_node_of_previous_node.GetSideCell(3), previous_node))
                     {
                         right = next_node.GetSideCell(3);
                         origin_shared_index = 3;
@@ -345,6 +345,9 @@ namespace FantasticMesh.Modeling.Meshing
                     previous_node = null;
                     node = null;
                 }
+
+                if (num > 0)
+                    row.RemoveAt(0);
 
                 if (num > 0 && !is_origin_shared_index_rotate)
                 {
@@ -379,6 +382,11 @@ namespace FantasticMesh.Modeling.Meshing
             StructuredQuadrilateralGrid structured2D = new StructuredQuadrilateralGrid(points_2D);
         
             return structured2D;
+        }
+
+        private static bool IsDiagonalCell(MorphedQuad a, MorphedQuad b, MorphedQuad excluded)
+        {
+            return a != null && a != excluded && a == b;
         }
     }
 }
