@@ -26,9 +26,13 @@ namespace FantasticMesh.Modeling.Meshing
             // 0.5 and so on.
             var cellSize = 1.0 / cells;
 
+            TriCells.Clear();
+
             var generator = 0.0;
 
-            while (generator <= 1.0)
+            var step = 0;
+
+            while (step <= cells)
             {
 
                 var pos = _topology.ExecuteGeneralCurveEquation(generator);
@@ -37,7 +41,9 @@ namespace FantasticMesh.Modeling.Meshing
 
                 TriCells.Add(tricell);
 
-                generator += cellSize;
+                step++;
+
+                generator = step * cellSize;
 
             }
 
