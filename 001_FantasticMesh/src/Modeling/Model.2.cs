@@ -5,6 +5,7 @@ using OpenTK.Graphics.OpenGL;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
@@ -615,12 +616,12 @@ namespace FantasticMesh.Modeling
         public IMovableBody Copy()
         {
             SpacePseudoCurve curve = new SpacePseudoCurve();
-            // The copy shares the same underlying shape object, so rotating the copy, as the
-            // RevolvedModel constructor does, also moves the shape the original wraps.
+            // The copy wraps its own copy of the underlying shape, so rotating the copy, as the
+            // RevolvedModel constructor does, leaves the shape the original wraps in place.
             if (EffectiveShape is SpaceBezierCurve)
-                curve.BCurve = BCurve;
+                curve.BCurve = (SpaceBezierCurve)EffectiveShape.Copy();
             else
-                curve.LStrip = LStrip;
+                curve.LStrip = (SpaceLineStrips)EffectiveShape.Copy();
             return curve;
         }
 
@@ -648,7 +649,7 @@ namespace FantasticMesh.Modeling
 
         protected override void OnClearCache()
         {
-            BCurve.ClearCache();
+            BCurve?.ClearCache();
         }
 
         public IEnumerable<SpacePoint> ControlPoints => BCurve.ControlPoints;
@@ -749,17 +750,17 @@ namespace FantasticMesh.Modeling
                             {
                                 // On a facet line the normal components sit at tokens 2 to 4,
                                 // after "facet" and "normal".
-                                double x = double.Parse(l1[2].TokenValue);
-                                double y = double.Parse(l1[3].TokenValue);
-                                double z = double.Parse(l1[4].TokenValue);
+                                double x = double.Parse(l1[2].TokenValue, CultureInfo.InvariantCulture);
+                                double y = double.Parse(l1[3].TokenValue, CultureInfo.InvariantCulture);
+                                double z = double.Parse(l1[4].TokenValue, CultureInfo.InvariantCulture);
                                 tri.Normal = GeneralVector.Cartesian(x, y, z);
                                 counter--;
                             }
                             if (l1[0].TokenValue.Equals("vertex", StringComparison.OrdinalIgnoreCase))
                             {
-                                double x = double.Parse(l1[1].TokenValue);
-                                double y = double.Parse(l1[2].TokenValue);
-                                double z = double.Parse(l1[3].TokenValue);
+                                double x = double.Parse(l1[1].TokenValue, CultureInfo.InvariantCulture);
+                                double y = double.Parse(l1[2].TokenValue, CultureInfo.InvariantCulture);
+                                double z = double.Parse(l1[3].TokenValue, CultureInfo.InvariantCulture);
                                 if (counter == 3)
                                     tri.v1 = GeneralVector.Cartesian(x, y, z);
                                 if (counter == 2)
@@ -959,9 +960,9 @@ namespace FantasticMesh.Modeling
             GL.NormalPointer(NormalPointerType.Float, 24, (System.IntPtr)(0));
             GL.VertexPointer(3, VertexPointerType.Float, 24, (System.IntPtr)(12));
 
-            GL.Enable(EnableCap.VertexArray);
+            GL.EnableClientState(ArrayCap.VertexArray);
             GL.DrawArrays(PrimitiveType.Triangles, 0, VBOVertices.Length);
-            GL.Disable(EnableCap.VertexArray);
+            GL.DisableClientState(ArrayCap.VertexArray);
 
             // Disable VBO buffer
             GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
