@@ -1052,13 +1052,16 @@ namespace FantasticMesh.Modeling
                     var circlemodel = new SpaceCircle(id, centerGuid, segs);
 
                     var radiusGuid = (SpacePoint)GetModel(new Guid(pxml.Attribute("RadiusPoint").Value));
-                    // The up vector is stored as "(x,y,z)". It is parsed with the current culture,
-                    // unlike the point coordinates.
+                    // The up vector is stored as "(x,y,z)". It is parsed with the invariant culture
+                    // first, and the current culture is tried if that fails.
                     var upVector_str = pxml.Attribute("UpVector").Value.TrimStart('(').TrimEnd(')');
                     var upVector_val = upVector_str.Split(',');
-                    var upX = double.Parse(upVector_val[0]);
-                    var upY = double.Parse(upVector_val[1]);
-                    var upZ = double.Parse(upVector_val[2]);
+                    if (double.TryParse(upVector_val[0], NumberStyles.Any, CultureInfo.InvariantCulture, out var upX) == false)
+                        upX = double.Parse(upVector_val[0]);
+                    if (double.TryParse(upVector_val[1], NumberStyles.Any, CultureInfo.InvariantCulture, out var upY) == false)
+                        upY = double.Parse(upVector_val[1]);
+                    if (double.TryParse(upVector_val[2], NumberStyles.Any, CultureInfo.InvariantCulture, out var upZ) == false)
+                        upZ = double.Parse(upVector_val[2]);
                     GeneralVector upVec = GeneralVector.Cartesian(upX, upY, upZ);
 
                     circlemodel.RadiusPoint = radiusGuid;
@@ -1107,9 +1110,9 @@ namespace FantasticMesh.Modeling
                         // The factors are optional attributes. When one is missing, the
                         // MorphedQuad keeps its default value.
                         if (mFactor != null)
-                            mqu.MFactor = double.Parse(mFactor.Value);
+                            mqu.MFactor = double.Parse(mFactor.Value, CultureInfo.InvariantCulture);
                         if (nFactor != null)
-                            mqu.NFactor = double.Parse(nFactor.Value);
+                            mqu.NFactor = double.Parse(nFactor.Value, CultureInfo.InvariantCulture);
                         if (mstretch != null)
                             mqu.M_DoubleStretching = bool.Parse(mstretch.Value);
                         if (nstretch != null)
@@ -1537,7 +1540,10 @@ namespace FantasticMesh.Modeling
                         SenseDeepInSubModels(submodel, mcolor);
 
                     if (submodel.SensedSubModel != null)
+                    {
                         CurrentModel.SensedSubModel = submodel;
+                        break;
+                    }
                     else
                         CurrentModel.SensedSubModel = null;
                 }
