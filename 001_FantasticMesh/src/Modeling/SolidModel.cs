@@ -617,7 +617,7 @@ namespace FantasticMesh.Modeling
         {
             get
             {
-                return true;
+                return Operations.Count > 0;
             }
         }
         public bool RemoveLastOperation()
