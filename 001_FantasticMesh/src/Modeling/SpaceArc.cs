@@ -346,18 +346,23 @@ namespace FantasticMesh.Modeling
 			m12 = p21 / p12;
 			m23 = p32 / p23;
 
-			if (Math.Abs(m12 - m23) <= 1E-9)
+			// Cross product of the chords 1-2 and 2-3; zero means collinear points.
+			double cross = p12 * p32 - p21 * p23;
+			if (Math.Abs(cross) <= 1E-9)
 			{
 				NoIntersection = true;
 				c_center = GeneralVector.Zero;
 				return -1f;
 			}
 
-			// Intersection of the perpendicular bisectors of the two chords. Example: (0,0),
-			// (1,1), (2,0) gives m12 = 1 and m23 = -1, so x = (0 - 1 - 3) / (2·(-2)) = 1, y = -(1
-			// - 0.5)/1 + 0.5 = 0, for centre (1,0) and radius 1.
-			x = (m12 * m23 * (p1.Y - p3.Y) + m23 * (p1.X + p2.X) - m12 * (p2.X + p3.X)) / (2 * (m23 - m12));
-			y = -1 * (x - (p1.X + p2.X) / 2) / m12 + (p1.Y + p2.Y) / 2;
+			// Intersection of the perpendicular bisectors of the two chords, taken relative to the
+			// first point. Example: (0,0), (1,1), (2,0) gives cross = -2, so x = (0·2 - 1·4) /
+			// (2·(-2)) = 1, y = (1·4 - 2·2) / (2·(-2)) = 0, for centre (1,0) and radius 1.
+			double b2 = p12 * p12 + p21 * p21;
+			double cx = p3.X - p1.X, cy = p3.Y - p1.Y;
+			double c2 = cx * cx + cy * cy;
+			x = p1.X + (cy * b2 - p21 * c2) / (2 * cross);
+			y = p1.Y + (p12 * c2 - cx * b2) / (2 * cross);
 			// The centre keeps the first point's Z, which is correct only while all points lie in
 			// the local XY plane.
 			z = p1.Z;
@@ -372,7 +377,7 @@ namespace FantasticMesh.Modeling
 			GL.LineWidth(6.0f);
 			GL.Begin(PrimitiveType.LineStrip);
 
-			foreach (var pt in _ArcPoints)
+			foreach (var pt in _ArcPoints ?? new List<GeneralVector> { _FirstPoint.Center, _ThirdPoint.Center })
 			{
 				GL.Vertex3(pt.X1, pt.X2, pt.X3);
 			}
@@ -472,7 +477,7 @@ namespace FantasticMesh.Modeling
 
 		internal override void OnSubModelChanged(Model m)
 		{
-			if (m.Id.Equals(_SecondPoint.Id))
+			if (_SecondPoint != null && m.Id.Equals(_SecondPoint.Id))
 			{
 				ArcCalculate();
 			}
@@ -487,7 +492,7 @@ namespace FantasticMesh.Modeling
 			else if (m.Equals(_Centroid))
 			{
 				//	ترجمه مراکز نقاط
-				GeneralVector moveDelta = _Centroid.Center - this.Center;
+				GeneralVector moveDelta = _Centroid.Center - DrawingPlane.TargetPlanePoint(this.Center.X, this.Center.Y);
 				_FirstPoint.Center += moveDelta;
 				_SecondPoint.Center += moveDelta;
 				_ThirdPoint.Center += moveDelta;
