@@ -622,7 +622,7 @@ namespace FantasticMesh.Modeling
                     points.Add(GeneralVector.Cartesian(f1(t), f2(t), f3(t)));
                 }
 
-                if (t < 1d || t > 1d)
+                if (t >= 1d)
                 {
                     t = 1d;
                     points.Add(GeneralVector.Cartesian(f1(t), f2(t), f3(t)));
@@ -712,8 +712,7 @@ namespace FantasticMesh.Modeling
 
                 double currentDistance = (mp - ExecuteGeneralCurveEquation(body)).CartesianLength;
 
-                if (currentDistance > distanceDiff) negative = true;
-                else negative = false;
+                if (currentDistance > distanceDiff) negative = !negative;
 
                 distanceDiff = currentDistance;
 
@@ -980,8 +979,8 @@ namespace FantasticMesh.Modeling
             this.ClearCache();
         }
         /// <summary>
-        /// Unlike MoveAlongNormal, this does not clear the cache, so the cached equation and length
-        /// stay as they were after a rotation.
+        /// Like MoveAlongNormal, this clears the cache, so the cached equation and length are
+        /// rebuilt after a rotation.
         /// </summary>
         public void RotateAround(Axis axis, double angle)
         {
@@ -992,6 +991,8 @@ namespace FantasticMesh.Modeling
             {
                 sp.Center = axis.Revolve(sp.Center, angle);
             }
+
+            this.ClearCache();
         }
         public void Twist(double twistingAngle)
         {
