@@ -17,7 +17,7 @@ namespace FantasticMesh.Modeling
     {
         public readonly SpacePoint _Centroid;
         private CatmulType _SplineType = CatmulType.Centripetal;
-        public CatmulType SplineType { get { return _SplineType; } set { _SplineType = value; ClearCache(); } }
+        public CatmulType SplineType { get { return _SplineType; } set { _SplineType = value; Alpha = value == CatmulType.Uniform ? 0f : value == CatmulType.Chordal ? 1f : .5f; ClearCache(); } }
 
         /// <summary>
         /// Drops every value derived from the fit points so that the next read rebuilds it from the
@@ -130,14 +130,14 @@ namespace FantasticMesh.Modeling
         #endregion Properties
 
         /// <summary>
-        /// Only the sampled curve cache is cleared here. The Bezier pieces, length and extended
-        /// points remain until ClearCache is called.
+        /// Every cached result, including the Bezier pieces, length and extended points, is
+        /// cleared here.
         /// </summary>
         public void RemoveLastPoint()
         {
             _FitPoints[_FitPoints.Count - 1].RemoveOwner(this);
             _FitPoints.RemoveAt(_FitPoints.Count - 1);
-            _CurvePoints = null;
+            ClearCache();
         }
 
         /// <summary>
@@ -444,6 +444,7 @@ namespace FantasticMesh.Modeling
         {
             this.RemoveLastPoint();
             _FitPoints.Add(this.FirstPoint);
+            ClearCache();
         }
         /// <summary>
         /// this method will add the first point again at the end of this line
@@ -451,6 +452,7 @@ namespace FantasticMesh.Modeling
         public void MakeLoop()
         {
             _FitPoints.Add(this.FirstPoint);
+            ClearCache();
         }
 
 
@@ -517,8 +519,8 @@ namespace FantasticMesh.Modeling
             float absL = (float)t * (float)Length;
             float previousSegmentsLen = 0;
             int segmentIndex = 0;
-            // A t above 1, or float rounding at the end, can run past the last piece.
-            while (absL > previousSegmentsLen + this.InnerBezierCurves[segmentIndex].Length)
+            // A t above 1, or float rounding at the end, stays on the last piece.
+            while (segmentIndex < this.InnerBezierCurves.Length - 1 && absL > previousSegmentsLen + this.InnerBezierCurves[segmentIndex].Length)
             {
                 previousSegmentsLen += (float)this.InnerBezierCurves[segmentIndex].Length;
                 segmentIndex++;
