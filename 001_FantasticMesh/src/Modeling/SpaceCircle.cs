@@ -1355,7 +1355,7 @@ namespace FantasticMesh.Modeling
             {
                 GeneralVector newcenter = ((I1DTopology)CenterGuidedTopology).ExecuteGeneralCurveEquation(ratio);
                 _CenterGuidedTopology = CenterGuidedTopology;
-                _Centroid = new SpacePoint(newcenter);
+                _Centroid = new SpacePoint(newcenter) { Owner = this };
                 Center = newcenter;
             }
 
@@ -1416,7 +1416,7 @@ namespace FantasticMesh.Modeling
             mb.Name = "c." + this.Name;
 
             mb._Centroid = new SpacePoint(_Centroid.Center) { Owner=mb};
-            mb.RadiusPoint = new SpacePoint(RadiusPoint.Center) { Owner = this };
+            mb.RadiusPoint = new SpacePoint(RadiusPoint.Center) { Owner = mb };
             mb.Center = Center;
             mb.UpVector = UpVector;
             mb.Segments = Segments;
@@ -1475,7 +1475,7 @@ namespace FantasticMesh.Modeling
         public override string ToXml(short tabs = 0)
         {
             string inform = "<Circle Guid=\"{0}\" Center=\"{1}\" Segments=\"{2}\" RadiusPoint=\"{3}\" UpVector=\"({4},{5},{6})\" ver=\"1\" >";
-            string res = string.Format(inform, Id.ToString(), _Centroid.Id.ToString(), Segments.ToString(), RadiusPoint.Id.ToString(), UpVector.X1.ToString(), UpVector.X2.ToString(), UpVector.X3.ToString());
+            string res = string.Format(inform, Id.ToString(), _Centroid.Id.ToString(), Segments.ToString(), RadiusPoint.Id.ToString(), UpVector.X1.ToString(CultureInfo.InvariantCulture), UpVector.X2.ToString(CultureInfo.InvariantCulture), UpVector.X3.ToString(CultureInfo.InvariantCulture));
 
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(GetTabs(tabs) + res);
