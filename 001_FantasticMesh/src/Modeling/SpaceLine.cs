@@ -5,6 +5,7 @@ using SymbolicAlgebra;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 
 
@@ -279,10 +280,10 @@ namespace FantasticMesh.Modeling
                 GeneralVector FirstPoint = this.FirstPoint;
                 GeneralVector LastPoint = this.LastPoint;
                 GeneralVector u = LastPoint - FirstPoint;
-                // The number text comes from double.ToString with the current culture and is then
-                // parsed by SymbolicVariable.Parse; u = 0 gives the first point and u = 1 the
-                // last.
-                string Str = FirstPoint.X1.ToString() + " + " + u.X1.ToString() + " * u";
+                // The number text comes from double.ToString with the invariant culture in plain
+                // notation and is then parsed by SymbolicVariable.Parse; u = 0 gives the first
+                // point and u = 1 the last.
+                string Str = FirstPoint.X1.ToString("0.###################", CultureInfo.InvariantCulture) + " + " + u.X1.ToString("0.###################", CultureInfo.InvariantCulture) + " * u";
                 return SymbolicVariable.Parse(Str);
             }
         }
@@ -297,7 +298,7 @@ namespace FantasticMesh.Modeling
                 GeneralVector FirstPoint = this.FirstPoint;
                 GeneralVector LastPoint = this.LastPoint;
                 GeneralVector u = LastPoint - FirstPoint;
-                string Str = FirstPoint.X2.ToString() + " + " + u.X2.ToString() + " * u";
+                string Str = FirstPoint.X2.ToString("0.###################", CultureInfo.InvariantCulture) + " + " + u.X2.ToString("0.###################", CultureInfo.InvariantCulture) + " * u";
                 return SymbolicVariable.Parse(Str);
             }
         }
@@ -312,7 +313,7 @@ namespace FantasticMesh.Modeling
                 GeneralVector FirstPoint = this.FirstPoint;
                 GeneralVector LastPoint = this.LastPoint;
                 GeneralVector u = LastPoint - FirstPoint;
-                string Str = FirstPoint.X3.ToString() + " + " + u.X3.ToString() + " * u";
+                string Str = FirstPoint.X3.ToString("0.###################", CultureInfo.InvariantCulture) + " + " + u.X3.ToString("0.###################", CultureInfo.InvariantCulture) + " * u";
                 return SymbolicVariable.Parse(Str);
             }
         }
@@ -320,20 +321,22 @@ namespace FantasticMesh.Modeling
         // Line Equation
         private Func<double, GeneralVector> _CurveEquation = null;
         /// <summary>
-        /// The lambda is built once and cached: line is captured at that time, but
-        /// _FirstPoint.Center is read on each call, so moving the last point later is not picked
-        /// up.
+        /// The lambda is built once and cached; line and _FirstPoint.Center are read on each
+        /// call, so moving either endpoint later is picked up.
         /// </summary>
         public Func<double, GeneralVector> GetCurveEquation()
         {
             if (_CurveEquation == null)
             {
-                GeneralVector line = _LastPoint.Center - _FirstPoint.Center;
-                _CurveEquation = (u) => GeneralVector.Cartesian(
+                _CurveEquation = (u) =>
+                {
+                    GeneralVector line = _LastPoint.Center - _FirstPoint.Center;
+                    return GeneralVector.Cartesian(
                         _FirstPoint.Center.X1 + line.X1 * u,
                         _FirstPoint.Center.X2 + line.X2 * u,
                         _FirstPoint.Center.X3 + line.X3 * u
                         );
+                };
             }
             return _CurveEquation;
         }
