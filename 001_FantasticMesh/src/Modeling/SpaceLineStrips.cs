@@ -231,8 +231,9 @@ namespace FantasticMesh.Modeling
         /// </summary>
         public void RemoveLastPoint()
         {
-            // Only the point list shrinks; the sub-line that ended at this point stays in
-            // _SubLines.
+            // The sub-line that ended at this point is removed along with it.
+            if (Points.Count > 1)
+                _SubLines.RemoveAt(_SubLines.Count - 1);
             Points.RemoveAt(Points.Count - 1);
         }
 
@@ -534,10 +535,7 @@ namespace FantasticMesh.Modeling
                         if (orientation < 0)
                         {
                             // means: sign is negative
-                            if (angle > Angle.Half_Pi)
-                                angle = Angle.Pi - angle;
-                            else
-                                angle = -angle;
+                            angle = -angle;
                         }
 
                         foreach (SpacePoint p in Points)
@@ -744,7 +742,7 @@ namespace FantasticMesh.Modeling
 
         public Func<double, GeneralVector> GetCurveEquation()
         {
-            return this.Lines[0].GetCurveEquation();
+            return u => ExecuteGeneralCurveEquation(u);
         }
 
         /// <summary>
@@ -774,9 +772,9 @@ namespace FantasticMesh.Modeling
         public double Actual_U(double u, out SpaceLine line)
         {
             int in_range = 0;
-            // Stops at the first fraction above u, capped at PointsCount - 1. Sub-line in_range -
+            // Stops at the first fraction above u, capped at the sub-line count. Sub-line in_range -
             // 1 therefore holds u.
-            while (u >= LineSegmentFraction[in_range] && in_range < PointsCount - 1)
+            while (u >= LineSegmentFraction[in_range] && in_range < Lines.Length)
                 in_range++;
             int realIndex = in_range - 1;
             line = Lines[realIndex];
@@ -797,7 +795,7 @@ namespace FantasticMesh.Modeling
         public GeneralVector Tangent(double u)
         {
             int in_range = 0;
-            while (u >= LineSegmentFraction[in_range] && in_range < PointsCount - 1)
+            while (u >= LineSegmentFraction[in_range] && in_range < Lines.Length)
                 in_range++;
 
             int realIndex = in_range - 1;
@@ -808,7 +806,7 @@ namespace FantasticMesh.Modeling
         public GeneralVector Normal(double u)
         {
             int in_range = 0;
-            while (u >= LineSegmentFraction[in_range] && in_range < PointsCount - 1)
+            while (u >= LineSegmentFraction[in_range] && in_range < Lines.Length)
                 in_range++;
 
             int realIndex = in_range - 1;
@@ -1007,6 +1005,16 @@ namespace FantasticMesh.Modeling
         internal void ReveresePointsOrder()
         {
             this.Points.Reverse();
+            // The sub-lines are reversed with the points, each one running the other way.
+            for (int i = 0; i < _SubLines.Count; i++)
+            {
+                _SubLines.Move(_SubLines.Count - 1, i);
+                var line = (SpaceLine)_SubLines[i];
+                var first = line.FirstSpacePoint;
+                line.FirstSpacePoint = line.LastSpacePoint;
+                line.LastSpacePoint = first;
+            }
+            _lsf = null;
         }
 
         #region Xml
@@ -1257,9 +1265,8 @@ namespace FantasticMesh.Modeling
                     }
                     else
                     {
-                        // When lp comes before fp, the loop walks from fpIndex down to index 0,
-                        // not down to lpIndex.
-                        for (int ip = fpIndex; ip >= 0; ip--)
+                        // When lp comes before fp, the loop walks from fpIndex down to lpIndex.
+                        for (int ip = fpIndex; ip >= lpIndex; ip--)
                         {
                             discoveredLine.AddPoint(shortestTrack[ip]);
                         }
