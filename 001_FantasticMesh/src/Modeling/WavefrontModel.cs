@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -168,20 +169,20 @@ namespace FantasticMesh.Modeling
 								else
 								if (tokens[0].TokenValue == "v")
 								{
-									// Uses the current culture's number format; "v" lines need at
-									// least three values or indexing throws.
+									// "v", "vt" and "vn" use the invariant number format; "v"
+									// lines need at least three values or indexing throws.
 									GeneralVector vertex = GeneralVector.Cartesian(
-										double.Parse(tokens[1].TokenValue),
-										double.Parse(tokens[2].TokenValue),
-										double.Parse(tokens[3].TokenValue));
+										double.Parse(tokens[1].TokenValue, CultureInfo.InvariantCulture),
+										double.Parse(tokens[2].TokenValue, CultureInfo.InvariantCulture),
+										double.Parse(tokens[3].TokenValue, CultureInfo.InvariantCulture));
 
 									Vertices.Add(vertex);
 								}
 								else if (tokens[0].TokenValue == "vt")
 								{
 									GeneralVector vertexTexture = GeneralVector.Cartesian(
-										double.Parse(tokens[1].TokenValue),
-										double.Parse(tokens[2].TokenValue),
+										double.Parse(tokens[1].TokenValue, CultureInfo.InvariantCulture),
+										double.Parse(tokens[2].TokenValue, CultureInfo.InvariantCulture),
 										0);
 
 									VerticesTextures.Add(vertexTexture);
@@ -189,9 +190,9 @@ namespace FantasticMesh.Modeling
 								else if (tokens[0].TokenValue == "vn")
 								{
 									GeneralVector vertexNormal = GeneralVector.Cartesian(
-										double.Parse(tokens[1].TokenValue),
-										double.Parse(tokens[2].TokenValue),
-										double.Parse(tokens[3].TokenValue));
+										double.Parse(tokens[1].TokenValue, CultureInfo.InvariantCulture),
+										double.Parse(tokens[2].TokenValue, CultureInfo.InvariantCulture),
+										double.Parse(tokens[3].TokenValue, CultureInfo.InvariantCulture));
 
 									VerticesNormals.Add(vertexNormal);
 								}
