@@ -64,9 +64,8 @@ namespace FantasticMesh {
 			constant1 = _phi * 0.017453292519943295;
 			constant2 = (float)Math.Sin(0.5 * constant1);
 			Quaternion q2 = new Quaternion((float)Math.Cos(0.5 * constant1), 0, 0, constant2);
-			// The two rotations are added rather than multiplied, so the result is generally not
-			// unit length until drag_to renormalizes it.
-			_rotation = q1 + q2;
+			// The two rotations are composed by multiplication, so the result stays unit length.
+			_rotation = q1 * q2;
 
 			_matrix4 = _rotation.To_4x4_RotationMatrix();
 		}
