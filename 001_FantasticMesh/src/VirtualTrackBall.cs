@@ -395,6 +395,7 @@ namespace FantasticMesh
             // The pan anchor is captured on every drag start, even in rotate mode, so switching
             // modes later has a start point.
             FirstPanPoint = this.GetPointOnTargetPlan(FirstDragPoint);
+            LastPanPoint = FirstPanPoint;
 
             if (IsRotating)
             {
@@ -431,14 +432,14 @@ namespace FantasticMesh
 
 
         /// <summary>
-        /// Zero when the two sphere points are parallel. Normalizing a zero cross product gives NaN
-        /// components.
+        /// Zero when the two sphere points are parallel. Left unnormalized: FromAxisAngle
+        /// normalizes it and gives the identity for a zero axis.
         /// </summary>
         public Vector3 RotationAxis
         {
             get
             {
-                return Vector3.Cross(FirstSphereVector, LastSphereVector).Normalized();
+                return Vector3.Cross(FirstSphereVector, LastSphereVector);
             }
         }
 
