@@ -29,30 +29,30 @@ namespace FantasticMesh {
             string name = oxml.Name.LocalName.ToUpperInvariant();
             ModelingOperation mop = null;
 
-            int segments = int.Parse(oxml.Attribute("Segments").Value);
-            double twisting = double.Parse(oxml.Attribute("Twisting").Value);
+            int segments = int.Parse(oxml.Attribute("Segments").Value, CultureInfo.InvariantCulture);
+            double twisting = double.Parse(oxml.Attribute("Twisting").Value, CultureInfo.InvariantCulture);
 
             // When absent, ScalingFactor stays 0 and StretchingValue stays 1, the same defaults
             // the operation fields carry.
             double scalingfactor = 0;
             if (oxml.Attribute("ScalingFactor") != null)
-                scalingfactor = double.Parse(oxml.Attribute("ScalingFactor").Value);
+                scalingfactor = double.Parse(oxml.Attribute("ScalingFactor").Value, CultureInfo.InvariantCulture);
 
             double stretchingvalue = 1;
             bool isdoublestretching = false;
             if (oxml.Attribute("StretchingValue") != null) {
                 // IsDoubleStretching is read only when StretchingValue is present, and then it
                 // must be present too.
-                stretchingvalue = double.Parse(oxml.Attribute("StretchingValue").Value);
+                stretchingvalue = double.Parse(oxml.Attribute("StretchingValue").Value, CultureInfo.InvariantCulture);
                 isdoublestretching = bool.Parse(oxml.Attribute("IsDoubleStretching").Value);
             }
 
 
-            // An empty indices attribute splits to one empty string, and int.Parse throws on it.
-            string[] arridx = oxml.Attribute("indices").Value.Split(',');
+            // An empty indices attribute splits to no entries, giving an empty index list.
+            string[] arridx = oxml.Attribute("indices").Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             List<int> indices = new List<int>();
             foreach(string si in arridx) {
-                indices.Add(int.Parse(si));
+                indices.Add(int.Parse(si, CultureInfo.InvariantCulture));
             }
 
 
@@ -64,7 +64,7 @@ namespace FantasticMesh {
                 // GeneralVector.ToString writes in Xml.
                 GeneralVector fp = GeneralVector.Parse(oxml.Attribute("AxisFirstPoint").Value);
                 GeneralVector sp = GeneralVector.Parse(oxml.Attribute("AxisSecondPoint").Value);
-                double angle = double.Parse(oxml.Attribute("Angle").Value);
+                double angle = double.Parse(oxml.Attribute("Angle").Value, CultureInfo.InvariantCulture);
 
                 Axis axis = Axis.LineAxis(fp, sp);
                 mop = new RevolveOperation(axis, angle, twisting, scalingfactor, segments, stretchingvalue, isdoublestretching) { MorphedShapesIndices = indices.ToArray() };
@@ -149,8 +149,8 @@ namespace FantasticMesh {
         public override string Xml {
             get {
                 string indicesval = "";
-                // With null indices the attribute is written empty, which FromXml cannot parse
-                // back.
+                // With null indices the attribute is written empty, which FromXml reads back as
+                // no indices.
                 if (MorphedShapesIndices != null) {
                     foreach (int i in MorphedShapesIndices)
                         indicesval += i.ToString(CultureInfo.InvariantCulture) + ",";
