@@ -35,7 +35,7 @@ namespace FantasticModeler
         /// </summary>
         private Dictionary<Guid,FoamMesh> CachedFoamMeshes = new Dictionary<Guid, FoamMesh>();
         /// <summary>
-        /// Filled lazily by CurrentFoamMesh and reset to null by clearResults.
+        /// Filled lazily by CurrentFoamMesh and reset to null by clearResults and by a new mesh.
         /// </summary>
         private FoamMesh _CurrentFoamMesh;
         private Model CurrentGridModel;
@@ -74,6 +74,7 @@ namespace FantasticModeler
             {
                 if (CurrentGridInformation.ExportInformationCalculated)
                 {
+                    this._CurrentFoamMesh = null;
                     this.NodesDataGrid.ItemsSource = await CurrentGridInformation.NodesInformationAsync();
                     this.FacesDataGrid.ItemsSource = await CurrentGridInformation.FacesInformationAsync();
                     this.ElementsDataGrid.ItemsSource = await CurrentGridInformation.CellsInformationAsync();
@@ -112,7 +113,7 @@ namespace FantasticModeler
             get
             {
                 // Stays null until export information is calculated. Once built, it is kept until
-                // clearResults.
+                // clearResults or a new mesh.
                 if (_CurrentFoamMesh == null && CurrentGridInformation!=null)
                 {
                     if (CurrentGridInformation.ExportInformationCalculated)
