@@ -10,14 +10,14 @@ namespace FantasticModeler
     public class ModelSubItemsConverter : IMultiValueConverter
     {
         /// <summary>
-        /// values[0] must be the points and values[1] the sub-models. The casts throw if the
-        /// binding order or types differ.
+        /// values[0] must be the points and values[1] the sub-models. A value of another type
+        /// (e.g. an unresolved binding) is passed on as null.
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             ModelItemView miv = new ModelItemView();
-            miv.Points = (IEnumerable<GeneralVector>)values[0];
-            miv.SubModels = (IEnumerable<FantasticMesh.Modeling.Model>)values[1];
+            miv.Points = values[0] as IEnumerable<GeneralVector>;
+            miv.SubModels = values[1] as IEnumerable<FantasticMesh.Modeling.Model>;
             return miv;
         }
 
