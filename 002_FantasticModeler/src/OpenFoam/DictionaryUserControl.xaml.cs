@@ -138,13 +138,13 @@ namespace FantasticModeler.OpenFoam
         private void TreeView_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             // Delete behaves like the Delete menu item.
-            if(e.Key == Key.Delete)
+            if(e.Key == Key.Delete && FoldersTreeView.SelectedItem != null)
             {
                 FoamDictionaryFolder selectedFolder = (FoamDictionaryFolder)FoldersTreeView.SelectedItem;
                 selectedFolder.Parent.Delete(selectedFolder);
             }
             // F2 behaves like the Rename menu item.
-            if(e.Key == Key.F2)
+            if(e.Key == Key.F2 && FoldersTreeView.SelectedItem != null)
             {
                 TreeViewItem parentOfSelected = FindSelectedTreeViewItem();
                 TextBlock currentText = FindVisualChild<TextBlock>(parentOfSelected);
