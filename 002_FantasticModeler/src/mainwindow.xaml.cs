@@ -447,7 +447,7 @@ namespace FantasticModeler
 
                             // Same ortho rule as for single lines, measured from the last
                             // confirmed point to the hovering future point.
-                            if (OrthogonalLines && !e.IsSnapped)
+                            if (OrthogonalLines && !e.IsSnapped && k.FuturePoint != null)
                             {
                                 Line l = new Line(k.LastPoint.Center, k.FuturePoint.Center);
                                 Angle theta = (Angle)Acos(l.LineVector.CosineAngle(GeneralVector.X_Axis));
@@ -2131,8 +2131,9 @@ namespace FantasticModeler
         private void GridWidthTextBox_Changed(object sender, TextChangedEventArgs e)
         {
             QuantitySystem.Quantities.BaseQuantities.AnyQuantity<double> q;
-            // Text that fails to parse falls back to 200<mm> and is written back into the box.
-            // That write raises TextChanged again, and the second pass then parses cleanly.
+            // Text that fails to parse falls back to 200<mm>, which is written back into the box
+            // unless the user is typing in it. That write raises TextChanged again, and the second
+            // pass then parses cleanly.
             try
             {
                 q = QuantitySystem.Units.Unit.ParseQuantity(this.GridWidthTextBox.Text);
@@ -2140,7 +2141,8 @@ namespace FantasticModeler
             catch
             {
                 q = QuantitySystem.Units.Unit.ParseQuantity("200<mm>");
-                this.GridWidthTextBox.Text = "200<mm>";
+                if (!this.GridWidthTextBox.IsKeyboardFocused)
+                    this.GridWidthTextBox.Text = "200<mm>";
             }
             QuantitySystem.Quantities.BaseQuantities.AnyQuantity<double> q0 = QuantitySystem.Units.Unit.ParseQuantity("0<mm>") + q;
             if (this.MainModelingViewport != null)
@@ -2693,7 +2695,7 @@ namespace FantasticModeler
             var surface = MainModelingViewport.SelectedModel as Modeling.I1DTopology;
             Angle twistAngle = (Angle)0.0;
 
-            var grid_group = this.MainModelingViewport.SelectedModel.AttachedGrid as MorphedQuadGroup;
+            var grid_group = this.MainModelingViewport.SelectedModel?.AttachedGrid as MorphedQuadGroup;
             if (grid_group != null)
             {
                 if (grid_group.CheckAxisymmetricValidity())
