@@ -92,9 +92,10 @@ namespace FantasticFoam.FieldKinds
                 if (!string.IsNullOrEmpty(refGradient))
                     sb.AppendLine("refGradient".PadRight(15) + " uniform " + DecorateValue(refGradient) + ";");
 
-                // Kept as raw text with no range check on the fraction.
+                // Kept as raw text with no range check on the fraction. Mixed's fraction is a
+                // scalar; DirectionMixed's is a tensor and keeps the rank-based parentheses.
                 if (!string.IsNullOrEmpty(valueFraction))
-                    sb.AppendLine("valueFraction".PadRight(15) + " uniform " + DecorateValue(valueFraction) + ";");
+                    sb.AppendLine("valueFraction".PadRight(15) + " uniform " + (this is DirectionMixed ? DecorateValue(valueFraction) : valueFraction) + ";");
 
                 if (!string.IsNullOrEmpty(value))
                     sb.AppendLine("value".PadRight(15) + " uniform " + DecorateValue(value) + ";");
