@@ -4,7 +4,7 @@ using System.Text;
 namespace FantasticFoam.FieldKinds
 {
     /// <summary>
-    /// Supersonic freestream condition. Only UInf and value get " uniform " and rank-based
+    /// Supersonic freestream condition. Only value gets " uniform "; UInf and value get rank-based
     /// parentheses; pInf, TInf and gamma are written verbatim.
     /// </summary>
     [FieldNumericalKind("supersonicFreestream")]
@@ -95,8 +95,8 @@ namespace FantasticFoam.FieldKinds
                 // entries, so a 4-letter key runs into its value after the 15-character pad.
                 if (!string.IsNullOrEmpty(pInf)) sb.AppendLine("pInf".PadRight(15) + pInf + ";");
                 if (!string.IsNullOrEmpty(TInf)) sb.AppendLine("TInf".PadRight(15) + TInf + ";");
-                // For a vector field, UInf "600 0 0" is written as "uniform (600 0 0);".
-                if (!string.IsNullOrEmpty(UInf)) sb.AppendLine("UInf".PadRight(15) + " uniform " + DecorateValue(UInf) + ";");
+                // For a vector field, UInf "600 0 0" is written as "(600 0 0);".
+                if (!string.IsNullOrEmpty(UInf)) sb.AppendLine("UInf".PadRight(15) + " " + DecorateValue(UInf) + ";");
                 if (!string.IsNullOrEmpty(gamma)) sb.AppendLine("gamma".PadRight(15) + gamma + ";");
                 if (!string.IsNullOrEmpty(value)) sb.AppendLine("value".PadRight(15) + " uniform " + DecorateValue(value) + ";");
                 return sb.ToString();
