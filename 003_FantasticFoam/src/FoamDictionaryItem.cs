@@ -310,6 +310,7 @@ namespace FantasticFoam
         public bool Equals(FoamDictionaryItem other)
         {
             if (other == null) return false;
+            if (ReferenceEquals(this, other)) return true;
 
             // An item whose own name is non-empty is still never equal to an item with no name,
             // and an item with no name can still equal a named one; the compare ignores case.
