@@ -31,9 +31,9 @@ namespace Geometry
         public void CartesianChildReference(FrameReference reference, double x, double y, double z)
         {
             var oldParent= reference._ParentReference;
+            this._ChildReferences.Add(reference._Name, reference);
             reference._ReferenceLocation = GeneralVector.Cartesian(x, y, z);
             reference._ParentReference = this;
-            this._ChildReferences.Add(reference._Name, reference);
             if (oldParent != null)
             {
                 oldParent._ChildReferences.Remove(reference._Name);
@@ -78,11 +78,9 @@ namespace Geometry
                 {
                     if (all[i] == "..")
                     {
+                        // Going up subtracts the offset of the frame being left.
+                        vertex = vertex - current._ReferenceLocation;
                         current = current._ParentReference;
-                        // Going up subtracts the running sum from the parent's offset rather than
-                        // adding; with a root at the parent, this flips the sign of the sum so
-                        // far.
-                        vertex = current._ReferenceLocation - vertex;
                     }
                     else if (all[i] == ".")
                     {
