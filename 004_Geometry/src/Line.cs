@@ -1,6 +1,7 @@
 using SymbolicAlgebra;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Geometry
@@ -57,9 +58,8 @@ namespace Geometry
 
                     GeneralVector delta = p2 - p1;
 
-                    // Only the X difference is negated; Y and Z are copied unchanged from the
-                    // difference.
-                    _NormalXY = GeneralVector.Cartesian(-delta.X, delta.Y, delta.Z);
+                    // The XY difference is turned a quarter turn in the XY plane; Z is 0.
+                    _NormalXY = GeneralVector.Cartesian(-delta.Y, delta.X, 0);
                 }
 
                 return _NormalXY.Value;
@@ -115,14 +115,14 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The parsed text uses default number formatting, which can vary with the current culture.
+        /// The parsed text uses invariant number formatting.
         /// </summary>
         public SymbolicVariable Function_X
         {
             get
             {
                 GeneralVector line = _LastPoint - _FirstPoint;
-                var function = _FirstPoint.X1 + " + " + line.X1 + " * u";
+                var function = _FirstPoint.X1.ToString(CultureInfo.InvariantCulture) + " + " + line.X1.ToString(CultureInfo.InvariantCulture) + " * u";
 
                 return SymbolicVariable.Parse(function);
             }
@@ -133,7 +133,7 @@ namespace Geometry
             get
             {
                 GeneralVector line = _LastPoint - _FirstPoint;
-                var function = _FirstPoint.X2 + " + " + line.X2 + " * u";
+                var function = _FirstPoint.X2.ToString(CultureInfo.InvariantCulture) + " + " + line.X2.ToString(CultureInfo.InvariantCulture) + " * u";
 
                 return SymbolicVariable.Parse(function);
             }
@@ -144,7 +144,7 @@ namespace Geometry
             get
             {
                 GeneralVector line = _LastPoint - _FirstPoint;
-                var function = _FirstPoint.X3 + " + " + line.X3 + " * u";
+                var function = _FirstPoint.X3.ToString(CultureInfo.InvariantCulture) + " + " + line.X3.ToString(CultureInfo.InvariantCulture) + " * u";
 
                 return SymbolicVariable.Parse(function);
             }
@@ -157,7 +157,7 @@ namespace Geometry
             // A vertical line in XY (deltaX 0) gives an infinite or NaN slope.
             double fraction = deltaY / deltaX;
 
-            string yEquation = string.Format("{0}*(x-{1})+{2}", fraction, _FirstPoint.X1, _FirstPoint.X2);
+            string yEquation = string.Format(CultureInfo.InvariantCulture, "{0}*(x-{1})+{2}", fraction, _FirstPoint.X1, _FirstPoint.X2);
 
             return SymbolicVariable.Parse(yEquation);
         }
@@ -181,7 +181,7 @@ namespace Geometry
             SymbolicVariable r = new SymbolicVariable("x");
             SymbolicVariable l = r.Power(2) + yFunc.Power(2);
 
-            SymbolicVariable ml = l - new SymbolicVariable((length * length).ToString());
+            SymbolicVariable ml = l - new SymbolicVariable((length * length).ToString(CultureInfo.InvariantCulture));
 
             double? a = ml.CoefficientOf("x", 2);
             double? b = ml.CoefficientOf("x", 1);
@@ -193,8 +193,8 @@ namespace Geometry
 
             double ddd = Math.Sqrt(cefB * cefB - 4 * cefA * cefC);
 
-            double ifPositive = (-cefB + ddd) / 2 * cefA;
-            double ifNegative = (-cefB - ddd) / 2 * cefA;
+            double ifPositive = (-cefB + ddd) / (2 * cefA);
+            double ifNegative = (-cefB - ddd) / (2 * cefA);
 
             double returnV = 0;
 
