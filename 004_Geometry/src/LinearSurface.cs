@@ -54,9 +54,8 @@ namespace Geometry
         {
             get
             {
-                // Sums two edge end points, so the result equals the opposite corner only when LL
-                // is the origin.
-                return LowerLine.Execute(1) + LeftLine.Execute(1);
+                // The opposite corner of the parallelogram spanned by the lower and left edges.
+                return LowerLine.Execute(1) + LeftLine.Execute(1) - LL;
             }
         }
 
@@ -101,7 +100,7 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Adds absolute edge points, so LL is counted twice unless it is the origin; TR never
+        /// Combines the lower and left edge points relative to LL; TR never
         /// affects the result.
         /// </summary>
         public GeneralVector Point(double u, double v)
@@ -109,7 +108,7 @@ namespace Geometry
             GeneralVector lowerPoint = LowerLine.Execute(u);
             GeneralVector leftPoint = LeftLine.Execute(v);
 
-            GeneralVector returnValue = lowerPoint + leftPoint;
+            GeneralVector returnValue = lowerPoint + leftPoint - LL;
 
             return returnValue;
         }
