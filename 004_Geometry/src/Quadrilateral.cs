@@ -276,9 +276,9 @@ namespace Geometry
         {
             get
             {
-                // The two diagonal splits agree on a flat convex shape; otherwise the larger sum
+                // The two diagonal splits agree on a flat convex shape; otherwise the smaller sum
                 // is taken.
-                if (TrianglesAreaType1 > TrianglesAreaType2) return TrianglesAreaType1;
+                if (TrianglesAreaType1 < TrianglesAreaType2) return TrianglesAreaType1;
                 return TrianglesAreaType2;
             }
         }
