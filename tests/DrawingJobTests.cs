@@ -38,6 +38,8 @@ namespace FantasticMesh.Tests
                 var k = Host.Strip(v, true, P(0, 0), P(9, 5), P(6, 15));
                 Assert.True(k.IsPolygon);
                 Assert.Equal(3, k.Lines.Length);
+                // The closing edge is part of the curve, so it ends back at the first point.
+                Host.Near(0, 0, 0, k.ExecuteGeneralCurveEquation(1), 9);
                 Assert.Throws<ModelingException>(() => new SpaceLineStrips().MakePolygon());
                 Host.Near(5, 20.0 / 3, 0, k.Center, 9);
             });
