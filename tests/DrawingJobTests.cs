@@ -124,6 +124,10 @@ namespace FantasticMesh.Tests
                 Assert.Equal(2, a.Radius, 9);
                 Assert.Equal(180, a.ArcAngle.Degrees, 6);
                 Assert.All(a.OneDimensionPoints, p => Assert.Equal(2, p.Length, 6));
+                // A chord along an axis (here the vertical one from (0,2) to (0,-2)) still finds the centre.
+                a.ThirdPointCenter = GeneralVector.Cartesian(0, -2, 0);
+                a.MiddlePointCenter = GeneralVector.Cartesian(0, 2, 0);
+                Assert.Equal(2, a.Radius, 9);
 
                 var s = Host.Begin(v, new Sphere(GeneralVector.Cartesian(1, 1, 0), 20, 20));
                 s.Radius = (QuantitySystem.Quantities.BaseQuantities.PolarLength<double>)Unit.Parse("mm!").GetThisUnitQuantity((GeneralVector.Cartesian(4, 5, 0) - s.Center).CartesianLength);
