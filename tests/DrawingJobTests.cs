@@ -159,6 +159,8 @@ namespace FantasticMesh.Tests
                 Assert.True(k.IsClosed);
                 Assert.Throws<ModelingException>(() => new HybridLineCurveStrip().MakePolygon());
                 Assert.Equal(30 + new SpaceBezierCurve(P(10, 0), P(12, 3), P(12, 7), P(10, 10)).Length, k.Length, 6);
+                // A copy, as extruding the outline makes, lists each shared point once, as the original does.
+                Assert.Equal(k.PointsCount, ((HybridLineCurveStrip)k.Copy()).PointsCount);
             });
         }
 
