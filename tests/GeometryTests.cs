@@ -25,6 +25,7 @@ namespace FantasticMesh.Tests
             Assert.False(a.XyIntersect(new Line(P(0, 1, 0), P(2, 3, 0)), out _));
             Assert.True(a.ContainsPoint(P(1, 1, 0)));
             Assert.False(a.ContainsPoint(P(3, 3, 0)));
+            Assert.Equal(2, new Line(P(0, 0, 0), P(2, 0, 0)).NormalXY.Y, 9);
         }
 
         [Fact]
