@@ -29,6 +29,13 @@ namespace FantasticMesh.Tests
         }
 
         [Fact]
+        public void ConcaveQuadrilateralHasItsTrueArea()
+        {
+            var q = new Quadrilateral { TopLeft = P(0, 2, 0), BottomLeft = P(0, 0, 0), BottomRight = P(2, 0, 0), TopRight = P(0.5, 0.5, 0) };
+            Assert.Equal(1, q.Area, 9);
+        }
+
+        [Fact]
         public void PlaneMeetsALineAtTheRightPoint()
         {
             var plane = Plane.FromThreePoints(P(0, 0, 5), P(1, 0, 5), P(1, 1, 5));
