@@ -36,6 +36,18 @@ namespace FantasticMesh.Tests
         }
 
         [Fact]
+        public void FrameReferenceWalksUpAndDownTheTree()
+        {
+            var root = new FrameReference("Root");
+            var a = new FrameReference("A");
+            var b = new FrameReference("B");
+            root.CartesianChildReference(a, 10, 0, 0);
+            root.CartesianChildReference(b, 0, 20, 0);
+            b.CartesianVertex("w", 4, 5, 6);
+            Assert.Equal(4, a["../B/w"].X, 9);
+        }
+
+        [Fact]
         public void PlaneMeetsALineAtTheRightPoint()
         {
             var plane = Plane.FromThreePoints(P(0, 0, 5), P(1, 0, 5), P(1, 1, 5));
