@@ -175,12 +175,16 @@ namespace FantasticMesh.Tests
                 v.AddModel(em, true);
                 em.OpenGLRender();
                 Assert.Equal(7260, Kept<List<TransversalMorphedQuads>>(em, "ExtrudedCells").Sum(c => c.GetQuadrilateralCells().Length));
+                // Steps of 0.1 add up to just under 1; no copy is placed there beside the top one.
+                em.ExtrusionHeight = 1;
+                Assert.Equal(7260, Kept<List<TransversalMorphedQuads>>(em, "ExtrudedCells").Sum(c => c.GetQuadrilateralCells().Length));
 
                 // The single selection asks the revolved model for a uniform mesh.
                 var rvm = new RevolvedModel(Host.Strip(v, false, P(0, 2), P(5, 3), P(10, 2)), Axis.X_Axis, Math.PI, 0, 4);
                 rvm.ApplyRevolve();
                 var polar = (RevolvedTransversalMorphedQuads)rvm.UniformMesh(4);
                 Assert.True(Host.Counted(polar).CellsCount > 0);
+                Assert.Equal((0.0, 10.0), Range(polar, p => p.X));
                 v.AddModel(new RevolvedTransversalMorphedQuads((I1DTopology)rvm.SourceSurface, 4), true);
             });
         }
@@ -196,6 +200,8 @@ namespace FantasticMesh.Tests
                 rv.OpenGLRender();
                 Assert.Equal(120, Host.Counted(rv).CellsCount);
                 Assert.Equal((20.0, 30.0), Range(rv, p => Math.Sqrt(p.Y * p.Y + p.Z * p.Z)));
+                // Six steps of 15 degrees add up to just under 90; no extra face is placed there.
+                Assert.Equal(72, Host.Counted(a.RevolveAround_X(Math.PI / 2, 6)).CellsCount);
 
                 var group = new MorphedQuadGroup();
                 var (_, left, right) = Host.TwoCells(v, 40);
