@@ -382,6 +382,16 @@ namespace FantasticMesh.Tests
                 Assert.Equal(36, lines.Length);
                 Assert.Equal(new[] { "35", "7", "5", "20.000000000000", "0.0000000000000" }, lines[35].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
                 File.Delete(file);
+
+                // Two by two cells, the cell above as the row neighbour: the right-hand column of cells
+                // follows without repeating the point row it shares.
+                var c = new SpacePoint[3, 3];
+                for (int i = 0; i < 3; i++) for (int j = 0; j < 3; j++) c[i, j] = Host.P(10 * i, 20 + 10 * j);
+                var q = new MorphedQuad[2, 2];
+                for (int i = 0; i < 2; i++) for (int j = 0; j < 2; j++) q[i, j] = Host.Quad(v, 4, 3, c[i, j], c[i + 1, j], c[i + 1, j + 1], c[i, j + 1]);
+                var block = StructuredQuadrilateralGrid.CreateOriginRightGrid(q[0, 0], q[0, 1]);
+                Assert.Equal(new[] { 9, 7 }, new[] { block.Points.GetLength(0), block.Points.GetLength(1) });
+                Assert.Equal(63, block.Points.Cast<SpacePoint>().Select(p => p.Center.ToString()).Distinct().Count());
             });
         }
 
