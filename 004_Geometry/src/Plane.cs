@@ -1,6 +1,7 @@
 using System;
 using SymbolicAlgebra;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Geometry
 {
@@ -84,9 +85,9 @@ namespace Geometry
             {
                 if(_PlaneEquation == null)
                 {
-                    // Built with string.Format in the current culture, so the coefficients'
-                    // decimal separator depends on the thread culture.
-                    var e = SymbolicVariable.Parse(string.Format("{0}*x+{1}*y+{2}*z+{3}",A,B,C,D));
+                    // Built with string.Format in the invariant culture, so the coefficients'
+                    // decimal separator is always a dot.
+                    var e = SymbolicVariable.Parse(string.Format(CultureInfo.InvariantCulture, "{0}*x+{1}*y+{2}*z+{3}",A,B,C,D));
                     _PlaneEquation = e;
                 }
                 return _PlaneEquation;
