@@ -29,7 +29,9 @@ namespace FantasticMesh.Modeling.Meshing.Elements
             {
                 if (_Default == null)
                 {
-                    _Default = new OutletPatch();
+                    var created = new OutletPatch();
+                    if (_Default == null)
+                        _Default = created;
                     if (!_SubPatches.ContainsKey(_Default.PatchNumber))
                         _SubPatches.Add(_Default.PatchNumber, _Default);
                 }

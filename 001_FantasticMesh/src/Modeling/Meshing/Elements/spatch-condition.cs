@@ -40,7 +40,9 @@ namespace FantasticMesh.Modeling.Meshing.Elements
             {
                 if(PressurePatch._Default == null)
                 {
-                    PressurePatch._Default = new PressurePatch();
+                    var created = new PressurePatch();
+                    if(PressurePatch._Default == null)
+                        PressurePatch._Default = created;
                     // The guard stops a second Add from throwing when another instance already
                     // took number 9. In that case the lookup keeps the earlier entry, not this
                     // default.
@@ -98,7 +100,9 @@ namespace FantasticMesh.Modeling.Meshing.Elements
             {
                 if (AxisSymmetricPatch._Default == null)
                 {
-                    AxisSymmetricPatch._Default = new AxisSymmetricPatch();
+                    var created = new AxisSymmetricPatch();
+                    if(AxisSymmetricPatch._Default == null)
+                        AxisSymmetricPatch._Default = created;
                     if (!BoundaryPatch._SubPatches.ContainsKey(AxisSymmetricPatch._Default.PatchNumber))
                         BoundaryPatch._SubPatches.Add(AxisSymmetricPatch._Default.PatchNumber, AxisSymmetricPatch._Default);
                 }
@@ -147,7 +151,9 @@ namespace FantasticMesh.Modeling.Meshing.Elements
             {
                 if (PolePatch._Default == null)
                 {
-                    PolePatch._Default = new PolePatch();
+                    var created = new PolePatch();
+                    if(PolePatch._Default == null)
+                        PolePatch._Default = created;
                     if (!BoundaryPatch._SubPatches.ContainsKey(PolePatch._Default.PatchNumber))
                         BoundaryPatch._SubPatches.Add(PolePatch._Default.PatchNumber, PolePatch._Default);
                 }
