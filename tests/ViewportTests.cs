@@ -313,13 +313,25 @@ namespace FantasticMesh.Tests
                     mouse("OnMouseUp", 500);
                     return v.VBall.Eye - before;
                 };
+                // A press and release without motion leaves the view where it was.
+                Func<Vector3> click = () =>
+                {
+                    var before = v.VBall.Eye;
+                    mouse("OnMouseDown", 300);
+                    Assert.False(float.IsNaN(v.VBall.ViewMatrix.M11));
+                    Host.Paint(v);
+                    mouse("OnMouseUp", 300);
+                    return v.VBall.Eye - before;
+                };
 
                 v.ViewportPan = true;
                 var pan = drag();
                 Assert.True(pan.Length > 0 && Math.Abs(pan.Z) < 1e-3 * pan.Length);
+                Assert.Equal(Vector3.Zero, click());
                 v.ResetCamera();
                 v.ViewportOrbit = true;
                 Assert.True(Math.Abs(drag().Z) > 1e-3);
+                Assert.Equal(Vector3.Zero, click());
                 v.ResetCamera();
                 Assert.Equal(new VirtualTrackBall().Eye, v.VBall.Eye);
             });
