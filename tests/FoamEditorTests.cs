@@ -94,6 +94,42 @@ namespace FantasticMesh.Tests
         }
 
         /// <summary>
+        /// The U field's Inlet as mixed, directionMixed or supersonicFreestream: the fraction and
+        /// the freestream velocity in the syntax OpenFOAM reads (a scalar fraction for mixed, a
+        /// tensor one for directionMixed, UInf as a plain vector).
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(Mixed), "1", "valueFraction   uniform 1;")]
+        [InlineData(typeof(DirectionMixed), "1 0 0 1 0 1", "valueFraction   uniform (1 0 0 1 0 1);")]
+        [InlineData(typeof(SupersonicFreestream), "600 0 0", "UInf            (600 0 0);")]
+        public void VelocityKindsWriteEntriesAsOpenFoamReadsThem(Type kind, string typed, string entry)
+        {
+            FoamMesh fm = CaseEditingP(out _, out FieldProperty u, out BoundaryField inlet);
+            fm.CurrentFieldProperty = u;
+            fm.InternalField.FieldValue = "0 0 0";
+            inlet.CurrentNumericalFieldType = kind;
+            if (inlet.CurrentNumericalField is Mixed mixed) mixed.valueFraction = typed;
+            else ((SupersonicFreestream)inlet.CurrentNumericalField).UInf = typed;
+            Assert.Contains(entry, InletEntry(fm.CurrentFieldExportText));
+        }
+
+        /// <summary>
+        /// The items grid of the dictionary editor: a row added and deleted before it is named
+        /// leaves the dictionary as it was.
+        /// </summary>
+        [Fact]
+        public void AnUnnamedItemRowCanBeDeleted()
+        {
+            FoamDictionaryFolder root = OneCellCase().FoamSolution.Root;
+            string original = root.ExportText;
+            var items = root.FolderItems.Single(f => f.Name == "solvers").NormalItems;
+            var row = new FoamDictionaryItem();
+            items.Add(row);
+            Assert.True(items.Remove(row));
+            Assert.Equal(original, root.ExportText);
+        }
+
+        /// <summary>
         /// The Fields tab: the selected property's name, its internal value typed in the text box,
         /// and the preview, which follows the value.
         /// </summary>
