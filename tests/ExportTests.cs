@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using FantasticMesh.Exporter;
 using Geometry;
 using FantasticMesh.Modeling;
@@ -68,6 +70,38 @@ namespace FantasticMesh.Tests
                 AssertProStar("solid");
                 ((MorphedQuadGroup)((Model)solid.FirstSurface).AttachedGrid).VtkExport(Path.Combine(Dir, "face.vtk"), true);
                 Assert.Contains("POINTS 25 double ", Lines("face.vtk"));
+            });
+        }
+
+        /// <summary>
+        /// The Paraview and Prostar menu exports on a comma-decimal system: the points read back
+        /// with a decimal point are the grid's nodes.
+        /// </summary>
+        [Fact]
+        public void MenuExportsWriteDecimalPointsUnderACommaCulture()
+        {
+            WithMeshedSolid((v, solid) =>
+            {
+                var grid = solid.GetCompleteGrid();
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    new VtkExporter(grid).Export(Path.Combine(Dir, "solid.vtk"));
+                    new ProstarExporter(grid).Export(Path.Combine(Dir, "solid.dat"));
+                }
+                finally { Thread.CurrentThread.CurrentCulture = culture; }
+                var vtk = Lines("solid.vtk").SkipWhile(l => !l.StartsWith("POINTS")).Skip(1).Take(75).Select(l => l.Split(' ').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray()).ToArray();
+                // Prostar nodes: a 6-wide number, 6 blanks, then three 16-wide coordinates.
+                var star = Lines("solid15.dat").Select(l => Enumerable.Range(0, 3).Select(k => double.Parse(l.Substring(12 + 16 * k, 16), CultureInfo.InvariantCulture)).ToArray()).ToArray();
+                var nodes = grid.NodesInformation().Select(n => new[] { n.x, n.y, n.z }).ToArray();
+                var points = grid.GetGridPoints().Select(p => new[] { p.Center.X1, p.Center.X2, p.Center.X3 }).ToArray();
+                for (int i = 0; i < 75; i++)
+                    for (int k = 0; k < 3; k++)
+                    {
+                        Assert.Equal(nodes[i][k], vtk[i][k], 6);
+                        Assert.Equal(points[i][k], star[i][k], 6);
+                    }
             });
         }
 
