@@ -132,7 +132,7 @@ namespace FantasticMesh.Tests
                 var stl = Lines("whole.stl").Select(l => l.Trim()).ToArray();
                 Assert.Equal(112, stl.Count(l => l.StartsWith("facet normal")));
                 // Each facet's corners turn the way of its normal.
-                Func<string, double[]> xyz = l => l.Split(' ').Skip(l.StartsWith("facet") ? 2 : 1).Select(double.Parse).ToArray();
+                Func<string, double[]> xyz = l => l.Split(' ').Skip(l.StartsWith("facet") ? 2 : 1).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
                 for (int i = 0; i < stl.Length; i++)
                 {
                     if (!stl[i].StartsWith("facet normal")) continue;

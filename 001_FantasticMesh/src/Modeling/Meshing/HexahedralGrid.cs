@@ -431,19 +431,19 @@ namespace FantasticMesh.Modeling.Meshing
                     var tri1 = face.Quadrilateral.UpperLeftTriangle;
                     var tri2 = face.Quadrilateral.LowerRightTriangle;
                     //FIRST TRIANGLE
-                    sw.WriteLine($"\tfacet normal {normal.X} {normal.Y} {normal.Z}");
+                    sw.WriteLine(FormattableString.Invariant($"\tfacet normal {normal.X} {normal.Y} {normal.Z}"));
                     sw.WriteLine($"\t\touter loop");
-                    sw.WriteLine($"\t\t\tvertex {face.Quadrilateral.TopLeft.X} {face.Quadrilateral.TopLeft.Y} {face.Quadrilateral.TopLeft.Z}");
-                    sw.WriteLine($"\t\t\tvertex {face.Quadrilateral.BottomRight.X} {face.Quadrilateral.BottomRight.Y} {face.Quadrilateral.BottomRight.Z}");
-                    sw.WriteLine($"\t\t\tvertex {face.Quadrilateral.TopRight.X} {face.Quadrilateral.TopRight.Y} {face.Quadrilateral.TopRight.Z}");
+                    sw.WriteLine(FormattableString.Invariant($"\t\t\tvertex {face.Quadrilateral.TopLeft.X} {face.Quadrilateral.TopLeft.Y} {face.Quadrilateral.TopLeft.Z}"));
+                    sw.WriteLine(FormattableString.Invariant($"\t\t\tvertex {face.Quadrilateral.BottomRight.X} {face.Quadrilateral.BottomRight.Y} {face.Quadrilateral.BottomRight.Z}"));
+                    sw.WriteLine(FormattableString.Invariant($"\t\t\tvertex {face.Quadrilateral.TopRight.X} {face.Quadrilateral.TopRight.Y} {face.Quadrilateral.TopRight.Z}"));
                     sw.WriteLine($"\t\tendloop");
                     sw.WriteLine($"\tendfacet");
 
-                    sw.WriteLine($"\tfacet normal {normal.X} {normal.Y} {normal.Z}");
+                    sw.WriteLine(FormattableString.Invariant($"\tfacet normal {normal.X} {normal.Y} {normal.Z}"));
                     sw.WriteLine($"\t\touter loop");
-                    sw.WriteLine($"\t\t\tvertex {face.Quadrilateral.BottomRight.X} {face.Quadrilateral.BottomRight.Y} {face.Quadrilateral.BottomRight.Z}");
-                    sw.WriteLine($"\t\t\tvertex {face.Quadrilateral.TopLeft.X} {face.Quadrilateral.TopLeft.Y} {face.Quadrilateral.TopLeft.Z}");
-                    sw.WriteLine($"\t\t\tvertex {face.Quadrilateral.BottomLeft.X} {face.Quadrilateral.BottomLeft.Y} {face.Quadrilateral.BottomLeft.Z}");
+                    sw.WriteLine(FormattableString.Invariant($"\t\t\tvertex {face.Quadrilateral.BottomRight.X} {face.Quadrilateral.BottomRight.Y} {face.Quadrilateral.BottomRight.Z}"));
+                    sw.WriteLine(FormattableString.Invariant($"\t\t\tvertex {face.Quadrilateral.TopLeft.X} {face.Quadrilateral.TopLeft.Y} {face.Quadrilateral.TopLeft.Z}"));
+                    sw.WriteLine(FormattableString.Invariant($"\t\t\tvertex {face.Quadrilateral.BottomLeft.X} {face.Quadrilateral.BottomLeft.Y} {face.Quadrilateral.BottomLeft.Z}"));
                     sw.WriteLine($"\t\tendloop");
                     sw.WriteLine($"\tendfacet");
                 }
