@@ -363,9 +363,9 @@ namespace Geometry
         {
             var normalProjectedCenter = (hcenter - Centroid).Normalized();
             var currentNormal = this.Normal;
-            if (currentNormal.NearlyEqual(normalProjectedCenter)) return (Angle)0.0;
+            if (currentNormal.NearlyEqual(normalProjectedCenter)) return 0.0;
             var cross = currentNormal.CrossProduct(normalProjectedCenter);
-            if (cross.NearlyEqual(GeneralVector.Zero)) return (Angle)0.0;
+            if (cross.NearlyEqual(GeneralVector.Zero)) return 0.0;
             var mincomp = cross.MinimumComponent;
             // A cross product with any component below -0.1 flips the normal before the angle is
             // taken.
