@@ -264,8 +264,7 @@ namespace Geometry
                 if (x.Equals("z", StringComparison.OrdinalIgnoreCase)) valuesToExecute.Add("z", point.Z);
             }
             var result = Math.Abs(PlaneEquation.Execute(valuesToExecute));
-            var rf = result - 0;
-            if (rf < 1E-05) return true;
+            if (result < 1E-05) return true;
             return false;
         }
 
