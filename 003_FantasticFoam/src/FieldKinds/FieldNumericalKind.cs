@@ -91,10 +91,8 @@ namespace FantasticFoam.FieldKinds
             Type type = typeof(FieldNumericalKind);
             // Scans only this assembly. Kinds defined in other assemblies are not found.
             Type[] types = type.Assembly.GetTypes();
-            var ns = type.Namespace;
 
-            // Any type with the attribute qualifies, whatever its namespace; ns is not used in the
-            // filter.
+            // Any type with the attribute qualifies, whatever its namespace.
             var fieldKindTypes = types
                 .Where(x => x.GetCustomAttributes<FieldNumericalKindAttribute>().Count() > 0);
 
