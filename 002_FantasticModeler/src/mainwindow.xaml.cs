@@ -1532,7 +1532,7 @@ namespace FantasticModeler
             }
             else
             {
-                this.CustomKeyDown(ModifierKeys.None, (Key)KeyInterop.KeyFromVirtualKey((int)e.KeyValue));
+                this.CustomKeyDown(ModifierKeys.None, KeyInterop.KeyFromVirtualKey(e.KeyValue));
             }
         }
 
@@ -1650,7 +1650,7 @@ namespace FantasticModeler
                     if (selected_model1 is SpaceCircle)
                     {
                         var selected_circle = selected_model1.GetQuadCell();
-                        var k = ((double)0.6);
+                        var k = 0.6;
                         var selected_circle2 = selected_circle.GetSmallerRectangularQuadCell(k);
                         var selected_circle_count = (int)((1 - k) * cells_count);
                         if (selected_circle_count < 1)
@@ -1755,7 +1755,7 @@ namespace FantasticModeler
         {
             // Converts spinner degrees to radians, so 90 gives π/2 ≈ 1.5708. Both type checks
             // below run, so the selection is handled by whichever of the two it matches.
-            double theta = ((double)OrdinaryMeshRevolveAngleSpinner.Value) * PI / 180;
+            double theta = OrdinaryMeshRevolveAngleSpinner.Value * PI / 180;
             int segments = (int)this.OrdinaryMeshRevolveSegmentSpinner.Value;
             if (MainModelingViewport.SelectedModel is MorphedQuad)
             {
@@ -2647,7 +2647,7 @@ namespace FantasticModeler
         {
             // Key releases in the viewport go through the same handling as key presses, without
             // modifiers.
-            this.CustomKeyDown(ModifierKeys.None, (Key)KeyInterop.KeyFromVirtualKey((int)e.KeyValue));
+            this.CustomKeyDown(ModifierKeys.None, KeyInterop.KeyFromVirtualKey(e.KeyValue));
         }
 
         private void PointerRadioButton_Unchecked(object sender, RoutedEventArgs e)
