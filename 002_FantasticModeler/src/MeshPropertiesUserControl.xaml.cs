@@ -264,7 +264,7 @@ namespace FantasticModeler
                 OpenFoamWindow ofw = new OpenFoamWindow();
                 // Null when export information has not been calculated yet.
                 ofw.DataContext = this.CurrentFoamMesh;
-                var result1 = ofw.ShowDialog();
+                ofw.ShowDialog();
 
             }
         }

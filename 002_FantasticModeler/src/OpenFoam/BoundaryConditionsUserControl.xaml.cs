@@ -41,7 +41,6 @@ namespace FantasticModeler.OpenFoam
             while (FoamFieldsTab.Items.Count > 1)
             {
                 TabItem currentTabItem = (TabItem)FoamFieldsTab.Items[FoamFieldsTab.Items.Count - 1];
-                NumericalFieldUserControl ctrl = (NumericalFieldUserControl)currentTabItem.Content;
                 FoamFieldsTab.Items.Remove(currentTabItem);
             }
             // A null or non-FoamMesh DataContext leaves only that tab.
@@ -53,9 +52,6 @@ namespace FantasticModeler.OpenFoam
             {
                 foreach (BoundaryField eachBoundaryField in CurrentFoamMesh.BoundaryFields)
                 {
-                    Binding b = new Binding();
-                    b.Source = eachBoundaryField;
-
                     TabItem newTabItem = new TabItem();
                     // The tab content is a logical child of the TabItem, so the new control
                     // inherits this field as its DataContext.
