@@ -74,11 +74,11 @@ namespace FantasticModeler
         List<SpacePoint> Arc_Points = new List<SpacePoint>(2);
 
         /// <summary>
-        /// pppp holds the two snapped end points of the edge line strip tool; a set slot 0 means
+        /// EdgeStrip_Points holds the two snapped end points of the edge line strip tool; a set slot 0 means
         /// one click is waiting for its partner. It is replaced by a fresh array after each strip,
         /// which puts both slots back to null.
         /// </summary>
-        SpacePoint[] pppp = new SpacePoint[2];
+        SpacePoint[] EdgeStrip_Points = new SpacePoint[2];
         #endregion
 
         private bool _OrthogonalLines = false;
@@ -199,16 +199,16 @@ namespace FantasticModeler
                     // Clicks in empty space are ignored and leave a half-picked pair as it is.
                     if (e.DiscoveredSnappedPoint != null)
                     {
-                        if (pppp[0] == null)
-                            pppp[0] = e.DiscoveredSnappedPoint;
+                        if (EdgeStrip_Points[0] == null)
+                            EdgeStrip_Points[0] = e.DiscoveredSnappedPoint;
 
                         else
                         {
-                            pppp[1] = e.DiscoveredSnappedPoint;
+                            EdgeStrip_Points[1] = e.DiscoveredSnappedPoint;
 
                             // The strip is built between the two snapped points in click order.
-                            LineStrip p = LineStrip.GetLineStripBetween2EdgePoints(pppp[0], pppp[1]);
-                            pppp = new SpacePoint[2];
+                            LineStrip p = LineStrip.GetLineStripBetween2EdgePoints(EdgeStrip_Points[0], EdgeStrip_Points[1]);
+                            EdgeStrip_Points = new SpacePoint[2];
                             MainModelingViewport.AddModel(p, true);
                             MainModelingViewport.Invalidate(true);
                         }
