@@ -142,7 +142,7 @@ namespace FantasticModeler
         /// Runs before each click is handled and maps the checked tool to a selection mode. All
         /// these toggles share the DrawTools group, so normally only one is checked; if several
         /// were, the first match in this chain would win. Any tool not listed here, including every
-        /// drawing tool, falls through to DrawMode.
+        /// drawing tool, falls through to None.
         /// </summary>
         private void MainModelingViewport_BeforeMouseSpaceClick(object sender, Mouse3DArgs e)
         {
@@ -2674,7 +2674,7 @@ namespace FantasticModeler
                 }
 
                 // The quad cell tool leaves the drawing mode as it is but switches selection to
-                // DrawMode.
+                // None.
                 if (this.CellsToggleButton.IsChecked.Value)
                 {
                     this.MainModelingViewport.ViewportSelectionMode = ViewportSelectionMode.None;
