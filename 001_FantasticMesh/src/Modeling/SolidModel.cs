@@ -823,8 +823,8 @@ namespace FantasticMesh.Modeling
                     {
                         // Snaps to the grid point of the sensed sub-model closest to the mouse
                         // position in 3D.
-                        IEnumerable<f<SpacePoint, double>> query = from o in spacePoints
-                                                                   select new f<SpacePoint, double>(o, (m3p.XYZ_Point - o.Center).Length);
+                        IEnumerable<PointDistance<SpacePoint, double>> query = from o in spacePoints
+                                                                   select new PointDistance<SpacePoint, double>(o, (m3p.XYZ_Point - o.Center).Length);
                         SnappedPoint = (from x in query
                                         orderby x.length
                                         select x).FirstOrDefault().point;
