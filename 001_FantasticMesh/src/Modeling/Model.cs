@@ -1559,18 +1559,18 @@ namespace FantasticMesh.Modeling
         {
             var old = this.SensedSubModels;
             SenseDeepInSubModels(this, mcolor);
-            var oldsrefreshsOlds = this.SensedSubModels;
+            var refreshed = this.SensedSubModels;
 
             int max = old.Length;
-            if (oldsrefreshsOlds.Length > old.Length)
-                max = oldsrefreshsOlds.Length;
+            if (refreshed.Length > old.Length)
+                max = refreshed.Length;
 
             for (int i = max-1; i >= 0; i--)
             {
                 // The shorter chain is padded with null, so a level that no longer exists counts
                 // as changed.
                 Model asso = i + 1 > old.Length ? null : old[i];
-                Model bsso = i + 1 > oldsrefreshsOlds.Length ? null : oldsrefreshsOlds[i];
+                Model bsso = i + 1 > refreshed.Length ? null : refreshed[i];
 
                 if(asso != bsso)
                     if (asso != null)
