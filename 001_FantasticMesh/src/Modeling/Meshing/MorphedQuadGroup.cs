@@ -1178,28 +1178,28 @@ namespace FantasticMesh.Modeling.Meshing
                     else
                         qsl3_3 = map_side_lines[qc.SideLines[3]];
                 }
-                MorphedQuad qqqq = new MorphedQuad();
-                qqqq.Touched = qc.Touched;
-                qqqq.Name = "Copied." + qc.Name;
-                qqqq.TopLeftCorner = map_space_points[qc.TopLeftCorner];
-                qqqq.TopRightCorner = map_space_points[qc.TopRightCorner];
-                qqqq.BottomRightCorner = map_space_points[qc.BottomRightCorner];
-                qqqq.BottomLeftCorner = map_space_points[qc.BottomLeftCorner];
-                qqqq.SetSide(0, qc0_);
-                qqqq.SetSide(1, qc1_);
-                qqqq.SetSide(2, qc2_);
-                qqqq.SetSide(3, qc3_);
+                MorphedQuad qc_ = new MorphedQuad();
+                qc_.Touched = qc.Touched;
+                qc_.Name = "Copied." + qc.Name;
+                qc_.TopLeftCorner = map_space_points[qc.TopLeftCorner];
+                qc_.TopRightCorner = map_space_points[qc.TopRightCorner];
+                qc_.BottomRightCorner = map_space_points[qc.BottomRightCorner];
+                qc_.BottomLeftCorner = map_space_points[qc.BottomLeftCorner];
+                qc_.SetSide(0, qc0_);
+                qc_.SetSide(1, qc1_);
+                qc_.SetSide(2, qc2_);
+                qc_.SetSide(3, qc3_);
 
-                qqqq.SideLines[0] = qsl3_0;
-                qqqq.SideLines[1] = qsl3_1;
-                qqqq.SideLines[2] = qsl3_2;
-                qqqq.SideLines[3] = qsl3_3;
+                qc_.SideLines[0] = qsl3_0;
+                qc_.SideLines[1] = qsl3_1;
+                qc_.SideLines[2] = qsl3_2;
+                qc_.SideLines[3] = qsl3_3;
 
                 // Stretching functions are carried over so that regridding the copy gives the same
                 // distribution as the source.
-                MorphedQuad.CopyStretchingFunctions(qc, qqqq);
+                MorphedQuad.CopyStretchingFunctions(qc, qc_);
 
-                morphed_qc_map.Add(new Tuple<MorphedQuad, MorphedQuad>(qc, qqqq));
+                morphed_qc_map.Add(new Tuple<MorphedQuad, MorphedQuad>(qc, qc_));
             }
 
             MorphedQuadGroup result = new MorphedQuadGroup();
