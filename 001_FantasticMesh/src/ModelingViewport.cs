@@ -62,7 +62,7 @@ namespace FantasticMesh
             // becomes (-1, -1).
             var x = 2.0f * p.X / this.MainGLControl.Width - 1;
             var y = 1 - 2.0f * p.Y / this.MainGLControl.Height;
-            var scaled_p = new PointF((float)x, (float)y);
+            var scaled_p = new PointF(x, y);
             return scaled_p;
         }
 

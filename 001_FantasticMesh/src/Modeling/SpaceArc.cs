@@ -632,16 +632,16 @@ namespace FantasticMesh.Modeling
 				aFirst = mid_ang;
 				PM = CircumPoint(mid_ang);
 				// Max Error on NR_1
-				cp4 = CircumPoint(Qa_p - (Angle)Angle.FromDegrees(10));
+				cp4 = CircumPoint(Qa_p - Angle.FromDegrees(10));
 				// Max Error on NR_2
-				cp5 = CircumPoint(Qa_f + (Angle)Angle.FromDegrees(10));
+				cp5 = CircumPoint(Qa_f + Angle.FromDegrees(10));
 			}
 			else
 			{
 				aFirst = mid_ang_t;
 				PM = CircumPoint((double)(mid_ang_t));
-				cp4 = CircumPoint((Qa_p + (Angle)Angle.FromDegrees(10)));
-				cp5 = CircumPoint(Qa_f - (Angle)Angle.FromDegrees(10));
+				cp4 = CircumPoint((Qa_p + Angle.FromDegrees(10)));
+				cp5 = CircumPoint(Qa_f - Angle.FromDegrees(10));
 			}
 
 			tg3 = new Line(_Centroid.Center, PM);

@@ -516,7 +516,7 @@ namespace FantasticMesh.Modeling
         {
             if (t == 0) return FirstPointLocation.ToGeneralVector();
             if (t == 1) return LastPointLocation.ToGeneralVector();
-            float absL = (float)t * (float)Length;
+            float absL = t * (float)Length;
             float previousSegmentsLen = 0;
             int segmentIndex = 0;
             // A t above 1, or float rounding at the end, stays on the last piece.

@@ -64,7 +64,7 @@ namespace FantasticMesh.Modeling.Meshing
 		private double UniformStretch(int step, int segments)
 		{
 			var s = (double)step / segments;
-			return (double)s;
+			return s;
 		}
 		/// <summary>
 		/// Cumulative fraction of the height after `step` layers, where each layer is stretchValue
@@ -89,7 +89,7 @@ namespace FantasticMesh.Modeling.Meshing
 				s += factor_zero * Math.Pow(f_s, i);
 			}
 
-			return (double)s / 1.0;
+			return s / 1.0;
 		}
 
 		/// <summary>
@@ -136,7 +136,7 @@ namespace FantasticMesh.Modeling.Meshing
 
 			double s = s_a + s_b;
 
-			return (double)s / 2.0;
+			return s / 2.0;
 		}
 
 		/// <summary>

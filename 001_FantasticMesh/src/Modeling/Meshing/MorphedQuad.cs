@@ -414,9 +414,9 @@ namespace FantasticMesh.Modeling.Meshing
             // A vector perpendicular to the normal comes from adding 90 degrees to the second
             // spherical coordinate; the third axis comes from turning that one 90 degrees about
             // the normal.
-            GeneralVector coord1S = coord3V.ClonePoint((ICoordinateSystem) CoordinateSystems.SphericalCoordinates);
+            GeneralVector coord1S = coord3V.ClonePoint(CoordinateSystems.SphericalCoordinates);
             coord1S.X2 += Math.PI / 2;
-            GeneralVector coord1V = coord1S.ClonePoint((ICoordinateSystem) CoordinateSystems.CartesianCoordinates).Normalized();
+            GeneralVector coord1V = coord1S.ClonePoint(CoordinateSystems.CartesianCoordinates).Normalized();
             GeneralVector coord2V = Axis.CustomAxis(coord3V).Revolve(coord1V, Math.PI / 2);
 
             // Corners and inner control points are transformed once each; corners are shared by

@@ -85,7 +85,7 @@ namespace FantasticMesh.Modeling.Meshing
         /// </summary>
         private double GeometricDoubleStretch(int step, int segments, double stretchValue)
         {
-            int firstHalfSegments = (int)(segments / 2);
+            int firstHalfSegments = segments / 2;
             int secondHalfSegments = segments - firstHalfSegments;
             double q = stretchValue;
             if (q == 1 || q == 0 || firstHalfSegments == 0)
