@@ -65,7 +65,7 @@ namespace FantasticMesh.Modeling
         {
             // The wider line is not reset here, so it stays in effect for whatever is drawn after
             // the group.
-            if (UnderMouse) GL.LineWidth(2f);
+            if (UnderMouse) GL.LineWidth(MouseLineWidth);
             foreach (Model model in SubModels) { if (!model.Hidden) model.OpenGLRender(); }
 
             // The snap marker is drawn after the sub models so it is not covered by them.

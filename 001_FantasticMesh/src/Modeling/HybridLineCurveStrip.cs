@@ -280,7 +280,7 @@ namespace FantasticMesh.Modeling
             }
 
 
-            if (UnderMouse) GL.LineWidth(2);
+            if (UnderMouse) GL.LineWidth(MouseLineWidth);
             foreach (Model model in _InnerLinesAndCurves)
             {
                 if (!model.Hidden)

@@ -293,7 +293,7 @@ namespace FantasticMesh.Modeling
             GL.Enable(EnableCap.Map1Vertex3);
             GL.MapGrid1(Segments, 0.0f, 1.0f);//N interpolations
 
-            if (UnderMouse) GL.LineWidth(2f);
+            if (UnderMouse) GL.LineWidth(MouseLineWidth);
             GL.EvalMesh1(MeshMode1.Line, 0, Segments);
             if (UnderMouse) GL.LineWidth(1f);
 

@@ -626,7 +626,7 @@ namespace FantasticMesh.Modeling
         {
             // The width is raised only while under the mouse and restored below, so other drawing
             // keeps width 1.
-            if (UnderMouse) GL.LineWidth(2);
+            if (UnderMouse) GL.LineWidth(MouseLineWidth);
 
             // While drawing, the sampled polyline and preview are shown. Otherwise the Bezier
             // pieces are drawn.

@@ -290,7 +290,7 @@ namespace FantasticMesh.Modeling
             }
 
             if (UnderMouse)
-                GL.LineWidth(2.0f);
+                GL.LineWidth(MouseLineWidth);
 
             if (Representation == Representation.Points)
                 GL.Begin(PrimitiveType.Points);

@@ -144,7 +144,7 @@ namespace FantasticMesh.Modeling
 
             // Draw the segment
             if (this.UnderMouse)
-                GL.LineWidth(2);
+                GL.LineWidth(MouseLineWidth);
 
             // Width is raised to 2 only while hovered and reset to 1 right after, so other models
             // drawn later keep width 1.
