@@ -1162,8 +1162,7 @@ namespace FantasticMesh
         {
             get
             {
-                var viewed = _ViewportModels.Select(m => m);
-                return viewed;
+                return _ViewportModels.Select(m => m);
             }
         }
 

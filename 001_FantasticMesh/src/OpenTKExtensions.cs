@@ -4,12 +4,10 @@ namespace FantasticMesh {
     internal static class OpenTKExtensions {
 
         public static GeneralVector ToGeneralVector(this Vector2 v) {
-            var result = GeneralVector.Cartesian(v.X, v.Y, 0);
-            return result;
+            return GeneralVector.Cartesian(v.X, v.Y, 0);
         }
         public static GeneralVector ToGeneralVector(this Vector3 v) {
-            var result = GeneralVector.Cartesian(v.X, v.Y, v.Z);
-            return result;
+            return GeneralVector.Cartesian(v.X, v.Y, v.Z);
         }
 
         /// <summary>

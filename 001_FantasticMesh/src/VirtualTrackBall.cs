@@ -116,9 +116,7 @@ namespace FantasticMesh
                 // Uses a 45 degree vertical field of view with near 1 and far 10000. A zero
                 // ViewportHeight gives an infinite or NaN aspect ratio, so the viewport size must
                 // be set before this is read.
-                var matrix = Matrix4.CreatePerspectiveFieldOfView((float)Geometry.Angle.Pi / 4, ViewportWidth / ViewportHeight, 1, 10000);
-
-                return matrix;
+                return Matrix4.CreatePerspectiveFieldOfView((float)Geometry.Angle.Pi / 4, ViewportWidth / ViewportHeight, 1, 10000);
             }
         }
 
@@ -205,9 +203,7 @@ namespace FantasticMesh
 
 
                 // OpenTK uses row vectors, so view times projection applies the view first.
-                var result = ViewMatrix * ProjectionMatrix;
-
-                return result;
+                return ViewMatrix * ProjectionMatrix;
             }
         }
 

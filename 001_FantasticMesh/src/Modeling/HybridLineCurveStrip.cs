@@ -351,8 +351,7 @@ namespace FantasticMesh.Modeling
 
         public override IEnumerable<Model> GetEditControlsEnumerator()
         {
-            IEnumerable<Model> enu = from o in this._Points select (Model)o.Point;
-            return enu;
+            return from o in this._Points select (Model)o.Point;
         }
 
         public override void DrawEditControls(bool selection = false)

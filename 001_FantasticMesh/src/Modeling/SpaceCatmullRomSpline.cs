@@ -533,8 +533,7 @@ namespace FantasticMesh.Modeling
 
         public GeneralVector ExecuteGeneralCurveEquation(double t)
         {
-            var loc = Evaluate((float)t);
-            return loc;
+            return Evaluate((float)t);
         }
 
         public float FindPointParameter(Vector2 point)
@@ -544,13 +543,11 @@ namespace FantasticMesh.Modeling
 
         public Func<double, GeneralVector> GetCurveEquation()
         {
-            Func<double, GeneralVector> ret = new Func<double, GeneralVector>(d => Evaluate((float)d));
-            return ret;
+            return new Func<double, GeneralVector>(d => Evaluate((float)d));
         }
         public ICurve[] GetEnclosedCurves()
         {
-            ICurve[] ret = InnerBezierCurves;
-            return ret;
+            return InnerBezierCurves;
         }
 
         public GeneralVector Tangent(double u) { throw new NotSupportedException(); }
@@ -604,8 +601,7 @@ namespace FantasticMesh.Modeling
         }
         public override System.Collections.Generic.IEnumerable<Model> GetEditControlsEnumerator()
         {
-            IEnumerable<Model> enu = _FitPoints.Select(new Func<SpacePoint, Model>(o => o));
-            return enu;
+            return _FitPoints.Select(new Func<SpacePoint, Model>(o => o));
         }
 
 

@@ -383,8 +383,7 @@ namespace FantasticMesh.Modeling
 
         public SpaceLine GetLineWithColor(Byte4 mcolor)
         {
-            var line = SubLines.FirstOrDefault(x => x._SelectionColorID.Equals(mcolor));
-            return line;
+            return SubLines.FirstOrDefault(x => x._SelectionColorID.Equals(mcolor));
         }
 
         public override bool IsViewportSelected
@@ -816,8 +815,7 @@ namespace FantasticMesh.Modeling
 
         public ICurve[] GetEnclosedCurves()
         {
-            ICurve[] crvs = this.Lines;
-            return crvs;
+            return this.Lines;
         }
 
         public bool IsStrip
@@ -839,8 +837,7 @@ namespace FantasticMesh.Modeling
         {
             if (IsQuadrilateral)
             {
-                var newCell = MorphedQuad.MakeRectangularCell(Points[0].Center, Points[1].Center, Points[2].Center, Points[3].Center);
-                return newCell;
+                return MorphedQuad.MakeRectangularCell(Points[0].Center, Points[1].Center, Points[2].Center, Points[3].Center);
             }
             else return null;
         }

@@ -77,14 +77,12 @@ namespace FantasticMesh.Modeling
 
 		public GeneralVector VertexNormal(int index)
 		{
-			GeneralVector vertexNormal = VerticesNormals[index];
-			return vertexNormal;
+			return VerticesNormals[index];
 		}
 
 		public GeneralVector VertexTexture(int index)
 		{
-			GeneralVector vertexTexture = VerticesTextures[index];
-			return vertexTexture;
+			return VerticesTextures[index];
 		}
 
 		int _LoadTime;

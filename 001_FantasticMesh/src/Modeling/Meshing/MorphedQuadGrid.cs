@@ -381,8 +381,7 @@ namespace FantasticMesh.Modeling.Meshing
         /// </summary>
         private double UniformStretchM(int step)
         {
-            double stepValue = (double)step / (double)_Cells_M_Count;
-            return stepValue;
+            return (double)step / (double)_Cells_M_Count;
         }
         private double VinokurStepM(double step)
         {
@@ -438,8 +437,7 @@ namespace FantasticMesh.Modeling.Meshing
         }
         private double UniformStretchN(int step)
         {
-            double stepValue = (double)step / (double)_Cells_N_Count;
-            return stepValue;
+            return (double)step / (double)_Cells_N_Count;
         }
 
         public double GeometricStretchM(int step)

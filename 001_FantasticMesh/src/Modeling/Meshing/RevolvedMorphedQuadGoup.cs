@@ -54,8 +54,7 @@ namespace FantasticMesh.Modeling.Meshing
         /// </summary>
         private double UniformStretch(int step, int segments)
         {
-            double linearStretchValue = (double)step / (double)segments;
-            return linearStretchValue;
+            return (double)step / (double)segments;
         }
         /// <summary>
         /// Cumulative fraction of a geometric series of ratio q, normalised so step equal to
