@@ -2595,9 +2595,9 @@ namespace FantasticMesh.Modeling.Meshing
                     // A quadratic bezier through the two end points, with the stretching point as
                     // its middle control point; the numbers are written into the expression with
                     // the invariant culture's format.
-                    SymbolicVariable cc1 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_N_LeftPoint.X.ToString(System.Globalization.CultureInfo.InvariantCulture)} + 2 * (1-t) * t * {Stretching_N_Point.Center.X.ToString(System.Globalization.CultureInfo.InvariantCulture)} + t^2 * {Stretch_N_RightPoint.X.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
-                    SymbolicVariable cc2 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_N_LeftPoint.Y.ToString(System.Globalization.CultureInfo.InvariantCulture)} + 2 * (1-t) * t * {Stretching_N_Point.Center.Y.ToString(System.Globalization.CultureInfo.InvariantCulture)} + t^2 * {Stretch_N_RightPoint.Y.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
-                    SymbolicVariable cc3 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_N_LeftPoint.Z.ToString(System.Globalization.CultureInfo.InvariantCulture)} + 2 * (1-t) * t * {Stretching_N_Point.Center.Z.ToString(System.Globalization.CultureInfo.InvariantCulture)} + t^2 * {Stretch_N_RightPoint.Z.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
+                    SymbolicVariable cc1 = SymbolicVariable.Parse(FormattableString.Invariant($"(1-t)^2*{Stretch_N_LeftPoint.X} + 2 * (1-t) * t * {Stretching_N_Point.Center.X} + t^2 * {Stretch_N_RightPoint.X}"));
+                    SymbolicVariable cc2 = SymbolicVariable.Parse(FormattableString.Invariant($"(1-t)^2*{Stretch_N_LeftPoint.Y} + 2 * (1-t) * t * {Stretching_N_Point.Center.Y} + t^2 * {Stretch_N_RightPoint.Y}"));
+                    SymbolicVariable cc3 = SymbolicVariable.Parse(FormattableString.Invariant($"(1-t)^2*{Stretch_N_LeftPoint.Z} + 2 * (1-t) * t * {Stretching_N_Point.Center.Z} + t^2 * {Stretch_N_RightPoint.Z}"));
                     _Stretching_N_Curve = new ParametricCurve(cc1, cc2, cc3);
                 }
                 return _Stretching_N_Curve;
@@ -2677,9 +2677,9 @@ namespace FantasticMesh.Modeling.Meshing
             {
                 if (_Stretching_M_Curve == null)
                 {
-                    SymbolicVariable cc1 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_M_TopPoint.X.ToString(System.Globalization.CultureInfo.InvariantCulture)} + 2 * (1-t) * t * {Stretching_M_Point.Center.X.ToString(System.Globalization.CultureInfo.InvariantCulture)} + t^2 * {Stretch_M_BottomPoint.X.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
-                    SymbolicVariable cc2 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_M_TopPoint.Y.ToString(System.Globalization.CultureInfo.InvariantCulture)} + 2 * (1-t) * t * {Stretching_M_Point.Center.Y.ToString(System.Globalization.CultureInfo.InvariantCulture)} + t^2 * {Stretch_M_BottomPoint.Y.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
-                    SymbolicVariable cc3 = SymbolicVariable.Parse($"(1-t)^2*{Stretch_M_TopPoint.Z.ToString(System.Globalization.CultureInfo.InvariantCulture)} + 2 * (1-t) * t * {Stretching_M_Point.Center.Z.ToString(System.Globalization.CultureInfo.InvariantCulture)} + t^2 * {Stretch_M_BottomPoint.Z.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
+                    SymbolicVariable cc1 = SymbolicVariable.Parse(FormattableString.Invariant($"(1-t)^2*{Stretch_M_TopPoint.X} + 2 * (1-t) * t * {Stretching_M_Point.Center.X} + t^2 * {Stretch_M_BottomPoint.X}"));
+                    SymbolicVariable cc2 = SymbolicVariable.Parse(FormattableString.Invariant($"(1-t)^2*{Stretch_M_TopPoint.Y} + 2 * (1-t) * t * {Stretching_M_Point.Center.Y} + t^2 * {Stretch_M_BottomPoint.Y}"));
+                    SymbolicVariable cc3 = SymbolicVariable.Parse(FormattableString.Invariant($"(1-t)^2*{Stretch_M_TopPoint.Z} + 2 * (1-t) * t * {Stretching_M_Point.Center.Z} + t^2 * {Stretch_M_BottomPoint.Z}"));
 
                     _Stretching_M_Curve = new ParametricCurve(cc1, cc2, cc3);
                 }
