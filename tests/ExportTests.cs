@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using FantasticMesh.Exporter;
 using Geometry;
 using FantasticMesh.Modeling;
@@ -83,14 +82,11 @@ namespace FantasticMesh.Tests
             WithMeshedSolid((v, solid) =>
             {
                 var grid = solid.GetCompleteGrid();
-                var culture = Thread.CurrentThread.CurrentCulture;
-                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-                try
+                Host.UnderCommaCulture(() =>
                 {
                     new VtkExporter(grid).Export(Path.Combine(Dir, "solid.vtk"));
                     new ProstarExporter(grid).Export(Path.Combine(Dir, "solid.dat"));
-                }
-                finally { Thread.CurrentThread.CurrentCulture = culture; }
+                });
                 var vtk = Lines("solid.vtk").SkipWhile(l => !l.StartsWith("POINTS")).Skip(1).Take(75).Select(l => l.Split(' ').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray()).ToArray();
                 // Prostar nodes: a 6-wide number, 6 blanks, then three 16-wide coordinates.
                 var star = Lines("solid15.dat").Select(l => Enumerable.Range(0, 3).Select(k => double.Parse(l.Substring(12 + 16 * k, 16), CultureInfo.InvariantCulture)).ToArray()).ToArray();

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using FantasticFoam;
 using FantasticFoam.FieldKinds;
 using FantasticMesh.Modeling;
@@ -84,13 +83,10 @@ namespace FantasticMesh.Tests
 
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            var culture = Thread.CurrentThread.CurrentCulture;
             try
             {
                 // A comma-decimal culture must not reach the numbers in the files.
-                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-                foam.Export(Path.Combine(dir, "pipe.FanFoam"));
-                Thread.CurrentThread.CurrentCulture = culture;
+                Host.UnderCommaCulture(() => foam.Export(Path.Combine(dir, "pipe.FanFoam")));
                 string mesh = Path.Combine(dir, "pipe", "constant", "polyMesh");
 
                 var points = Entries(Path.Combine(mesh, "points"));
@@ -125,7 +121,6 @@ namespace FantasticMesh.Tests
             }
             finally
             {
-                Thread.CurrentThread.CurrentCulture = culture;
                 Directory.Delete(dir, true);
             }
         }

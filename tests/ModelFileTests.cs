@@ -79,16 +79,13 @@ namespace FantasticMesh.Tests
 
                 // A solid step written and read back under a comma culture keeps its numbers, and
                 // one with no shape list reads back with an empty one.
-                var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-                try
+                Host.UnderCommaCulture(() =>
                 {
                     var step = new ExtrudeOperation(10, Angle.Zero, 0.5, 2, 1.5, true) { NormalAxis = Axis.LineAxis(GeneralVector.Zero, GeneralVector.Z_Axis) };
                     var back = (ExtrudeOperation)ModelingOperation.FromXml(System.Xml.Linq.XElement.Parse(step.Xml));
                     Assert.Equal(new[] { 0.5, 1.5 }, new[] { back.ScalingFactor, back.StretchingValue });
                     Assert.Empty(back.MorphedShapesIndices);
-                }
-                finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+                });
             });
         }
     }

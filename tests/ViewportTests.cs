@@ -60,6 +60,17 @@ namespace FantasticMesh.Tests
         }
 
         /// <summary>
+        /// Runs body under a culture that writes a decimal comma, then puts the thread's culture back.
+        /// </summary>
+        public static void UnderCommaCulture(Action body)
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { body(); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        /// <summary>
         /// Paints the viewport and leaves its GL context current.
         /// </summary>
         public static GLControl Paint(ModelingViewport viewport)
