@@ -58,6 +58,11 @@ namespace FantasticMesh.Tests
                 Assert.True(sm.RemoveLastOperation());
                 Assert.False(sm.RemoveLastOperation());
                 Assert.Same(k, sm.SubModels.Single());
+
+                // A cell dropped before its corners are set is finalized without throwing.
+                var unset = new HexahedronCellElement();
+                GC.SuppressFinalize(unset);
+                typeof(HexahedronCellElement).GetMethod("Finalize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(unset, null);
             });
         }
 

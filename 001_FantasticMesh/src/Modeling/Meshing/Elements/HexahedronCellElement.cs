@@ -23,18 +23,18 @@ namespace FantasticMesh.Modeling.Meshing.Elements
         /// <summary>
         /// The finalizer detaches this cell from its eight corner points, the same way
         /// RemoveFootageFromMyAroundCellsAndFacesAndPoints does. It runs on the finalizer thread,
-        /// not on the thread that used the cell.
+        /// not on the thread that used the cell, and skips corners that were never set.
         /// </summary>
         ~HexahedronCellElement()
         {
-            _UnderTopLeft.OutHexaCell(this);
-            _UnderBottomLeft.OutHexaCell(this);
-            _UnderBottomRight.OutHexaCell(this);
-            _UnderTopRight.OutHexaCell(this);
-            _AboveTopLeft.OutHexaCell(this);
-            _AboveBottomLeft.OutHexaCell(this);
-            _AboveBottomRight.OutHexaCell(this);
-            _AboveTopRight.OutHexaCell(this);
+            _UnderTopLeft?.OutHexaCell(this);
+            _UnderBottomLeft?.OutHexaCell(this);
+            _UnderBottomRight?.OutHexaCell(this);
+            _UnderTopRight?.OutHexaCell(this);
+            _AboveTopLeft?.OutHexaCell(this);
+            _AboveBottomLeft?.OutHexaCell(this);
+            _AboveBottomRight?.OutHexaCell(this);
+            _AboveTopRight?.OutHexaCell(this);
         }
         private SpacePoint _UnderTopLeft, _UnderBottomLeft, _UnderTopRight, _UnderBottomRight;
         private SpacePoint _AboveTopLeft, _AboveBottomLeft, _AboveTopRight, _AboveBottomRight;
