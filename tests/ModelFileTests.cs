@@ -64,6 +64,13 @@ namespace FantasticMesh.Tests
                 circle.CoreGrid(4, 2);
                 var solid = Host.Extrude(v, circle, 5, 1);
                 v.AddModel(NativeSolidModel.CopyFromHexahedralGrid(solid.GetCompleteGrid()));
+                // A solid whose first surface also stays in the viewport.
+                var shown = Host.Strip(v, true, Host.P(100, 0), Host.P(110, 0), Host.P(110, 10), Host.P(100, 10));
+                shown.MakeGrid(2);
+                var onShown = new SolidModel(shown);
+                onShown.AddExtrudeOperation(5, 1);
+                onShown.ConfirmLastOperations();
+                v.AddModel(onShown);
 
                 var saved = v.Models.Select(m => m.GetType().Name + " " + m.Name + " " + Describe(m)).ToArray();
                 var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".fmmsh");

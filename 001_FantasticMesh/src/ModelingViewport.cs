@@ -746,8 +746,11 @@ namespace FantasticMesh
                 // A solid only contributes its FirstSurface. That branch skips MyModels and the
                 // attached grid.
                 var surf = (Model)((SolidModel)model).FirstSurface;
-                ExtractSlaveModelsIntoHeap(surf, ref points, ref HeapModels);
-                HeapModels.Add(surf.Id, surf);
+                if (!HeapModels.ContainsKey(surf.Id))
+                {
+                    ExtractSlaveModelsIntoHeap(surf, ref points, ref HeapModels);
+                    HeapModels.Add(surf.Id, surf);
+                }
             }
             else
             {
