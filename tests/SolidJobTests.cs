@@ -59,6 +59,17 @@ namespace FantasticMesh.Tests
                 Assert.False(sm.RemoveLastOperation());
                 Assert.Same(k, sm.SubModels.Single());
 
+                // A step on an outline with no grid keeps no grid: the property grid's timing
+                // reads 0, the mesh has no cells, and a later step can still be undone.
+                var bare = new SolidModel(Host.Strip(v, true, P(0, 20), P(10, 20), P(10, 30), P(0, 30)));
+                bare.AddRevolveOperation(Axis.LineAxis(v.AvailableAxes[1].Line), Math.PI / 2, 0, 0, 4);
+                bare.ConfirmLastOperations();
+                Assert.Equal(0, bare.LastOperationTimeInSeconds);
+                Assert.Equal(0, Host.Counted(bare.GetCompleteGrid()).CellsCount);
+                bare.AddExtrudeOperation(5, 1);
+                bare.ConfirmLastOperations();
+                Assert.True(bare.RemoveLastOperation());
+
                 // A cell dropped before its corners are set is finalized without throwing.
                 var unset = new HexahedronCellElement();
                 GC.SuppressFinalize(unset);

@@ -63,8 +63,8 @@ namespace FantasticMesh.Modeling
             {
                 // Second from the end is the solid of the most recent step, because the last model
                 // is always its target surface; with only the base surface present the index is
-                // negative and this throws.
-                return ((HexahedralGrid)_Models[_Models.Count - 2].AttachedGrid).CalculationTimeMilliSecond;
+                // negative and this throws. A step whose solid keeps no grid reads 0.
+                return ((HexahedralGrid)_Models[_Models.Count - 2].AttachedGrid)?.CalculationTimeMilliSecond ?? 0;
             }
         }
         [Category("Performance")]
@@ -647,7 +647,7 @@ namespace FantasticMesh.Modeling
             // removed layer.
             if (_Models.Count > 2)
             {
-                ((HexahedralGrid)_Models[_Models.Count - 2].AttachedGrid).ClearCellsCache();
+                ((HexahedralGrid)_Models[_Models.Count - 2].AttachedGrid)?.ClearCellsCache();
             }
             // SubModelsCount must follow _Models after undo, or OpenGLRender would index past the
             // end of the collection.
@@ -748,13 +748,13 @@ namespace FantasticMesh.Modeling
             {
                 List<HexahedralGrid> grids = new List<HexahedralGrid>();
                 // Odd indices are the solids produced by each step; their attached grids are cast
-                // to HexahedralGrid and combined in operation order, so a step whose solid has no
-                // hexahedral grid throws here.
+                // to HexahedralGrid and combined in operation order. A step whose solid keeps no
+                // grid adds no cells.
                 for (int i = 1; i < _Models.Count; i += 2)
                 {
                     Model d = _Models[i];
                     HexahedralGrid sm = (HexahedralGrid)d.AttachedGrid;
-                    grids.Add(sm);
+                    if (sm != null) grids.Add(sm);
                 }
                 CachedGrid = HexahedralGrid.CombineGrids(grids.ToArray());
                 CachedGrid.Name = this.Name + " Mesh";
