@@ -319,6 +319,25 @@ namespace FantasticMesh.Tests
                 BoundaryPatch.RemoveAllCells();
                 Assert.All(grid.VisibleFaces, f => Assert.Same(GenericPatch.Default, f.BoundaryPatch));
 
+                // A cell pick on the solid's top lands on a cell of its top quad group; the chain
+                // from that cell up to the solid is what RenderForSelection stacks.
+                var gl = Host.Paint(v);
+                var over = Enumerable.Range(0, 4800).Select(i => new System.Drawing.Point(i % 80 * 10, i / 80 * 10)).First(px =>
+                {
+                    var ray = v.MouseRayCastingLine(px.X, px.Y);
+                    var d = ray.LastPoint - ray.FirstPoint;
+                    var p = ray.FirstPoint + d.Extend(d.Length * (10 - ray.FirstPoint.Z) / d.Z);
+                    return p.X > 3 && p.X < 17 && p.Y > 3 && p.Y < 9;
+                });
+                typeof(System.Windows.Forms.Control).GetMethod("OnMouseMove", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(gl, new object[] { new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 0, over.X, over.Y, 0) });
+                var stack = (Stack<Model>)typeof(ModelingViewport).GetField("SelectedModelsStack", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(v);
+                stack.Clear();
+                for (Model m = sm.LastQuadrilateralMorphedShapesLayer.First(); m != null; m = m.SelectedOwner) stack.Push(m);
+                var picked = v.SelectQuadrilateralCellElementUnderMouse();
+                Assert.Contains(picked, grid.VisibleFaces);
+                Assert.Equal(10, picked.Quadrilateral.Centroid.Z, 9);
+
                 var native = v.AssemblViewportSolidsIntoNativeSolid();
                 v.AddModel(native, true);
                 Assert.Equal(96, Host.Counted(native).CellsCount);

@@ -2779,6 +2779,10 @@ namespace FantasticMesh
                             available_faces.AddRange(available_faces_1);
                         }
                     }
+                    else
+                    {
+                        available_faces.AddRange(mq_model.GetQuadrilateralCells());
+                    }
                 }
 
                 if (this.SelectedModel is RevolvedModel)
