@@ -258,6 +258,30 @@ namespace FantasticMesh.Tests
                 turned.RotateAround(Axis.LineAxis(v.AvailableAxes[1].Line), Math.PI / 2);
                 Host.Near(0, 0, 1, ((SpaceLineStrips)turned)[0].Center, 9);
                 Host.Near(0, 1, 0, k[0].Center, 9);
+
+                // An arc's copies keep their place when a point edit recalculates them, and
+                // after a save and reopen.
+                var arc = Host.End(v, Host.Begin(v, new SpaceArc(P(-10, 0), P(10, 0))));
+                arc.SetMiddlePoint(P(0, 10));
+                var raised = (SpaceArc)((IMovableBody)arc).Copy();
+                raised.MoveAlongNormal(5);
+                var standing = (SpaceArc)((IMovableBody)arc).Copy();
+                standing.RotateAround(Axis.LineAxis(v.AvailableAxes[1].Line), Math.PI / 2);
+                v.AddModel(raised, true);
+                v.AddModel(standing, true);
+                raised.ArcCalculate();
+                standing.ArcCalculate();
+                Host.Near(0, 10, 5, raised.OneDimensionPoints.ElementAt(20));
+                Host.Near(0, 0, 10, standing.OneDimensionPoints.ElementAt(20));
+                var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".fmmsh");
+                v.SaveAs(file);
+                v.Open(file);
+                v.ContinueOpenMethod();
+                Host.Pump(() => v.ProgressMessage == "Loading Completed.");
+                System.IO.File.Delete(file);
+                var arcs = v.Models.OfType<SpaceArc>().ToList();
+                Host.Near(0, 10, 5, arcs[1].OneDimensionPoints.ElementAt(20));
+                Host.Near(0, 0, 10, arcs[2].OneDimensionPoints.ElementAt(20));
             });
         }
 

@@ -57,8 +57,9 @@ namespace Geometry
 
 
         /// <summary>
-        /// Lowers D by value and moves the origin by NormalVector.Extend(value); the returned
-        /// offset is what NonShiftedPlane and ShiftedDelta cache.
+        /// Lowers D by value and moves the origin along the normal by value over the normal's
+        /// length, the distance that lowering D moves the plane; the returned offset is what
+        /// NonShiftedPlane and ShiftedDelta cache.
         /// </summary>
         public Plane Shift(double value, out GeneralVector deltaShift)
         {
@@ -66,7 +67,7 @@ namespace Geometry
             var b = B;
             var c = C;
             var d = D - value;
-            deltaShift = this.NormalVector.Extend(value);
+            deltaShift = this.NormalVector.Extend(value / this.NormalVector.CartesianLength);
             var cp = OriginPoint  + deltaShift;
             return new Plane(a, b, c, d, cp);
         }

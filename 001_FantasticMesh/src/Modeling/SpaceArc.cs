@@ -830,8 +830,12 @@ namespace FantasticMesh.Modeling
 			Center += normalOut;
 			_Centroid.Center = Center;
 			UpVector += normalOut;
-			// Only Center, UpVector and the cached draw points move here. The three control points
-			// keep their positions.
+			// The control points and their drawing plane move with the drawn points, so a later
+			// ArcCalculate or a save keeps the arc where it was moved to.
+			_FirstPoint.Center += normalOut;
+			_SecondPoint.Center += normalOut;
+			_ThirdPoint.Center += normalOut;
+			DrawingPlane = Plane.FromThreePoints(_FirstPoint.Center, _SecondPoint.Center, _ThirdPoint.Center);
 			for (int i = 0; i < _ArcPoints.Count; i++)
 			{
 				_ArcPoints[i] += normalOut;
@@ -843,6 +847,10 @@ namespace FantasticMesh.Modeling
 			Center = axis.Revolve(Center, angle);
 			_Centroid.Center = Center;
 			UpVector = axis.Revolve(UpVector, angle);
+			_FirstPoint.Center = axis.Revolve(_FirstPoint.Center, angle);
+			_SecondPoint.Center = axis.Revolve(_SecondPoint.Center, angle);
+			_ThirdPoint.Center = axis.Revolve(_ThirdPoint.Center, angle);
+			DrawingPlane = Plane.FromThreePoints(_FirstPoint.Center, _SecondPoint.Center, _ThirdPoint.Center);
 			for (int i = 0; i < _ArcPoints.Count; i++)
 			{
 				_ArcPoints[i] = axis.Revolve(_ArcPoints[i], angle);
