@@ -275,6 +275,8 @@ namespace FantasticMesh.Tests
                 Assert.Contains(b, group.InnerCells);
                 Assert.DoesNotContain(a, v.Models);
                 Assert.Equal(24, group.GetQuadrilateralCells().Length);
+                // The group is the cell's one owner, and the outline owns the group.
+                Assert.True(a.AmISubOwnedBy(k));
             });
         }
 

@@ -471,7 +471,7 @@ namespace FantasticMesh.Modeling
             {
                 if (this.Owners.Length == 1)
                 {
-                    return this.Owners.Contains(model);
+                    return this.Owners.Contains(model) || this.Owners[0].AmISubOwnedBy(model);
                 }
                 else
                 {
